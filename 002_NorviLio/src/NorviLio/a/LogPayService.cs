@@ -1,0 +1,7 @@
+namespace NorviLio.a {
+    /// <summary>
+    /// Holds no members, so there is nothing here to call yet.
+    /// </summary>
+    public class LogPayService {
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorviLio.a
+{
+    /// <summary>
+    /// Holds no members, so there is nothing here to call yet.
+    /// </summary>
+    public class LogSDKDebuggerService{
+    }
+}
