@@ -21,7 +21,7 @@ namespace NorviLio.Exceptions
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(ApiAgentErrorExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(ApiAgentErrorExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }

@@ -44,7 +44,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(AutoLogTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(AutoLogTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }

@@ -22,7 +22,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(ContinentTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(ContinentTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }

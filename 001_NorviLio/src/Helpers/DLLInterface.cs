@@ -156,7 +156,7 @@ namespace NorviLio.Helpers
         public static void SaveDllCacheData(DLLCacheData data)
         {
             string body = JsonUtils.ToJSON(data);
-            LogHelper.WriteLog(LogLevel.Info, $"{nameof(SaveDllCacheData)}：body = {body}");
+            LogHelper.WriteLog(LogLevel.INFO, $"{nameof(SaveDllCacheData)}：body = {body}");
             WinDLL_SetCSharpStorage(CSharpStringToGoString(body));
         }
 
@@ -570,7 +570,7 @@ namespace NorviLio.Helpers
                 }
             }
             body = JsonUtils.ToJSON(data);
-            LogHelper.WriteLog(LogLevel.Debug, $"NodeList {nameof(WinDLL_SetNodeCountryList)}：body = {body}");
+            LogHelper.WriteLog(LogLevel.DEBUG, $"NodeList {nameof(WinDLL_SetNodeCountryList)}：body = {body}");
         }
 
         /// <summary>
@@ -582,14 +582,14 @@ namespace NorviLio.Helpers
             string body = GoStringToCSharpString(WinDLL_GetNodeCountryList(), true);
             var nodeList = JsonUtils.FromJSON<SDKNodesData>(body);
             body = JsonUtils.ToJSON(nodeList);
-            LogHelper.WriteLog(LogLevel.Debug, $"NodeList {nameof(WinDLL_GetNodeCountryList)}：body = {body}");
+            LogHelper.WriteLog(LogLevel.DEBUG, $"NodeList {nameof(WinDLL_GetNodeCountryList)}：body = {body}");
             return nodeList;
         }
 
         // 语言设置
         public static void SetLanguage(string languageName)
         {
-            LogHelper.WriteLog(LogLevel.Debug,$"{nameof(WinDLL_SetLang)}: {languageName}");
+            LogHelper.WriteLog(LogLevel.DEBUG,$"{nameof(WinDLL_SetLang)}: {languageName}");
             WinDLL_SetLang(CSharpStringToGoString(languageName));
         }
 

@@ -37,7 +37,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(StartVPNTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(StartVPNTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }

@@ -40,7 +40,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(WinMessageTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(WinMessageTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }

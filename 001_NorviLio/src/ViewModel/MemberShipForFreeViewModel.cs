@@ -119,7 +119,7 @@ namespace NorviLio.ViewModel
         {
             await Task.Run(() =>
             {
-                LogHelper.WriteLog(LogLevel.Info, $"MemberShipForFreeViewModel UpdateReceiveInfo");
+                LogHelper.WriteLog(LogLevel.INFO, $"MemberShipForFreeViewModel UpdateReceiveInfo");
 
                 // This runs on a thread-pool thread. It sets bound properties off the UI thread
                 // and relies on the property-change notifications being marshalled by the binding
@@ -129,7 +129,7 @@ namespace NorviLio.ViewModel
 
                 if (isChacheChanged)
                 {
-                    LogHelper.WriteLog(LogLevel.Info, $"MemberShipForFreeViewModel UpdateFreeTrialInfoAsync");
+                    LogHelper.WriteLog(LogLevel.INFO, $"MemberShipForFreeViewModel UpdateFreeTrialInfoAsync");
 
                     // The cache is written back only when today's count changed, which avoids a
                     // save on every page open.
@@ -145,7 +145,7 @@ namespace NorviLio.ViewModel
         /// </summary>
         private Boolean UpdateReceivePerson()
         {
-            LogHelper.WriteLog(LogLevel.Info, $"MemberShipForFreeViewModel UpdateReceivePerson");
+            LogHelper.WriteLog(LogLevel.INFO, $"MemberShipForFreeViewModel UpdateReceivePerson");
 
             var isChacheChanged = false;
             var currentDateTime = DateTime.Now;
@@ -156,8 +156,8 @@ namespace NorviLio.ViewModel
             // count has reset, for example on a new day.
             _increaseReceivePerson = currentReceviePerson - _freeTrialCacheData.TodayReceivePersonCount;
 
-            LogHelper.WriteLog(LogLevel.Info, $"MemberShipForFreeViewModel UpdateReceivePerson CacheReceviePerson={cacheReceviePerson}");
-            LogHelper.WriteLog(LogLevel.Info, $"MemberShipForFreeViewModel UpdateReceivePerson currentReceviePerson={currentReceviePerson}");
+            LogHelper.WriteLog(LogLevel.INFO, $"MemberShipForFreeViewModel UpdateReceivePerson CacheReceviePerson={cacheReceviePerson}");
+            LogHelper.WriteLog(LogLevel.INFO, $"MemberShipForFreeViewModel UpdateReceivePerson currentReceviePerson={currentReceviePerson}");
 
             if (_increaseReceivePerson < 0)
             {

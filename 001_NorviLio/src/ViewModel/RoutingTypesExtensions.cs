@@ -28,7 +28,7 @@ namespace NorviLio.ViewModel
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogLevel.Error, $"{nameof(RoutingTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
+                LogHelper.WriteLog(LogLevel.ERROR, $"{nameof(RoutingTypesExtensions)}.{nameof(ToDescriptionString)}", ex);
                 return string.Empty;
             }
         }
