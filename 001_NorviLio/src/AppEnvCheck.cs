@@ -13,7 +13,6 @@ using System.ServiceProcess;
 using System.Threading.Tasks;
 using Windows.Networking.Connectivity;
 using Windows.Networking.NetworkOperators;
-using Windows.Services.Maps;
 using NorviLio.Helpers;
 using NorviLio.Logging;
 using NorviLio.ViewModel;

@@ -1,4 +1,3 @@
-using Microsoft.Toolkit.Uwp.Notifications;
 using System;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,8 +1,6 @@
 using NorviLio.Notifier;
 using System.Windows;
 using System.Windows.Controls;
-using ToastNotifications;
-using ToastNotifications.Core;
 
 namespace NorviLio.Notifier
 {

@@ -4,7 +4,6 @@ using NorviLio.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using ToastNotifications.Core;
 using ToastNotifications.Lifetime;
 using ToastNotifications.Position;
 

@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Properties;

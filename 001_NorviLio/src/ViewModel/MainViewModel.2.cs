@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using NorviLio.Conifg;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
@@ -15,7 +14,6 @@ using NorviLio.View.HelpCenter.HelperCenterUserControl;
 using NorviLio.Views;
 using NorviLio.Views.Windows;
 using PelvaNia.Exceptions;
-using NuGet.Squirrel;
 using Sentry;
 using System;
 using System.Collections.Concurrent;

@@ -11,7 +11,6 @@ using System.Windows.Markup;
 using NorviLio.Properties;
 using NorviLio.View.Converters;
 using NorviLio.ViewModel;
-using NuGet;
 
 
 

@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using NorviLio.Conversion;
 using NorviLio.Model;
 using NorviLio.Notifier;
