@@ -3,7 +3,7 @@ using NorviLio.DI;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
-using NorviLio.Logging;
+using NorviLio.a;
 using NorviLio.Model;
 using NorviLio.Notifier;
 using NorviLio.Service;
@@ -144,7 +144,7 @@ namespace NorviLio
         {
             //保存崩溃的信息到注册表中  供守护进程检查和上报
 
-            RegistryConfigHelper.SetValue("LastCrashExceptionMessage", "app crash:" + exception.Message, RegistryValueKind.String, "SOFTWARE\\\\Lets\\\\");
+            RegistryConfigHelper.SetValue("LastCrashExceptionMessage", "app crash:" + exception?.Message, RegistryValueKind.String, "SOFTWARE\\\\Lets\\\\");
             RegistryConfigHelper.SetValue("LastCrashVPNLinkStartTime", DIEvents.VPNLinkStartTime.ToString(), RegistryValueKind.String, "SOFTWARE\\\\Lets\\\\");
             RegistryConfigHelper.SetValue("LastCrashVPNLinkClosedTime", DateTime.Now.ToString(), RegistryValueKind.String, "SOFTWARE\\\\Lets\\\\");
             RegistryConfigHelper.SetValue("LastCrashMaxMemory", MainViewModel.Instance.MemoryMonitorService.GetMemoryUsageBytes(), RegistryValueKind.String, "SOFTWARE\\\\Lets\\\\");
@@ -630,7 +630,7 @@ namespace NorviLio
                     TraceAppInitSpeed("before  SDKInitHelper.InitAsync");
                     mainViewModel.StartWindowsLoadingStatus = StartWindowsLoadingStatus.InitFalconSDK;
 
-                    (bool, bool) initSDKRet = SDKInitHelper.Instance.Init();
+                    var initSDKRet = SDKInitHelper.Instance.Init();
                     InstallTypeService installTypeService = new InstallTypeService(MainViewModel.Instance);
                     mainViewModel.CurrentInstallType = installTypeService.CheckInstallType();
                     LogHelper.WriteLog(LogLevel.INFO, string.Format("CurrentInstallType:{0}", mainViewModel.CurrentInstallType));
@@ -638,7 +638,7 @@ namespace NorviLio
                     // type is known and before the warm-up call.
                     UpdateCampaignCache(mainViewModel.CurrentInstallType);
 
-                    (bool, bool) warmRet = SDKInitHelper.Instance.WarmAPI(mainViewModel.CurrentInstallType == InstallType.ReInstall || mainViewModel.CurrentInstallType == InstallType.NewInstall);
+                    var warmRet = SDKInitHelper.Instance.WarmAPI(mainViewModel.CurrentInstallType == InstallType.ReInstall || mainViewModel.CurrentInstallType == InstallType.NewInstall);
 
                     // Only the first item of each result counts toward success.
                     isInitSuccess = initSDKRet.Item1 && warmRet.Item1;
@@ -848,13 +848,13 @@ namespace NorviLio
                     {
                         if (!freeTrailDialog.mainshow)
                         {
-                            MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(freeTrailDialog, isCenterShow: false);
+                            MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(freeTrailDialog, isLandingPage: false);
                         }
                         else
                         {
                             OnAppInitedDelegate += () =>
                             {
-                                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(freeTrailDialog, isCenterShow: false);
+                                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(freeTrailDialog, isLandingPage: false);
                             };
                         }
 
@@ -1049,7 +1049,7 @@ namespace NorviLio
             // 0.8 and 4.
             rate = (rate - 1) / 2 + 1;
 
-            if (rate == double.NaN)
+            if (double.IsNaN(rate))
             {
                 rate = 1;
             }

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using Windows.Networking.Connectivity;
 using Windows.Networking.NetworkOperators;
 using NorviLio.Helpers;
-using NorviLio.Logging;
+using NorviLio.a;
 using NorviLio.ViewModel;
 using Utils;
 
