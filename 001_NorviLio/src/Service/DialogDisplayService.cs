@@ -357,7 +357,7 @@ namespace NorviLio.Service
             AppDialogGroupNameList.Add(appDialogInfo.GroupName);
 
             bool result = false;
-            if (appDialogInfo.AppDialogType == AppDialogType.Standard)
+            if (appDialogInfo.AppDialogType == AppDialogType.Standard || appDialogInfo.AppDialogType == AppDialogType.Normal)
             {
                 result = ShowAppDialogCore(appDialogInfo);
             }

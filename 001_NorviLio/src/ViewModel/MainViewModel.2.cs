@@ -246,6 +246,106 @@ namespace NorviLio.ViewModel
         #endregion
 
         #endregion
+
+        // dialogs: toast and image-dialog members
+        #region dialogs: toast and image-dialog members
+        private readonly List<ToastMessageDetail> _toastMessages = new List<ToastMessageDetail>();
+        private string _imageDialogUrl = string.Empty;
+        private double _ImageDialogWidth;
+        private double _ImageDialogHeight;
+
+        /// <summary>
+        /// Scale of the window sizes for the screen (App sets it); the image popup uses it too.
+        /// </summary>
+        public static double SizeConversionRate { get; set; } = 1.0;
+
+        /// <summary>
+        /// The dialog name and the API path the current toast comes from.
+        /// </summary>
+        public string CurrentToastName { get; set; }
+        public string CurrentToastAPI { get; set; }
+
+        /// <summary>
+        /// The toast shown in the main window: the first of the queued toasts.
+        /// </summary>
+        public string CurrentToastMessage
+        {
+            get => _currentToastMessage;
+            set
+            {
+                if (_currentToastMessage != value)
+                {
+                    _currentToastMessage = value;
+                    RaisePropertyChanged(nameof(CurrentToastMessage));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The dialog service holds its dialogs back while a toast is visible; each change wakes it.
+        /// </summary>
+        public bool IsToastMessageVisable
+        {
+            get => _isToastMessageVisable;
+            set
+            {
+                if (_isToastMessageVisable != value)
+                {
+                    _isToastMessageVisable = value;
+                    RaisePropertyChanged(nameof(IsToastMessageVisable));
+                    DialogDisplayService?.CheckNeedShowDialog();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Queues a toast. The toasts are shown one after another, each for lifeTime seconds.
+        /// </summary>
+        public void AddToastMessage(string msg, int lifeTime)
+        {
+            lock (_toastMessages)
+            {
+                _toastMessages.Add(new ToastMessageDetail(msg, lifeTime));
+                if (toastimer == null)
+                {
+                    toastimer = new System.Timers.Timer(1000);
+                    toastimer.Elapsed += (s, e) => ToastTimerTick();
+                    toastimer.Start();
+                }
+                UpdateToastMessage();
+            }
+        }
+
+        public void RemoveFirstToastMessage()
+        {
+            lock (_toastMessages)
+            {
+                if (_toastMessages.Count > 0)
+                {
+                    _toastMessages.RemoveAt(0);
+                }
+                UpdateToastMessage();
+            }
+        }
+
+        private void ToastTimerTick()
+        {
+            lock (_toastMessages)
+            {
+                if (_toastMessages.Count > 0 && --_toastMessages[0].ExpiryTime <= 0)
+                {
+                    _toastMessages.RemoveAt(0);
+                }
+                UpdateToastMessage();
+            }
+        }
+
+        private void UpdateToastMessage()
+        {
+            CurrentToastMessage = _toastMessages.Count > 0 ? _toastMessages[0].Message : string.Empty;
+            IsToastMessageVisable = _toastMessages.Count > 0;
+        }
+        #endregion
     }
 
     /// <summary>

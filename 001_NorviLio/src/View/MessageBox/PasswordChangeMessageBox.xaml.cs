@@ -2,15 +2,11 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Constant;
-using Constants;
 using CommunityToolkit.Mvvm.Messaging;
-using NorviLio.EventProcessor;
 using NorviLio.Properties;
 using NorviLio.View.Converters;
 using NorviLio.View.Controls;
 using NorviLio.ViewModel;
-using StartupNext;
 
 namespace NorviLio.View.MessageBox
 {

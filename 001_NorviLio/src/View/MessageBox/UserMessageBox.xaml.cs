@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using NorviLio.Properties;
 using NorviLio.View.Converters;
-using NorviLio.View.MessageBox.ViewModel;
 using NorviLio.ViewModel;
 
 namespace NorviLio.View.MessageBox
