@@ -1,4 +1,3 @@
-using NorviLio.Factory;
 using NorviLio.Model;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
@@ -59,7 +58,7 @@ namespace NorviLio.ViewModel
 
             // A dialog supplied by the API takes the place of local error handling. The error
             // branch and the API dialog branch never both run.
-            bool isApiDialog = (response.data.Data?.dialog != null);
+            bool isApiDialog = (response.data?.Data?.dialog != null);
             if (!isApiDialog)
             {
                 // Clears the group names again, so the error handler below can show its own dialog
@@ -70,7 +69,7 @@ namespace NorviLio.ViewModel
                 // is an error, and the handler still receives the null.
                 if (exception != null)
                     exception.ApiClassify = "general";
-                await MainViewModel.Instance.ApiErrorExceptionHandle(exception);
+                await MainViewModel.Instance.GetApiAgentErrorRetryAsync(exception);
 
                 // Retries only when both hold: the handler marked the error as retryable, and the
                 // failure category is Network.
@@ -82,7 +81,7 @@ namespace NorviLio.ViewModel
 
             //display api dialog
             if (isApiDialog)
-                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, signIfFirstShow: false);
+                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
         }
 
         /// <summary>

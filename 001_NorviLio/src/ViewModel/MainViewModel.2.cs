@@ -1,30 +1,27 @@
-using NorviLio.Conifg;
+using NorviLio.a;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
-using NorviLio.Extensions;
 using NorviLio.Helpers;
 using NorviLio.Model;
+using NorviLio.Notifier;
 using NorviLio.Properties;
 using NorviLio.Service;
-using NorviLio.UI.Exceptions;
 using NorviLio.View;
+using NorviLio.View.Controls;
 using NorviLio.View.Converters;
-using NorviLio.View.HelpCenter;
-using NorviLio.View.HelpCenter.HelperCenterUserControl;
-using NorviLio.Views;
-using NorviLio.Views.Windows;
-using PelvaNia.Exceptions;
-using Sentry;
+using NorviLio.View.MessageBox;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Timers;
-using System.Web;
 using System.Windows;
+using Utils;
 
 namespace NorviLio.ViewModel
 {
@@ -37,7 +34,7 @@ namespace NorviLio.ViewModel
         /// Routes a failed API call to the dialog for its error kind. Any other exception type is
         /// ignored, so callers can pass every exception through here unchecked.
         /// </summary>
-        private async Task GetApiAgentErrorRetryAsync(Exception exception)
+        public async Task GetApiAgentErrorRetryAsync(Exception exception)
         {
             if (!(exception is ApiAgentErrorException apiException))
                 return;
@@ -88,7 +85,7 @@ namespace NorviLio.ViewModel
                 case ApiAgentError.Changed:
                     // 账户改变
                     Instance?.ExecStopVPNAsync(StartVPNTypes.StartByAuto);  // 可连接状态下账户场景发生变化，需要自动断开VPN
-                    _ = Task.Run(RequestCacheDataAsync);
+                    _ = Task.Run(ShowChangedErrorDialog);
                     break;
                 case ApiAgentError.Upgrade:
                     // 强制更新
@@ -172,6 +169,488 @@ namespace NorviLio.ViewModel
                 MainWindowTabSelectedIndex = 2;
                 mIsShowChangedErrorDialog = false;
             }
+        }
+
+        #endregion
+
+        #region -- 账户 --
+
+        private string _gid;
+        private string _rid;
+        private bool _showHaveInviter;
+        private int _mainWindowTabSelectedIndex;
+        private UserInfoLoginViewModel _userInfoLoginViewModel;
+        private UserInfoRegisterViewModel _userInfoRegisterViewModel;
+        private DeleteAccountViewModel _deleteAccountViewModel;
+        private PasswordChangeViewModel _passwordChangeViewModel;
+
+        /// <summary>
+        /// This device's ID. The account panel tells this device's entry in DeviceList by it.
+        /// </summary>
+        public string GID
+        {
+            get => _gid;
+            set
+            {
+                if (_gid != value)
+                {
+                    _gid = value;
+                    RaisePropertyChanged(nameof(GID));
+                    RaisePropertyChanged(nameof(InviteTipDisplayID));
+                    RaisePropertyChanged(nameof(DeviceList));
+                }
+            }
+        }
+
+        public string RID
+        {
+            get => _rid;
+            set
+            {
+                if (_rid != value)
+                {
+                    _rid = value;
+                    RaisePropertyChanged(nameof(RID));
+                }
+            }
+        }
+
+        public UserLevelType LevelType => UserLevelTypeFactory.Create(CurrentAccount?.Level);
+
+        /// <summary>
+        /// The account's devices: this one first (flagged), then real devices before free slots, each
+        /// numbered by its place.
+        /// </summary>
+        public List<UserDeviceItem> DeviceList
+        {
+            get
+            {
+                List<UserDeviceItem> devices = CurrentAccount?.List?.ToList() ?? new List<UserDeviceItem>();
+                foreach (UserDeviceItem device in devices)
+                {
+                    device.IsCurrentDevice = device.GID.ToString() == GID;
+                }
+                devices = devices.OrderBy(device => device).ToList();
+                for (int i = 0; i < devices.Count; i++)
+                {
+                    devices[i].ShowIndex = i;
+                }
+                return devices;
+            }
+        }
+
+        /// <summary>
+        /// More than two real devices: this one can neither log out nor delete the account until the
+        /// others are removed. With two, the account panel logs out without asking.
+        /// </summary>
+        public bool IsMultiDevice => DeviceList.Count(device => device.Is_real_device) > 2;
+
+        /// <summary>
+        /// Called by the CurrentAccount setter: the values read from the account change with it.
+        /// </summary>
+        private void OnCurrentAccountChanged()
+        {
+            RaisePropertyChanged(nameof(LevelType));
+            RaisePropertyChanged(nameof(DeviceList));
+            RaisePropertyChanged(nameof(IsMultiDevice));
+        }
+
+        /// <summary>
+        /// Each confirmation is asked once a session: the job it guards sets its flag when it runs.
+        /// </summary>
+        public bool IsShownLoginFreeDeductDialog { get; set; }
+
+        public bool IsShownRegisterFreeDeductDialog { get; set; }
+
+        public bool IsShownLogoutConfirmDialog { get; set; }
+
+        /// <summary>
+        /// The service offers this device the referrer code ("referrer-id" in its whitelist), so the
+        /// invite tab shows the entry that opens InviteFillMessageBox.
+        /// </summary>
+        public bool ShowHaveInviter
+        {
+            get => _showHaveInviter;
+            set
+            {
+                if (_showHaveInviter != value)
+                {
+                    _showHaveInviter = value;
+                    RaisePropertyChanged(nameof(ShowHaveInviter));
+                }
+            }
+        }
+
+        // The forms are made when a view first asks for them, on the UI thread their brushes need.
+        public UserInfoLoginViewModel UserInfoLoginViewModel => _userInfoLoginViewModel ??= new UserInfoLoginViewModel();
+
+        public UserInfoRegisterViewModel UserInfoRegisterViewModel => _userInfoRegisterViewModel ??= new UserInfoRegisterViewModel();
+
+        public DeleteAccountViewModel DeleteAccountViewModel => _deleteAccountViewModel ??= new DeleteAccountViewModel();
+
+        public PasswordChangeViewModel PasswordChangeViewModel
+        {
+            get => _passwordChangeViewModel ??= new PasswordChangeViewModel();
+            set
+            {
+                _passwordChangeViewModel = value;
+                RaisePropertyChanged(nameof(PasswordChangeViewModel));
+            }
+        }
+
+        /// <summary>
+        /// Shows a reply's dialog, or its error when nothing else did. A successful reply is merged into
+        /// the account by merge (when given), which is saved and published. Returns whether it succeeded.
+        /// </summary>
+        private bool ApplyAccountReply<T>(APIResponse<T> response, Func<T, LetsAccount, LetsAccount> merge) where T : Body_of_API_Base
+        {
+            if (response.data == null)
+            {
+                if (!response.isErrorConsumed && !string.IsNullOrWhiteSpace(response.errorMsg))
+                {
+                    NotifierHelper.ShowInformation(response.errorMsg, 3, "");
+                }
+                return false;
+            }
+            if (response.data.Data?.dialog != null)
+            {
+                DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
+            }
+            if (!response.data.IsSuccess())
+            {
+                return false;
+            }
+            if (merge != null)
+            {
+                DLLCacheData.Instance.CurrentLetsAccount = merge(response.data, CurrentAccount);
+                APIHelperService.SaveCacheData(DLLCacheData.Instance);
+                CurrentAccount = DLLCacheData.Instance.CurrentLetsAccount;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Logs this device in to an account (needBind: the retry after the service asked to bind it,
+        /// DialogDisplayService). The account's own data, its devices among them, are fetched after.
+        /// </summary>
+        public async Task ExecLogin(string userName, string password, bool needBind)
+        {
+            IsShownLoginFreeDeductDialog = true;
+            IsShowCoverLoading = true;
+            APIResponse<Body_of_device_API> response = await APIHelperService.Login(userName, password, needBind);
+            IsShowCoverLoading = false;
+            if (ApplyAccountReply(response, (reply, account) => reply.MergeIntoLetsAccount(account)))
+            {
+                Application.Current?.Dispatcher.Invoke(UserInfoLoginViewModel.ResetToDefault);
+                CurrentUserInfoShowType = UserInfoShowType.UserInfo;
+                GetAccountInfo();
+            }
+        }
+
+        public async Task ExecRegister(string userName, string password)
+        {
+            IsShownRegisterFreeDeductDialog = true;
+            IsShowCoverLoading = true;
+            APIResponse<Body_of_user_API> response = await APIHelperService.Register(userName, password);
+            IsShowCoverLoading = false;
+            if (ApplyAccountReply(response, (reply, account) => reply.MergeIntoLetsAccount(account)))
+            {
+                Application.Current?.Dispatcher.Invoke(UserInfoRegisterViewModel.ResetToDefault);
+                CurrentUserInfoShowType = UserInfoShowType.UserInfo;
+            }
+        }
+
+        /// <summary>
+        /// Removes a device from the account. Removing this one logs it out: the device's own data are
+        /// fetched again; otherwise the account's device list is.
+        /// </summary>
+        public async Task<bool> ExecRemoveDevice(string gid)
+        {
+            bool isThisDevice = gid == GID;
+            if (isThisDevice)
+            {
+                IsShownLogoutConfirmDialog = true;
+            }
+            APIResponse<Body_of_common_API> response = await APIHelperService.RemoveDevice(gid);
+            if (!ApplyAccountReply(response, null))
+            {
+                return false;
+            }
+            if (isThisDevice)
+            {
+                await GetDeviceInfo(true);
+            }
+            else
+            {
+                GetAccountInfo();
+            }
+            return true;
+        }
+
+        public async Task ExecDeleteAccount(string userName, string password)
+        {
+            DeleteAccountViewModel.IsShownCofirmDialog = true;
+            IsShowCoverLoading = true;
+            APIResponse<Body_of_common_API> response = await APIHelperService.DeleteAccount(userName, password);
+            IsShowCoverLoading = false;
+            if (ApplyAccountReply(response, null))
+            {
+                MainWindowTabSelectedIndex = 0;
+                CurrentUserInfoShowType = UserInfoShowType.AuthGuide;
+                await GetDeviceInfo(true);
+            }
+        }
+
+        /// <summary>
+        /// The account panel's change-password button: the dialog asks for the new password, which is
+        /// sent and kept in the account; the panel then goes back to the account settings.
+        /// </summary>
+        public async Task ExecChangePassword()
+        {
+            Tuple<bool?, string> result = await PasswordChangeMessageBox.ShowPasswordChangeMessageBox();
+            if (result?.Item1 == true)
+            {
+                string password = PasswordChangeViewModel.Password;
+                IsShowCoverLoading = true;
+                APIResponse<Body_of_PasswordChange_API> response = await APIHelperService.ChangePassword(password);
+                IsShowCoverLoading = false;
+                ApplyAccountReply(response, (reply, account) =>
+                {
+                    account.Password = password;
+                    return account;
+                });
+            }
+            CurrentUserInfoShowType = UserInfoShowType.AccountSetting;
+        }
+
+        public void SendGetAccountInfoRequest()
+        {
+            GetAccountInfo();
+        }
+
+        /// <summary>
+        /// Fetches this device's data (level, dates, banner, whitelist) into the account.
+        /// </summary>
+        public async Task GetDeviceInfo(bool silentFlag = false)
+        {
+            RefershDeviceInfoDataTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            APIResponse<Body_of_device_API> response = await GetRegisterDeviceInfo(silentFlag);
+            if (response.data != null)
+            {
+                if (response.data.Data?.dialog != null)
+                {
+                    DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
+                }
+                if (response.data.IsSuccess())
+                {
+                    CurrentAccount = DLLCacheData.Instance.CurrentLetsAccount;
+                }
+            }
+            else if (!silentFlag && !response.isErrorConsumed && !string.IsNullOrWhiteSpace(response.errorMsg))
+            {
+                NotifierHelper.ShowInformation(response.errorMsg, 3, "");
+            }
+        }
+
+        /// <summary>
+        /// Sends the logs on its own for the reasons the service asks for (the account's auto_log list).
+        /// </summary>
+        public async void AutoUploadLog(AutoLogTypes autoLogType)
+        {
+            if (CurrentAccount?.Auto_log?.Contains(autoLogType.ToDescriptionString()) != true)
+            {
+                return;
+            }
+            APIResponse<Body_of_log_API> response = await APIHelperService.ExecUploadLogAsync(autoLogType);
+            LogHelper.WriteLog(LogLevel.INFO, $"AutoUploadLog {autoLogType}: " + (response.data != null ? response.data.Status.ToString() : response.errorMsg));
+        }
+
+        #endregion
+
+        #region -- 菜单与页面 --
+
+        /// <summary>
+        /// The menu items are built afresh on each read, so raising "MenuItems" (log upload, messages)
+        /// rebuilds the menu button's menu.
+        /// </summary>
+        public ObservableCollection<IMenuItem> MenuItems => MainMenuViewModel.MenuItems;
+
+        /// <summary>
+        /// The main window's tab. A tab whose data are more than a minute old fetches them again when
+        /// shown (the debug menu's RefreshApiCodeTime zeroes the times to force it).
+        /// </summary>
+        public int MainWindowTabSelectedIndex
+        {
+            get => _mainWindowTabSelectedIndex;
+            set
+            {
+                if (_mainWindowTabSelectedIndex != value)
+                {
+                    _mainWindowTabSelectedIndex = value;
+                    RaisePropertyChanged(nameof(MainWindowTabSelectedIndex));
+                    TracePageEvent(value);
+                    RefreshTabData(value);
+                }
+            }
+        }
+
+        private void RefreshTabData(int tabIndex)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            switch (tabIndex)
+            {
+                case 0:
+                    if (now - RefershUserInfoDataTimestamp > 60 && !string.IsNullOrEmpty(CurrentAccount?.Username))
+                    {
+                        GetAccountInfo();
+                    }
+                    break;
+                case 4:
+                    if (now - RefershInviteeInfoDataTimestamp > 60)
+                    {
+                        UpdateInviteShareInfo(false);
+                    }
+                    break;
+                case 5:
+                    MemberShipForFreeViewModel?.UpdateReceiveInfo();
+                    break;
+                case 6:
+                    if (now - RefershBroadcastInfoDataTimestamp > 60)
+                    {
+                        GetRequesGetBrodcastInfo(true);
+                    }
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region -- 链接 --
+
+        /// <summary>
+        /// Opens a web page in the default browser. With isAppendUserInfo the page learns who asks:
+        /// gid, lang and version are added to its query, the context the freeze page is given.
+        /// </summary>
+        public Task OpenURL(string url, bool isAppendUserInfo = true)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    if (isAppendUserInfo)
+                    {
+                        url += (url.Contains("?") ? "&" : "?") + "gid=" + Uri.EscapeDataString(GID ?? "")
+                            + "&lang=" + Uri.EscapeDataString(SystemEnvHelper.GetCurrentUILang().ToLowerInvariant())
+                            + "&version=" + Uri.EscapeDataString(AppVersion ?? "");
+                    }
+                    Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException("OpenURL " + url), ex);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Opens a help or support page. A missing or non-web address (a banner without a link) opens
+        /// nothing.
+        /// </summary>
+        public void TryOpenCustomerUrl(string url, object sender = null, object e = null)
+        {
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                _ = OpenURL(url);
+            }
+            else
+            {
+                LogHelper.WriteLog(LogLevel.INFO, "TryOpenCustomerUrl: not a web address: " + url);
+            }
+        }
+
+        /// <summary>
+        /// A norvilio2:// link not yet carried out because the main window was not loaded; the window
+        /// consumes it when it loads.
+        /// </summary>
+        public string NotConsumeUrlSchemeCommand { get; set; }
+
+        /// <summary>
+        /// A norvilio2:// link from a second start or the banner (the pipe, code 1), an image dialog or
+        /// a dialog button. It is carried out on the loaded main window; until then it waits in
+        /// NotConsumeUrlSchemeCommand and the window is brought up.
+        /// </summary>
+        public async Task ExecuteUrlSchemeAsync(int code, string url)
+        {
+            LogHelper.WriteLog(LogLevel.INFO, $"ExecuteUrlSchemeAsync code = {code}, url = {url}");
+            Application application = Application.Current;
+            if (application == null)
+            {
+                return;
+            }
+            bool isMainWindowLoaded = application.Dispatcher.Invoke(() => CurrentWindow is NorviLio.View.Pages.MainWindow && CurrentWindow.IsLoaded);
+            if (!isMainWindowLoaded)
+            {
+                NotConsumeUrlSchemeCommand = url;
+                application.Dispatcher.Invoke(ShowWindow);
+                return;
+            }
+            await application.Dispatcher.InvokeAsync(() => ConsumeUrlSchemeAsync(url)).Task.Unwrap();
+        }
+
+        /// <summary>
+        /// Carries out a norvilio2:// link: award opens the invite tab, purchase the official pay page,
+        /// api?retry fetches the device's data again. False keeps the link for the next window load
+        /// (the pay page could not be had); a link it does not know is dropped.
+        /// </summary>
+        public async Task<bool> ConsumeUrlSchemeAsync(string url)
+        {
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && string.Equals(uri.Scheme, "norvilio2", StringComparison.OrdinalIgnoreCase))
+            {
+                switch (uri.Host.ToLowerInvariant())
+                {
+                    case "award":
+                        StateToRecover = WindowState.Maximized;
+                        MainWindowTabSelectedIndex = 4;
+                        return true;
+                    case "purchase":
+                        APIResponse<Body_of_official_pay_API> response = await APIHelperService.GetRequesOfOfficialPayInfo();
+                        if (ApplyAccountReply(response, null) && !string.IsNullOrWhiteSpace(response.data.Redirect_url))
+                        {
+                            await OpenURL(response.data.Redirect_url, false);
+                        }
+                        return response.data != null;
+                    case "api":
+                        if (uri.Query.Contains("retry"))
+                        {
+                            await GetDeviceInfo();
+                            return true;
+                        }
+                        break;
+                }
+            }
+            LogHelper.WriteLog(LogLevel.INFO, "ConsumeUrlSchemeAsync: unknown link " + url);
+            return true;
+        }
+
+        /// <summary>
+        /// Starts the app again (isAutoStartSinAPI: to the tray, as the Run entry starts it). The tunnel
+        /// is closed and the single-instance watcher stopped first, so the new process does not hand its
+        /// start back to this one.
+        /// </summary>
+        public async void RestartAPP(bool isAutoStartSinAPI)
+        {
+            LogHelper.WriteLog(LogLevel.INFO, "RestartAPP");
+            await ExecStopVPNAsyncAndWaitResult(3000);
+            await SingleInstance.StopSingleInstanceWatcherAsync();
+            Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, isAutoStartSinAPI ? "/silent" : "") { UseShellExecute = false });
+            Application.Current?.Dispatcher.Invoke(() => Application.Current.Shutdown());
+        }
+
+        public async void RestartOS()
+        {
+            LogHelper.WriteLog(LogLevel.INFO, "RestartOS");
+            await ExecStopVPNAsyncAndWaitResult(3000);
+            Process.Start(new ProcessStartInfo("shutdown", "/r /t 0") { UseShellExecute = false, CreateNoWindow = true });
         }
 
         #endregion

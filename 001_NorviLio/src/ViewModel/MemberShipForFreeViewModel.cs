@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using NorviLio.Extensions;
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Properties;

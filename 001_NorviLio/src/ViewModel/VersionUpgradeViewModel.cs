@@ -1,5 +1,4 @@
 using NorviLio.a;
-using NorviLio.MenuItems;
 using NorviLio.Notifier;
 using NorviLio.Properties;
 using NorviLio.ViewModel;

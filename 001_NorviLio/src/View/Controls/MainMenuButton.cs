@@ -8,6 +8,7 @@ using System.Windows.Media;
 using Utils;
 using NorviLio.a;
 
+using NorviLio.Service;
 using NorviLio.View.Converters;
 using NorviLio.ViewModel;
 

@@ -75,6 +75,18 @@ namespace NorviLio.View.Controls
         }
 
         /// <summary>
+        /// The referrer-code entry, shown while the service offers it (ShowHaveInviter); one box at a
+        /// time.
+        /// </summary>
+        private void ButtonFillReferrer_Click(object sender, RoutedEventArgs e)
+        {
+            if (InviteFillMessageBox.WindowCount == 0)
+            {
+                new InviteFillMessageBox().Show();
+            }
+        }
+
+        /// <summary>
         /// Re-raises the wheel input as a bubbling MouseWheel event that starts at the ListView;
         /// the original event is never marked handled.
         /// </summary>

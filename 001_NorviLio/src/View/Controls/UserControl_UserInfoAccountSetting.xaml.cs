@@ -23,11 +23,12 @@ namespace NorviLio.View.Controls
 
         }
 
-        private void ChangePasswordBtn_OnClick(object sender, RoutedEventArgs e)
+        private async void ChangePasswordBtn_OnClick(object sender, RoutedEventArgs e)
         {
             // The password form is reset before it is shown, so no earlier input carries over.
             MainViewModel.Instance.PasswordChangeViewModel.ResetPassword(true);
             MainViewModel.Instance.CurrentUserInfoShowType = MainViewModel.UserInfoShowType.ChangePassword;
+            await MainViewModel.Instance.ExecChangePassword();
         }
 
         private async void ButtonRemoveDevice_Click(object sender, RoutedEventArgs e)
