@@ -375,8 +375,8 @@ namespace NorviLio.Service
         }
 
         /// <summary>
-        /// Image dialogs are dropped unless processImageDialog is true. The download path sets it,
-        /// so an image dialog is queued only after its file is cached.
+        /// An image dialog is first downloaded: the download path queues it again with
+        /// processImageDialog true once its file is cached.
         /// </summary>
         public void EnqueApiDialog(Dialog dialog, bool isLandingPage = false, bool processImageDialog = false)
         {
@@ -387,6 +387,7 @@ namespace NorviLio.Service
 
             if (!processImageDialog && dialog.DialogType == ApiDialogType.image)
             {
+                _ = DownloadAndEnqueueApiImageDialog(dialog, null);
                 return;
             }
 
