@@ -81,7 +81,7 @@ namespace NorviLio.ViewModel
 
             //display api dialog
             if (isApiDialog)
-                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
+                MainViewModel.Instance.DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, isLandingPage: false);
         }
 
         /// <summary>

@@ -395,7 +395,7 @@ namespace NorviLio.ViewModel
             IsShowCoverLoading = false;
             if (ApplyAccountReply(response, null))
             {
-                MainWindowTabSelectedIndex = 0;
+                MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Account;
                 CurrentUserInfoShowType = UserInfoShowType.AuthGuide;
                 await GetDeviceInfo(true);
             }
@@ -497,24 +497,24 @@ namespace NorviLio.ViewModel
         private void RefreshTabData(int tabIndex)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            switch (tabIndex)
+            switch ((SideMenuConverter.SideMenuButtonType)tabIndex)
             {
-                case 0:
+                case SideMenuConverter.SideMenuButtonType.Account:
                     if (now - RefershUserInfoDataTimestamp > 60 && !string.IsNullOrEmpty(CurrentAccount?.Username))
                     {
                         GetAccountInfo();
                     }
                     break;
-                case 4:
+                case SideMenuConverter.SideMenuButtonType.Referral:
                     if (now - RefershInviteeInfoDataTimestamp > 60)
                     {
                         UpdateInviteShareInfo(false);
                     }
                     break;
-                case 5:
+                case SideMenuConverter.SideMenuButtonType.FreeTrial:
                     MemberShipForFreeViewModel?.UpdateReceiveInfo();
                     break;
-                case 6:
+                case SideMenuConverter.SideMenuButtonType.Message:
                     if (now - RefershBroadcastInfoDataTimestamp > 60)
                     {
                         GetRequesGetBrodcastInfo(true);
@@ -610,7 +610,7 @@ namespace NorviLio.ViewModel
                 {
                     case "award":
                         StateToRecover = WindowState.Maximized;
-                        MainWindowTabSelectedIndex = 4;
+                        MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Referral;
                         return true;
                     case "purchase":
                         APIResponse<Body_of_official_pay_API> response = await APIHelperService.GetRequesOfOfficialPayInfo();

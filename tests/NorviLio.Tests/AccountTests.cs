@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading.Tasks;
+using NorviLio.DB;
+using NorviLio.Enums;
+using NorviLio.Exceptions;
+using NorviLio.Helpers;
+using NorviLio.Model;
+using NorviLio.Service;
+using NorviLio.ViewModel;
+using Xunit;
+
+namespace NorviLio.Tests
+{
+    /// <summary>
+    /// The account jobs of MainViewModel.2.cs, step by step as they run there (MainViewModel itself needs
+    /// WPF): each call through APIHelper to the libwin stand-in, whose replies are set here, down to the
+    /// account and cache it leaves.
+    /// </summary>
+    public class AccountTests
+    {
+        private readonly APIHelper api = new APIHelper();
+
+        [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void StubAPI_SetReply(GoString methodAndPath, int code, GoString body);
+
+        private static GoString Go(string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            var ptr = Marshal.AllocHGlobal(bytes.Length);
+            Marshal.Copy(bytes, 0, ptr, bytes.Length);
+            return new GoString(ptr, bytes.Length);
+        }
+
+        private static void Reply(string method, string path, string body, int code = 200) =>
+            StubAPI_SetReply(Go($"{method} /{AppEnvHelper.GetAppEnv().ApiVersion}{path}"), code, Go(body));
+
+        /// <summary>What ApplyAccountReply does after a successful reply: the merged account saved, then read back.</summary>
+        private LetsAccount Save(LetsAccount account)
+        {
+            var cache = new DLLCacheData { CurrentLetsAccount = account };
+            api.SaveCacheData(cache);
+            return api.GetDllCacheData().CurrentLetsAccount;
+        }
+
+        private static LetsAccount Guest() => new LetsAccount
+        {
+            GID = "7", RID = "r7", Password = "old",
+            List = new List<UserDeviceItem> { new UserDeviceItem { GID = 7 }, new UserDeviceItem { GID = 8 } },
+        };
+
+        [Fact]
+        public async Task LogInTakesTheDeviceReplyAndKeepsTheDevicesWhileABindRequestChangesNothing()
+        {
+            Reply("POST", "/user/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r9\",\"username\":\"alice123\",\"level\":\"Platinum\",\"purchased\":true}");
+            var response = await api.Login("alice123", "secret12", false);
+
+            Assert.True(response.data.IsSuccess());
+            var account = Save(response.data.MergeIntoLetsAccount(Guest()));
+            Assert.Equal(new[] { "alice123", "r9" }, new[] { account.Username, account.RID });
+            Assert.Equal(UserLevelType.Platinum, UserLevelTypeFactory.Create(account.Level));
+            Assert.Equal(2, account.List.Count);
+
+            // 106: the service asks to bind this device; its dialog's retry logs in again with needBind.
+            Reply("POST", "/user/device", "{\"status\":106,\"data\":{\"dialog\":{\"name\":\"bind\",\"standard\":{\"buttons\":[{\"url\":\"norvilio2://api?retry\"}]}}}}");
+            var bind = await api.Login("alice123", "secret12", true);
+            Assert.False(bind.data.IsSuccess());
+            Assert.Equal(106, bind.data.Data.dialog.ApiStatus);
+            Assert.Equal(APIMethod.POST, bind.data.Data.dialog.ApiMethod);
+        }
+
+        [Fact]
+        public async Task RegisterGivesTheAccountItsNameAndDevices()
+        {
+            Reply("POST", "/user", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"data\":{\"username\":\"bob12345\",\"password\":\"pass1234\",\"level\":\"standard\",\"devices\":[{\"gid\":7},{\"gid\":0}]}}");
+            var response = await api.Register("bob12345", "pass1234");
+
+            var account = Save(response.data.MergeIntoLetsAccount(Guest()));
+            Assert.Equal(new[] { "bob12345", "pass1234" }, new[] { account.Username, account.Password });
+            Assert.Equal(new[] { true, false }, account.List.Select(device => device.Is_real_device));
+        }
+
+        [Fact]
+        public async Task LoggingOutOrDeletingTheAccountLeavesTheDevicesOwnAccount()
+        {
+            Reply("DELETE", "/user/device", "{\"status\":0}");
+            Reply("DELETE", "/user", "{\"status\":0}");
+            Reply("GET", "/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"expired\",\"whitelist\":[\"referrer-id\"]}");
+
+            Assert.True((await api.RemoveDevice("7")).data.IsSuccess());
+            Assert.True((await api.DeleteAccount("alice123", "secret12")).data.IsSuccess());
+            // Both are followed by GetDeviceInfo: the device's data, no user any more.
+            var device = await api.GetRegisterDeviceInfo(true);
+            var account = Save(device.data.MergeIntoLetsAccount(new LetsAccount { Username = "alice123", Level = "platinum" }));
+            Assert.Null(account.Username);
+            Assert.Equal(UserLevelType.Expired, UserLevelTypeFactory.Create(account.Level));
+        }
+
+        [Fact]
+        public async Task AChangedPasswordIsKeptOnlyWhenTheServiceTakesIt()
+        {
+            Reply("POST", "/user/password", "{\"status\":20,\"error\":\"same password\"}");
+            Assert.False((await api.ChangePassword("old")).data.IsSuccess());
+
+            Reply("POST", "/user/password", "{\"status\":0}");
+            var response = await api.ChangePassword("newpass1");
+            Assert.True(response.data.IsSuccess());
+            var account = Guest();
+            account.Password = "newpass1";
+            Assert.Equal("newpass1", Save(account).Password);
+        }
+
+        [Fact]
+        public async Task AReferrerCodeThenTheDeviceInfoEndTheReferrerEntry()
+        {
+            Reply("POST", "/device/inviter", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"standard\"}");
+            var claim = await api.ConnectInviterToDevice("123456");
+            Assert.True(claim.data.IsSuccess());
+
+            // The entry (ShowHaveInviter) shows while the service whitelists "referrer-id".
+            Reply("GET", "/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"standard\",\"whitelist\":[\"sni\"]}");
+            var device = await api.GetRegisterDeviceInfo(true);
+            Assert.DoesNotContain("referrer-id", device.data.Whitelist);
+            Assert.Equal(UserLevelType.Standard, UserLevelTypeFactory.Create(Save(device.data.MergeIntoLetsAccount(Guest())).Level));
+        }
+
+        [Fact]
+        public async Task AnAnsweredTrialStartsTheCooldownKeptInTheCache()
+        {
+            Reply("POST", "/users/r7/ensure-trial", "{\"status\":0,\"data\":{\"dialog\":{\"name\":\"trial\",\"toast\":{\"text\":\"1 hour free\"}}}}");
+            var response = await api.EnsureTrial("r7");
+
+            // MemberShipForFreeViewModel.StartButtonCounter: a dialog in the answer starts the hour's cooldown.
+            Assert.NotNull(response.data.Data.dialog);
+            var tried = DateTime.Now;
+            var cache = new DLLCacheData { FreeTrialInfoData = new FreeTrialInfo { LastestTryFreeTrialTime = tried } };
+            api.SaveCacheData(cache);
+            Assert.Equal(tried, api.GetDllCacheData().FreeTrialInfoData.LastestTryFreeTrialTime);
+        }
+
+        [Fact]
+        public async Task TheFreezeRedirectIsCachedForTenMinutes()
+        {
+            Reply("GET", "/services/redirection", "{\"status\":0,\"gid\":\"7\",\"data\":{\"rid\":\"r7\",\"redirect_url\":\"https://example.com/unfreeze\"}}");
+            var response = await api.GetRequestOfFreezeRedirectionInfo();
+            if (LetsDatabase.Database == null)
+            {
+                await LetsDatabase.LoadDataAsync();
+            }
+            await LetsDatabase.Database.UpsertFreezeRedirectCacheAsync(new FreezeRedirectCache
+            {
+                GID = response.data.FreezeGID, RID = response.data.FreezeRID, RedirectUrl = response.data.RedirectUrl, CachedAtUtc = DateTime.UtcNow,
+            });
+
+            var cache = await LetsDatabase.Database.GetFreezeRedirectCacheAsync();
+            Assert.Equal(new[] { "7", "r7", "https://example.com/unfreeze" }, new[] { cache.GID, cache.RID, cache.RedirectUrl });
+            var isCacheValid = typeof(MemberShipFreezeViewModel).GetMethod("IsCacheValid", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.True((bool)isCacheValid.Invoke(null, new object[] { cache }));
+            cache.CachedAtUtc = DateTime.UtcNow.AddMinutes(-10);
+            Assert.False((bool)isCacheValid.Invoke(null, new object[] { cache }));
+        }
+
+        [Fact]
+        public async Task BroadcastsStoredAgainKeepWhatWasRead()
+        {
+            const string notices = "{\"status\":0,\"notice\":[{\"notice_id\":\"n1\",\"title\":\"one\"},{\"notice_id\":\"n2\",\"title\":\"two\",\"is_urgency\":true}]}";
+            Reply("GET", "/app/notice", notices);
+            if (LetsDatabase.Database == null)
+            {
+                await LetsDatabase.LoadDataAsync();
+            }
+            var first = (await api.GetRequesGetBrodcastInfo(true)).data.Notice;
+            first[0].IsRead = true;
+            await LetsDatabase.Database.UpdateMessagesAsync(first);
+
+            var again = (await api.GetRequesGetBrodcastInfo(true)).data.Notice;
+            await LetsDatabase.Database.UpdateMessagesAsync(again);
+            // The menu's unread counter (UnreadMessageCounter) counts these.
+            Assert.Equal(new[] { true, false }, again.Select(message => message.IsRead));
+        }
+
+        [Fact]
+        public async Task ALogUploadShowsTheServicesDialogOrHandsOnItsError()
+        {
+            Reply("POST", "/app/log", "{\"status\":0,\"data\":{\"dialog\":{\"name\":\"log\",\"toast\":{\"text\":\"sent\"}}}}");
+            var sent = await api.ExecUploadLogAsync(null);
+            Assert.Equal("sent", sent.data?.Data?.dialog?.toast.text);
+
+            // Unanswered: no data, so UploadLogAsyncAction hands the Network error to the handler.
+            Reply("POST", "/app/log/auto", "", 0);
+            var lost = await api.ExecUploadLogAsync(AutoLogTypes.VPNConnectErrLog);
+            Assert.Null(lost.data?.Data?.dialog);
+            Assert.Equal(ApiAgentError.Network, lost.GetApiAgentException().ApiAgentError);
+        }
+
+        [Fact]
+        public void TheFreeTrialCountersGrowWithinTheDayAndStartAgainOnTheNext()
+        {
+            var service = new FreeTrialService();
+            var morning = new DateTime(2024, 5, 1, 9, 0, 0);
+
+            Assert.Equal(100, service.GetTodayReceiveCount(morning, morning.AddMinutes(29), 100));
+            int later = service.GetTodayReceiveCount(morning, morning.AddMinutes(40), 100);
+            Assert.InRange(later, 100 + 40, 100 + 40 * 10);
+            int nextDay = service.GetTodayReceiveCount(morning, morning.AddDays(1).AddHours(-6), 100);
+            Assert.InRange(nextDay, 4 * 1000, 4 * 2000);
+
+            Assert.InRange(service.GetInitialReceiveHours(120), 60, 120);
+            Assert.InRange(service.GetAccumulativeReceiveHours(60, 10), 10 + 30, 10 + 60);
+        }
+    }
+}
