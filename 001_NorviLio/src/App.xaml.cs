@@ -5,6 +5,7 @@ using NorviLio.Exceptions;
 using NorviLio.Helpers;
 using NorviLio.a;
 using NorviLio.Model;
+using NorviLio.Notification;
 using NorviLio.Notifier;
 using NorviLio.Service;
 using NorviLio.View.MessageBox;
@@ -459,6 +460,8 @@ namespace NorviLio
                         MainViewModel.Instance.CheckConnectedStatus();
                     };
                 }
+                // The push channel is named from the device's GID, which is known once init ends.
+                OnAppInitedDelegate += NotificationHelper.Init;
             }
             catch (Exception ex)
             {
@@ -561,6 +564,8 @@ namespace NorviLio
                         MainViewModel.Instance.TaskbarIcon = taskbar;
                         if (taskbar != null)
                         {
+                            // The tray is the way back to a closed window, as the notification click is.
+                            taskbar.TrayMouseDoubleClick += (s, e) => MainViewModel.Instance.ShowWindow();
                             taskbar.TrayMouseMove += (s, e) =>
                             {
                                 // Clearing first makes the next assignment a real change even when

@@ -1,4 +1,5 @@
-using NorviLio.Conversion;
+using NorviLio.a;
+using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Notifier;
 using NorviLio.Properties;
@@ -15,7 +16,6 @@ using Newtonsoft.Json.Linq;
 using NorviLio.Enums;
 using NorviLio.Service;
 using static NorviLio.ViewModel.MainViewModel;
-using NorviLio.Device;
 using System.Windows.Controls;
 
 namespace NorviLio.View.Pages

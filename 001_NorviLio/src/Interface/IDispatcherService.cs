@@ -1,0 +1,9 @@
+using System;
+
+namespace NorviLio.Interface
+{
+    public interface IDispatcherService
+    {
+        void Invoke(Action action);
+    }
+}
