@@ -20,7 +20,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Utils;
-using Utils.UDP;
 
 namespace NorviLio.Helpers
 {
