@@ -20,6 +20,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Utils;
+using Utils.UDP;
 
 namespace NorviLio.Helpers
 {
