@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using NorviLio.DI;
 using NorviLio.Enums;
-using NorviLio.Log;
+using NorviLio.a;
 using NorviLio.Model;
 using NorviLio.Notifier;
 using NorviLio.Properties;
@@ -20,7 +20,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Utils;
-using Utils.UDP;
 
 namespace NorviLio.Helpers
 {
@@ -364,13 +363,15 @@ namespace NorviLio.Helpers
             // logged. These static delegate fields are the callbacks passed to the library, and
             // they stay referenced for the life of the process.
             libInitresult = DLLInterface.LibInit(
-                init_config: init_config,
-                on_crash: OnCrashCallback,
-                on_deal_failed: OnDealFailedCallback,
-                on_deal_succeed: OnDealSucceedCallback,
-                on_state_changed: OnStateChangedCallback,
-                on_traffic_updated: OnTrafficUpdatedCallback,
-                on_sdk_event: OnSDKCallbackDelegate
+                init_config,
+                OnAsyncCallback,
+                OnCrashCallback,
+                OnDealFailedCallback,
+                OnDealSucceedCallback,
+                OnStateChangedCallback,
+                OnNodeChangedCallback,
+                OnTrafficUpdatedCallback,
+                OnSDKCallbackDelegate
             );
             App.TraceAppInitSpeed("after  DLLInterface.WinDLL_LibInit", trace_time);
             if (libInitresult != 0)
@@ -547,7 +548,7 @@ namespace NorviLio.Helpers
                 case 103:
                     // "00" is the smart-connect node. In that case only a notification is shown; a
                     // chosen node gets a dialog that offers to switch region.
-                    if (MainViewModel.Instance.VPNSelectNodeValue == "00")
+                    if (MainViewModel.Instance.VPNSelectNode == "00")
                     {
                         NotifierHelper.ShowInformation(Resources.KEY_SDK_ERROR_103);
                     }
@@ -572,7 +573,7 @@ namespace NorviLio.Helpers
                     NotifierHelper.ShowInformation(Resources.KEY_SDK_ERROR_106);
                     break;
                 case 107:
-                    if (MainViewModel.Instance.VPNSelectNodeValue == "00")
+                    if (MainViewModel.Instance.VPNSelectNode == "00")
                     {
                         NotifierHelper.ShowInformation(Resources.KEY_SDK_ERROR_107);
                     }
@@ -920,7 +921,7 @@ namespace NorviLio.Helpers
                 {
                     // Runs on a worker task. It only sets the country while the status reads
                     // Connected.
-                    mainViewModel.CurrentConnectCountry = DLLInterface.GetLinkInfo();
+                    mainViewModel.CurrentConnectCountry = DLLInterface.GetNodeCountry();
                 }
             });
         }
@@ -1083,7 +1084,7 @@ namespace NorviLio.Helpers
         /// <summary>
         /// 读取注册表中临时设置且未过期的log级别，否则使用默认INFO级别
         /// </summary>
-        private static string readLogLevel()
+        internal static string readLogLevel()
         {
             string logLevelDescription = LogLevel.INFO.ToDescriptionString();
             try

@@ -1,16 +1,14 @@
+using NorviLio.a;
 using NorviLio.Model;
 using NorviLio.ViewModel;
 using System;
 using System.Threading.Tasks;
 using Utils;
-using static Utils.Extention;
-using static JalneRix.Utils.DLLHelper;
-using NorviLio.ViewModels;
 using System.Windows;
 
 namespace NorviLio.Helpers
 {
-    class SDKInitHelper
+    public class SDKInitHelper
     {
         private static SDKInitHelper _Instance = new SDKInitHelper();
         public static SDKInitHelper Instance
@@ -66,7 +64,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException("SDKInitHelper.InitAsync"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.InitAsync"), e);
                 message = e.Message;
             }
 
@@ -101,7 +99,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException("SDKInitHelper.WarmAPI"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.WarmAPI"), e);
                 message = e.Message;
             }
 
@@ -112,7 +110,7 @@ namespace NorviLio.Helpers
         {
             MainViewModel.Instance.APIHelperService.AppendOnApiAgentError(async (exception) =>
             {
-                await MainViewModel.Instance.ApiErrorExceptionHandle(exception);
+                await MainViewModel.Instance.GetApiAgentErrorRetryAsync(exception);
             });
         }
 
@@ -141,20 +139,35 @@ namespace NorviLio.Helpers
         }
 
         /// <summary>
-        /// Replaces the stored node list with the built-in one only when its numeric version is
-        /// strictly higher. Equal versions keep the stored data. An empty version counts as 0. A
-        /// non-numeric version throws, and that exception is not caught here.
+        /// Replaces the stored node list with the built-in one when ChooseBuiltinNodeList picks it.
         /// </summary>
         public bool UpdateNodeList()
         {
             bool isSuccess = true;
 
-            string builtinNodes = AppEnvHelper.GetAppEnv().BuiltinNodes;
-
             //Check existed NodeList data version
             SDKNodesData oldData = MainViewModel.Instance.APIHelperService.GetNodeCountryList();
+            Body_of_nodes_API builtinNodeListBody = ChooseBuiltinNodeList(oldData, AppEnvHelper.GetAppEnv().BuiltinNodes);
+            if (builtinNodeListBody != null)
+            {
+                MainViewModel.Instance.APIHelperService.SaveNodeCountryList(builtinNodeListBody);
+
+                MainViewModel.Instance.NodeList = builtinNodeListBody.List;
+            }
+
+            return isSuccess;
+        }
+
+        /// <summary>
+        /// Gives the built-in node list only when its numeric version is strictly higher than the
+        /// stored one, else null. Equal versions keep the stored data. An empty version, or no
+        /// stored list at all, counts as 0. A non-numeric version throws, and that exception is not
+        /// caught here.
+        /// </summary>
+        public static Body_of_nodes_API ChooseBuiltinNodeList(SDKNodesData oldData, string builtinNodes)
+        {
             long oldDataVersion = 0;
-            if (!string.IsNullOrEmpty(oldData.Version))
+            if (!string.IsNullOrEmpty(oldData?.Version))
             {
                 oldDataVersion = long.Parse(oldData.Version);
             }
@@ -173,14 +186,11 @@ namespace NorviLio.Helpers
                 if (newDataVersion > oldDataVersion)
                 {
                     LogHelper.WriteLog(LogLevel.DEBUG, $@"UpdateNodeList updated from NODE_LIST_DATA:" + builtinNodes);
-
-                    MainViewModel.Instance.APIHelperService.SaveNodeCountryList(builtinNodeListBody);
-
-                    MainViewModel.Instance.NodeList = builtinNodeListBody.List;
+                    return builtinNodeListBody;
                 }
             }
 
-            return isSuccess;
+            return null;
         }
     }
 }

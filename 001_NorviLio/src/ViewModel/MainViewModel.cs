@@ -8,16 +8,15 @@ using System.Runtime.Remoting.Contexts;
 using System.Windows.Threading;
 
 using PelvaNia;
-using NorviLio.Config;
 using EltaTia;
 
 using Utils;
-using WindowsRegHelper;
 
 using Hardcodet.Wpf.TaskbarNotification;
 
 using Newtonsoft.Json;
 
+using NorviLio.a;
 using NorviLio.Service;
 using NorviLio.Model;
 using NorviLio.Notifier;
@@ -26,31 +25,25 @@ using NorviLio.Helpers;
 using NorviLio.Interface;
 using NorviLio.View.Controls;
 using NorviLio.View.MessageBox;
+using NorviLio.View.Converters;
+using NorviLio.View.Pages;
+using NorviLio.Properties;
 using System.Windows.Media.Imaging;
 using System.Windows;
-using Microsoft.Web.WebView2.Core;
 using System.Windows.Input;
 using System.IO;
 using System.Resources;
 using System.Windows.Controls;
-using System.Web.UI.WebControls;
 using CommunityToolkit.Mvvm.Input;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Windows.Media.TextFormatting;
 using System.Globalization;
-using NorviLio.Util;
-using ADClassLibrary;
 using Microsoft.Win32;
-using ScriptHelperForCSharp;
 using System.Reflection.Emit;
 using System.Threading;
 using System.Security.Principal;
-using Microsoft.VisualBasic.Logging;
 using System.Windows.Controls.Primitives;
-using System.Windows.Forms;
-using Microsoft.Shell;
-using JalneRix.Model;
 
 namespace NorviLio.ViewModel
 {
@@ -337,7 +330,7 @@ namespace NorviLio.ViewModel
                         DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
                     }
                 }
-                else if (response.ApiAgentError == EltaTia.On_api_agent_error.NorvilioApiOk)
+                else if (response.ApiAgentError == NorviLio.Exceptions.ApiAgentError.OK)
                 {
                     VersionUpgradeMessageBox.ShowUpgradeDialog(response.data, isShowLoading);
                 }
@@ -404,6 +397,8 @@ namespace NorviLio.ViewModel
                 NotifierHelper.ShowInformation(response.errorMsg, 3, "");
             }
         }
+
+        private readonly SemaphoreSlim gendDeviceAttributeSemaphore = new SemaphoreSlim(1, 1);
 
         public async Task SendDeviceAttribute()
         {
@@ -952,6 +947,8 @@ namespace NorviLio.ViewModel
 
         #region MessageCenter
 
+        private List<MessageNode> _messages = new List<MessageNode>();
+
         public List<MessageNode> Messages
         {
             get
@@ -1185,10 +1182,9 @@ namespace NorviLio.ViewModel
 
 
         /// <summary>
-        /// Tracks which user panel is shown. The default is the login view.
+        /// Tracks which user panel is shown. The default is the auth guide, the panel before log in.
         /// </summary>
-        private enum UserInfoShowType { LoginWindow, DeviceList, AccountInfo }
-        private UserInfoShowType _currentUserInfoShowType = UserInfoShowType.LoginWindow;
+        private UserInfoShowType _currentUserInfoShowType = UserInfoShowType.AuthGuide;
 
         private bool _isLoginUsernameErrorTipVisible = false;
 
@@ -1330,6 +1326,8 @@ namespace NorviLio.ViewModel
         FreeTrialInfo _freeTrialCacheData;
         public InstallType CurrentInstallType = InstallType.UnknownInstall;
 
+        private bool _isShowStartWindowLoading = false;
+
         public bool IsShowStartWindowLoading
         {
             get => _isShowStartWindowLoading;
@@ -1342,6 +1340,890 @@ namespace NorviLio.ViewModel
                 }
             }
         }
+
+
+        #region instance, services and child view models
+
+        /// <summary>
+        /// The process-wide view model. App's constructor reads it first, so it and the services it
+        /// creates exist before any window, dialog or SDK call.
+        /// </summary>
+        public static MainViewModel Instance { get; } = new MainViewModel();
+
+        private MainViewModel()
+        {
+            DialogDisplayService = new DialogDisplayService();
+            ErrorInfoService = new ErrorInfoService();
+            APIHelperService = new APIHelper();
+            MemoryMonitorService = new MemoryMonitorService();
+            _memberShipFreezeViewModel = new MemberShipFreezeViewModel();
+            _appSettingViewModel = new AppSettingViewModel();
+            _notifierHelperMsg = new ConcurrentQueue<string>();
+            ImageClickCommand = new RelayCommand(ImageClick);
+            ImageCloseCommand = new RelayCommand(ImageClose);
+        }
+
+        /// <summary>
+        /// Fills in what comes from the app's cache, once it has been read from the SDK at start.
+        /// </summary>
+        public void InitViewModel(DLLCacheData info)
+        {
+            _freeTrialCacheData = info.FreeTrialInfoData ?? new FreeTrialInfo();
+            MemberShipForFreeViewModel = new MemberShipForFreeViewModel(_freeTrialCacheData);
+            CurrentAccount = info.CurrentLetsAccount;
+            // A cached account that has logged in opens on its user panel.
+            if (!string.IsNullOrEmpty(CurrentAccount?.Username))
+            {
+                CurrentUserInfoShowType = UserInfoShowType.UserInfo;
+            }
+            RaisePropertyChanged(nameof(VPNSelectNode));
+        }
+
+        /// <summary>
+        /// Watches the app's memory while the VPN is connected.
+        /// </summary>
+        public MemoryMonitorService MemoryMonitorService { get; }
+
+        public MemberShipForFreeViewModel MemberShipForFreeViewModel
+        {
+            get => _memberShipForFreeViewModel;
+            private set
+            {
+                _memberShipForFreeViewModel = value;
+                RaisePropertyChanged(nameof(MemberShipForFreeViewModel));
+            }
+        }
+
+        public MemberShipFreezeViewModel MemberShipFreezeViewModel => _memberShipFreezeViewModel;
+
+        public AppSettingViewModel AppSettingViewModel => _appSettingViewModel;
+
+        /// <summary>
+        /// Saves the app's cache (DLLCacheData) in the SDK's storage.
+        /// </summary>
+        public void SaveCacheData()
+        {
+            APIHelperService.SaveCacheData(DLLCacheData.Instance);
+        }
+
+        #endregion
+
+        #region app state
+
+        public LetsAccount CurrentAccount
+        {
+            get => _currentAccount;
+            set
+            {
+                _currentAccount = value;
+                RaisePropertyChanged(nameof(CurrentAccount));
+                OnCurrentAccountChanged();
+            }
+        }
+
+        public UserInfoShowType CurrentUserInfoShowType
+        {
+            get => _currentUserInfoShowType;
+            set
+            {
+                if (_currentUserInfoShowType != value)
+                {
+                    _currentUserInfoShowType = value;
+                    RaisePropertyChanged(nameof(CurrentUserInfoShowType));
+                }
+            }
+        }
+
+        public string UserLoginUserName
+        {
+            get => _loginAccount;
+            set
+            {
+                _loginAccount = value;
+                RaisePropertyChanged(nameof(UserLoginUserName));
+            }
+        }
+
+        public string UserLoginPassword
+        {
+            get => _loginPassword;
+            set
+            {
+                _loginPassword = value;
+                RaisePropertyChanged(nameof(UserLoginPassword));
+            }
+        }
+
+        /// <summary>
+        /// When each kind of server data was last asked for, in Unix seconds.
+        /// </summary>
+        public long RefershUserInfoDataTimestamp
+        {
+            get => _refershUserInfoDataTimestamp;
+            set { _refershUserInfoDataTimestamp = value; RaisePropertyChanged(nameof(RefershUserInfoDataTimestamp)); }
+        }
+
+        public long RefershDeviceInfoDataTimestamp
+        {
+            get => _refershDeviceInfoDataTimestamp;
+            set { _refershDeviceInfoDataTimestamp = value; RaisePropertyChanged(nameof(RefershDeviceInfoDataTimestamp)); }
+        }
+
+        public long RefershInviteeInfoDataTimestamp
+        {
+            get => _refershInviteeInfoDataTimestamp;
+            set { _refershInviteeInfoDataTimestamp = value; RaisePropertyChanged(nameof(RefershInviteeInfoDataTimestamp)); }
+        }
+
+        public long RefershBroadcastInfoDataTimestamp
+        {
+            get => _refershBroadcastInfoDataTimestamp;
+            set { _refershBroadcastInfoDataTimestamp = value; RaisePropertyChanged(nameof(RefershBroadcastInfoDataTimestamp)); }
+        }
+
+        public long RefershNodeInfoDataTimestamp
+        {
+            get => _refershNodeInfoDataTimestamp;
+            set { _refershNodeInfoDataTimestamp = value; RaisePropertyChanged(nameof(RefershNodeInfoDataTimestamp)); }
+        }
+
+        /// <summary>
+        /// The SDK's init (LibInit and WarmAPI) succeeded; the OS events reach the SDK only then.
+        /// </summary>
+        public bool IsSDKInitSuccess
+        {
+            get => _isSDKInitSuccess;
+            set
+            {
+                if (_isSDKInitSuccess != value)
+                {
+                    _isSDKInitSuccess = value;
+                    RaisePropertyChanged(nameof(IsSDKInitSuccess));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The start-up chain has finished (account known); the start window then opens the main one.
+        /// </summary>
+        public bool IsAppInited
+        {
+            get => _isAppInited;
+            set
+            {
+                if (_isAppInited != value)
+                {
+                    _isAppInited = value;
+                    RaisePropertyChanged(nameof(IsAppInited));
+                }
+            }
+        }
+
+        public bool IsAppActivated
+        {
+            get => _isAppActivated;
+            set
+            {
+                if (_isAppActivated != value)
+                {
+                    _isAppActivated = value;
+                    RaisePropertyChanged(nameof(IsAppActivated));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The OS culture the app started under, kept apart from the chosen app language.
+        /// </summary>
+        public CultureInfo SysCulture
+        {
+            get => _sysCulture;
+            set
+            {
+                _sysCulture = value;
+                RaisePropertyChanged(nameof(SysCulture));
+            }
+        }
+
+        /// <summary>
+        /// The app keeps its logs beside itself rather than under the user's profile.
+        /// </summary>
+        public bool IsSelfContained { get; set; }
+
+        /// <summary>
+        /// The time the user has spent in the app, sent with the analytics events.
+        /// </summary>
+        public System.Diagnostics.Stopwatch AppEngagementTime { get; } = new System.Diagnostics.Stopwatch();
+
+        /// <summary>
+        /// The SDK's log level: the temporary one saved in the registry while it has not expired,
+        /// else INFO.
+        /// </summary>
+        public LogLevel CurrentLogLevel => LogLevelExtensions.ParsefromServerData(LogLevel.INFO, DLLHelper.readLogLevel());
+
+        /// <summary>
+        /// Notices that arrived while no main window was loaded; the main window shows them on load.
+        /// </summary>
+        public ConcurrentQueue<string> NotifierHelperMsg => _notifierHelperMsg;
+
+        #endregion
+
+        #region windows and tray
+
+        /// <summary>
+        /// The window shown now (start or main window). The dialog service shows nothing while there
+        /// is none, so a new one wakes it.
+        /// </summary>
+        public Window CurrentWindow
+        {
+            get => _currentWindow;
+            set
+            {
+                if (_currentWindow != value)
+                {
+                    _currentWindow = value;
+                    RaisePropertyChanged(nameof(CurrentWindow));
+                    DialogDisplayService.CheckNeedShowDialog();
+                }
+            }
+        }
+
+        public bool HasWindowShown()
+        {
+            return _currentWindow != null;
+        }
+
+        /// <summary>
+        /// Brings the current window to the front, or opens one: the main window once the app is
+        /// set up, else the start window, which moves on to the main one by itself.
+        /// </summary>
+        public void ShowWindow()
+        {
+            Application.Current?.Dispatcher.Invoke(() =>
+            {
+                if (_currentWindow == null)
+                {
+                    CurrentWindow = IsAppInited ? (Window)new MainWindow() : new StartWindow();
+                    _currentWindow.Show();
+                }
+                else if (_currentWindow.WindowState == WindowState.Minimized)
+                {
+                    _currentWindow.WindowState = WindowState.Normal;
+                }
+                _currentWindow?.Activate();
+            });
+        }
+
+        public void CloseWindow()
+        {
+            Application.Current?.Dispatcher.Invoke(() =>
+            {
+                Window window = _currentWindow;
+                CurrentWindow = null;
+                window?.Close();
+            });
+        }
+
+        public bool MainWindowEverLoaded
+        {
+            get => _mainWindowEverLoaded;
+            set
+            {
+                _mainWindowEverLoaded = value;
+                RaisePropertyChanged(nameof(MainWindowEverLoaded));
+            }
+        }
+
+        /// <summary>
+        /// The main window's layout: Maximized is the wide one with the tabs, Normal the narrow one.
+        /// It is kept in the cache for the next start and applied to the main window at once.
+        /// </summary>
+        public WindowState StateToRecover
+        {
+            get => _stateToRecover;
+            set
+            {
+                _stateToRecover = value;
+                if (DLLCacheData.Instance != null && DLLCacheData.Instance.CurrentWindowState != value)
+                {
+                    DLLCacheData.Instance.CurrentWindowState = value;
+                    SaveCacheData();
+                }
+                RaisePropertyChanged(nameof(StateToRecover));
+                RaisePropertyChanged(nameof(IsShowMainGridLarge));
+                Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    (_currentWindow as MainWindow)?.UpdateWindowSize(value);
+                }));
+            }
+        }
+
+        public bool IsShowMainGridLarge => _stateToRecover == WindowState.Maximized;
+
+        public bool IsDragMove
+        {
+            get => _isDragMove;
+            set
+            {
+                _isDragMove = value;
+                RaisePropertyChanged(nameof(IsDragMove));
+            }
+        }
+
+        /// <summary>
+        /// The "still working in the background" notice is shown the first time the main window is
+        /// closed in a session.
+        /// </summary>
+        public bool IsShownBackgroundNotify { get; set; }
+
+        /// <summary>
+        /// Traces the main window's tab as an analytics screen, named after its tab.
+        /// </summary>
+        public void TracePageEvent(int tabIndex)
+        {
+            string screenName = Enum.IsDefined(typeof(SideMenuConverter.SideMenuButtonType), tabIndex)
+                ? ((SideMenuConverter.SideMenuButtonType)tabIndex).ToString().ToLower()
+                : "main";
+            GA4Service.TraceScreenEvent(screenName);
+        }
+
+        /// <summary>
+        /// The server data the main window shows when it loads: the messages (the menu counts the
+        /// unread ones) and, on its first load, a silent upgrade check.
+        /// </summary>
+        public void WindowLoadedAPIAction(bool mainWindowEverLoaded)
+        {
+            GetRequesGetBrodcastInfo(true);
+            if (!mainWindowEverLoaded)
+            {
+                GetRequesAppUpgradeInfo(false, true);
+            }
+        }
+
+        public System.Windows.Media.ImageSource ConnectedTaskBarIconsource { get; set; }
+
+        public System.Windows.Media.ImageSource DisconnectedTaskBarIconsource { get; set; }
+
+        public System.Windows.Media.ImageSource ConnectingTaskBarIconsource { get; set; }
+
+        /// <summary>
+        /// The tray icon; its image follows the VPN status.
+        /// </summary>
+        public TaskbarIcon TaskbarIcon
+        {
+            get => _TaskbarIcon;
+            set
+            {
+                _TaskbarIcon = value;
+                UpdateTaskbarIcon();
+            }
+        }
+
+        private void UpdateTaskbarIcon()
+        {
+            TaskbarIcon taskbarIcon = _TaskbarIcon;
+            System.Windows.Media.ImageSource iconSource =
+                _currentVPNStatus == VPNStatus.Connected ? ConnectedTaskBarIconsource
+                : _currentVPNStatus == VPNStatus.Disconnected ? DisconnectedTaskBarIconsource
+                : ConnectingTaskBarIconsource;
+            if (taskbarIcon != null && iconSource != null)
+            {
+                Application.Current?.Dispatcher.BeginInvoke(new Action(() => taskbarIcon.IconSource = iconSource));
+            }
+        }
+
+        #endregion
+
+        #region vpn
+
+        /// <summary>
+        /// The node and route of a connection: VPNSelectNode is a country code, "00" for smart connect.
+        /// </summary>
+        public class VPNConnectConfig
+        {
+            public string VPNSelectNode { get; set; }
+            public RoutingTypes RoutingType { get; set; }
+        }
+
+        private VPNStatus _currentVPNStatus = VPNStatus.Disconnected;
+        private string _currentConnectCountry;
+        private WindowState _stateToRecover = WindowState.Normal;
+
+        /// <summary>
+        /// Configs asked for while a connection was being made; the latest is applied once it is up.
+        /// </summary>
+        private readonly ConcurrentQueue<VPNConnectConfig> _vpnConnectConfigQueue = new ConcurrentQueue<VPNConnectConfig>();
+
+        /// <summary>
+        /// Connecting and Disconnecting are set here when a start or stop is asked; Connected and
+        /// Disconnected come from the SDK's state callback.
+        /// </summary>
+        public VPNStatus CurrentVPNStatus
+        {
+            get => _currentVPNStatus;
+            set
+            {
+                if (_currentVPNStatus != value)
+                {
+                    _currentVPNStatus = value;
+                    RaisePropertyChanged(nameof(CurrentVPNStatus));
+                    UpdateTaskbarIcon();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The country of the node the VPN is connected to.
+        /// </summary>
+        public string CurrentConnectCountry
+        {
+            get => _currentConnectCountry;
+            set
+            {
+                if (_currentConnectCountry != value)
+                {
+                    _currentConnectCountry = value;
+                    RaisePropertyChanged(nameof(CurrentConnectCountry));
+                }
+            }
+        }
+
+        public void UpdateCurrentConnectCountry()
+        {
+            DLLHelper.UpdateCurrentConnectCountry();
+        }
+
+        /// <summary>
+        /// The chosen node, kept in the cache: a country code, or "00" for smart connect.
+        /// </summary>
+        public string VPNSelectNode => DLLCacheData.Instance?.VPNSelectNode ?? "00";
+
+        public List<NodeItem> NodeList
+        {
+            get => _nodeList;
+            set
+            {
+                _nodeList = value;
+                RaisePropertyChanged(nameof(NodeList));
+            }
+        }
+
+        /// <summary>
+        /// The country nodes built for the node list; each is told when a change starts or ends.
+        /// </summary>
+        public List<CountryNode> AffectedCountryNodes { get; } = new List<CountryNode>();
+
+        /// <summary>
+        /// A node or route change is being applied; every node reads as locked until it ends.
+        /// </summary>
+        public bool IsOnRoutingTypeOrSelectNodeChanging
+        {
+            get => _isOnRoutingTypeOrSelectNodeChanging;
+            set
+            {
+                if (_isOnRoutingTypeOrSelectNodeChanging != value)
+                {
+                    _isOnRoutingTypeOrSelectNodeChanging = value;
+                    RaisePropertyChanged(nameof(IsOnRoutingTypeOrSelectNodeChanging));
+                    foreach (CountryNode countryNode in AffectedCountryNodes.ToList())
+                    {
+                        countryNode.RaiseIsNodeLockedChanged();
+                    }
+                }
+            }
+        }
+
+        public VPNConnectConfig ConnectingVPNConfig => _connectingVPNConfig;
+
+        public VPNConnectConfig LastSuccessVPNConfig
+        {
+            get => _lastSuccessVPNConfig;
+            set => _lastSuccessVPNConfig = value;
+        }
+
+        /// <summary>
+        /// Takes the latest config asked for while connecting and drops the older ones.
+        /// </summary>
+        public bool TryGetLatestVPNConnectConfigFromQueue(out VPNConnectConfig vpnConnectConfig)
+        {
+            vpnConnectConfig = null;
+            while (_vpnConnectConfigQueue.TryDequeue(out VPNConnectConfig queued))
+            {
+                vpnConnectConfig = queued;
+            }
+            return vpnConnectConfig != null;
+        }
+
+        private VPNConnectConfig CachedVPNConnectConfig()
+        {
+            return new VPNConnectConfig { VPNSelectNode = VPNSelectNode, RoutingType = DLLCacheData.Instance.DNSRoutingType };
+        }
+
+        /// <summary>
+        /// Connects with the cached node and route. A start by the user first runs the pre-connect
+        /// environment checks. The result comes through the SDK's callbacks (DLLHelper); a refused
+        /// start shows the SDK's error.
+        /// </summary>
+        public async void ExecStartVPN(StartVPNTypes startVPNType)
+        {
+            if (CurrentVPNStatus != VPNStatus.Disconnected)
+            {
+                LogHelper.WriteLog(LogLevel.INFO, "ExecStartVPN ignored, VPN status: " + CurrentVPNStatus);
+                return;
+            }
+            CurrentVPNStatus = VPNStatus.Connecting;
+            if (startVPNType == StartVPNTypes.StartByButton && !await CheckOSEnvForOpenVPNAsync())
+            {
+                CurrentVPNStatus = VPNStatus.Disconnected;
+                return;
+            }
+            VPNConnectConfig vpnConnectConfig = CachedVPNConnectConfig();
+            _connectingVPNConfig = vpnConnectConfig;
+            StartTimeTick();
+            Tuple<bool, int, DLLHelper.ErrorInfoObject> result = await Task.Run(() => DLLHelper.OpenVPN(startVPNType, vpnConnectConfig));
+            if (!result.Item1)
+            {
+                StopTimeTick();
+                CurrentVPNStatus = VPNStatus.Disconnected;
+                ErrorInfoService.DisplayError(result.Item3);
+            }
+        }
+
+        /// <summary>
+        /// Reconnects: stops, and the "disconnected" state callback starts again (DLLHelper).
+        /// </summary>
+        public void ExecReStartVPN(StartVPNTypes startVPNType)
+        {
+            if (CurrentVPNStatus == VPNStatus.Disconnected)
+            {
+                ExecStartVPN(startVPNType);
+                return;
+            }
+            DLLHelper.StartVPNType = startVPNType;
+            DLLHelper.ReconnectOnDisconnected = true;
+            ExecStopVPNAsync(StartVPNTypes.StartByAuto);
+        }
+
+        /// <summary>
+        /// Applies another node or route. While connecting it is queued until the connection is up;
+        /// while disconnected it is only kept for the next start. Unless restarting is the default,
+        /// the user is asked first. onUpdated gets whether the config was applied.
+        /// </summary>
+        public async void ExecUpdateVPN(VPNConnectConfig vpnConnectConfig, bool isDefaultRestart, Action<bool> onUpdated)
+        {
+            if (CurrentVPNStatus == VPNStatus.Connecting)
+            {
+                _vpnConnectConfigQueue.Enqueue(vpnConnectConfig);
+                return;
+            }
+            bool isUpdated = true;
+            if (CurrentVPNStatus == VPNStatus.Connected)
+            {
+                if (!isDefaultRestart && !await DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo
+                {
+                    Title = Resources.KEY_COUNTRY_CHANGE_TIP_TITLE,
+                    Message = Resources.KEY_COUNTRY_CHANGE_TIP,
+                    LeftButton = Resources.KEY_VPN_SWITCH,
+                    RightButton = Resources.KEY_VPN_SWITCH_IGNORE,
+                    MessageType = MessageType.None,
+                }))
+                {
+                    onUpdated?.Invoke(false);
+                    return;
+                }
+                IsOnRoutingTypeOrSelectNodeChanging = true;
+                _connectingVPNConfig = vpnConnectConfig;
+                Tuple<bool, int, DLLHelper.ErrorInfoObject> result = await Task.Run(() => DLLHelper.UpdateVPN(vpnConnectConfig));
+                IsOnRoutingTypeOrSelectNodeChanging = false;
+                isUpdated = result.Item1;
+                if (isUpdated)
+                {
+                    LastSuccessVPNConfig = vpnConnectConfig;
+                    NotifierHelper.ShowInformation(Resources.KEY_VPN_COUNTRY_UPDATE_SUCCESS);
+                }
+                else
+                {
+                    ErrorInfoService.DisplayError(result.Item3);
+                }
+            }
+            if (isUpdated)
+            {
+                DLLCacheData.Instance.VPNSelectNode = vpnConnectConfig.VPNSelectNode;
+                DLLCacheData.Instance.DNSRoutingType = vpnConnectConfig.RoutingType;
+                SaveCacheData();
+                RaisePropertyChanged(nameof(VPNSelectNode));
+            }
+            onUpdated?.Invoke(isUpdated);
+        }
+
+        /// <summary>
+        /// Asks the SDK to disconnect; the state callback reports when it has. A stop by the user
+        /// also clears the cached "connected" flag (DLLHelper.CloseVPN), so the next start does not
+        /// reconnect.
+        /// </summary>
+        public Task ExecStopVPNAsync(StartVPNTypes stopVPNType)
+        {
+            while (_vpnConnectConfigQueue.TryDequeue(out _))
+            {
+            }
+            if (CurrentVPNStatus == VPNStatus.Disconnected)
+            {
+                return Task.CompletedTask;
+            }
+            CurrentVPNStatus = VPNStatus.Disconnecting;
+            StartTimeTick();
+            return Task.Run(() => DLLHelper.CloseVPN(stopVPNType));
+        }
+
+        /// <summary>
+        /// Disconnects and returns once the SDK has: used when the process exits.
+        /// </summary>
+        public void ExecStopVPNSync(StartVPNTypes stopVPNType)
+        {
+            if (CurrentVPNStatus != VPNStatus.Disconnected)
+            {
+                CurrentVPNStatus = VPNStatus.Disconnecting;
+                DLLHelper.CloseVPNSync(stopVPNType);
+            }
+        }
+
+        /// <summary>
+        /// Disconnects and waits, at most timeoutMs, until the SDK reports it (before an upgrade
+        /// restarts the app). The cached "connected" flag stays, so the new version reconnects.
+        /// </summary>
+        public async Task ExecStopVPNAsyncAndWaitResult(int timeoutMs)
+        {
+            await ExecStopVPNAsync(StartVPNTypes.StartByAuto);
+            const int checkIntervalMs = 100;
+            for (vpnstopcheck = 0; CurrentVPNStatus != VPNStatus.Disconnected && vpnstopcheck * checkIntervalMs < timeoutMs; vpnstopcheck++)
+            {
+                await Task.Delay(checkIntervalMs);
+            }
+        }
+
+        /// <summary>
+        /// The VPN was connected when the app last ran (it was not stopped by the user): connect
+        /// again.
+        /// </summary>
+        public void CheckConnectedStatus()
+        {
+            if (IsSDKInitSuccess && DLLCacheData.Instance.IsVPNConnected && CurrentVPNStatus == VPNStatus.Disconnected)
+            {
+                LogHelper.WriteLog(LogLevel.INFO, "CheckConnectedStatus: the VPN was connected, reconnect");
+                NotifierHelper.ShowInformation(Resources.KEY_VPN_AUTO_CONNECT_TIP);
+                ExecStartVPN(StartVPNTypes.StartByAuto);
+            }
+        }
+
+        /// <summary>
+        /// Logs, every timerInterval seconds, a connect or disconnect that the SDK has not finished
+        /// yet; the state callback stops it with StopTimeTick.
+        /// </summary>
+        private void StartTimeTick()
+        {
+            StopTimeTick();
+            lock (this)
+            {
+                timer = new System.Timers.Timer(timerInterval * 1000) { AutoReset = true };
+                timer.Elapsed += (sender, e) =>
+                {
+                    timerCounter++;
+                    LogHelper.WriteLog(LogLevel.INFO, $"VPN still {CurrentVPNStatus} after {timerCounter * timerInterval}s");
+                };
+                timer.Start();
+            }
+        }
+
+        public void StopTimeTick()
+        {
+            lock (this)
+            {
+                timer?.Stop();
+                timer?.Dispose();
+                timer = null;
+                timerCounter = 0;
+            }
+        }
+
+        /// <summary>
+        /// The SDK refused the connection because the membership has expired (errno 102): offer to
+        /// renew it.
+        /// </summary>
+        public void ShowConnectVPNExpired()
+        {
+            DialogDisplayService.EnqAppDialogForApiStyleAsync(new AppDialogInfo
+            {
+                Title = Resources.KEY_SDK_ERROR_102_TITLE,
+                Message = Resources.KEY_SDK_ERROR_102_CONTENT,
+                Buttons = new List<StandardButton>
+                {
+                    new StandardButton { name = "main", text = Resources.KEY_RENEW_NOW, url = "norvilio2://purchase" },
+                    new StandardButton { name = "close", text = Resources.KEY_COMMON_CANCEL, url = "" },
+                },
+                AppDialogType = AppDialogType.ApiStyle,
+                GroupName = "vpn-connect-expired",
+            });
+        }
+
+        #endregion
+
+        #region environment checks
+
+        /// <summary>
+        /// Before any window: checks that the SDK's files are there, then runs the SDK's low-level
+        /// init. A failure is shown with its restart or support choices.
+        /// </summary>
+        public static async Task ExecAppInitSDKLowLevel()
+        {
+            AppEnvCheckResult appEnvCheckResult = AppEnvCheck.CheckEnvForInitAppAsync();
+            if (!appEnvCheckResult.IsSuccess)
+            {
+                bool isRestart = await Instance.DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo
+                {
+                    Title = appEnvCheckResult.TipTitle,
+                    Message = appEnvCheckResult.TipContent,
+                    LeftButton = Resources.KEY_APP_RESTART,
+                    RightButton = Resources.KEY_ONLINE_SUPPORT,
+                    ShowWithoutQueue = true,
+                    AppDialogType = AppDialogType.Normal,
+                });
+                if (isRestart)
+                {
+                    Instance.RestartAPP(false);
+                }
+                else
+                {
+                    IntercomMessageBox.OpenCustomerUrlAsync();
+                }
+                return;
+            }
+            Tuple<bool, DLLHelper.ErrorInfoObject> result = await SDKInitHelper.Instance.LowLevelInitAsync();
+            if (!result.Item1)
+            {
+                Instance.ErrorInfoService.DisplayError(result.Item2);
+            }
+        }
+
+        /// <summary>
+        /// On the main window's first load: warns of the services known to disturb the VPN, each
+        /// until the user ticks "don't show again".
+        /// </summary>
+        public async Task EnvCheck()
+        {
+            List<AppEnvCheckResult> appEnvCheckResults = await Task.Run(() =>
+            {
+                List<AppEnvCheckResult> results = AppEnvCheck.CheckEnvForEnterMainWindowsAsync()
+                    .Where(result => AppEnvCheck.IsDebug || AppEnvCheck.NeedToCheckNow(result.RegisterKey)).ToList();
+                results.Add(AppEnvCheck.CheckExpressServiceRun());
+                results.Add(AppEnvCheck.CheckWlanAutoConfigServiceRunning());
+                return results.Where(result => result != null).ToList();
+            });
+            foreach (AppEnvCheckResult appEnvCheckResult in appEnvCheckResults)
+            {
+                await ShowEnvCheckDialogAsync(appEnvCheckResult);
+            }
+        }
+
+        /// <summary>
+        /// Before a start by the user: IPv6, an overlong hosts file, a Wi-Fi hotspot and HuoRong can
+        /// each keep the VPN from working. Each is shown with what can be done about it; the start
+        /// goes on unless the user closes a warning without choosing.
+        /// </summary>
+        public async Task<bool> CheckOSEnvForOpenVPNAsync()
+        {
+            if (_isCheckingOSEnvAsync)
+            {
+                return false;
+            }
+            _isCheckingOSEnvAsync = true;
+            try
+            {
+                StandardButton continueButton = new StandardButton { name = "continue", text = Resources.KEY_CONTINUE_CONNECT_VPN, url = "" };
+
+                AppEnvCheckResult ipv6Result = await Task.Run(AppEnvCheck.CheckIpv6);
+                if (ipv6Result != null && await ShowEnvCheckDialogAsync(ipv6Result, continueButton) == null)
+                {
+                    return false;
+                }
+
+                if (await Task.Run(AppEnvCheck.CheckEtcHost))
+                {
+                    StandardButton cleanUpButton = new StandardButton { name = "clean", text = Resources.KEY_CHECK_ENV_ETC_HOST_CLEAN_UP_NOW, url = "" };
+                    StandardButton chosen = await ShowEnvCheckDialogAsync(new AppEnvCheckResult(false, Resources.KEY_DETECTED_ETCHOST_TOO_MANY_LINES_TITLE,
+                        Resources.KEY_CHECK_ENV_ETC_HOST_TOO_MANY_LINES_TIPS, Resources.KEY_DETECTED_ETCHOST_TOO_MANY_LINES_URL_HELPER,
+                        AppEnvCheck.SetNotCheckHostsForNext14Days), cleanUpButton, continueButton);
+                    if (chosen == null)
+                    {
+                        return false;
+                    }
+                    if (chosen.name == cleanUpButton.name)
+                    {
+                        bool isCleaned = await Task.Run(AppEnvCheck.CleanUpHostFile);
+                        NotifierHelper.ShowInformation(isCleaned ? Resources.KEY_CHECK_ENV_ETC_HOST_CLEAN_UP_SUCCESS : Resources.KEY_CHECK_ENV_ETC_HOST_CLEAN_UP_FAILED);
+                    }
+                }
+
+                if (await AppEnvCheck.CheckHotpot())
+                {
+                    StandardButton stopButton = new StandardButton { name = "stop", text = Resources.KEY_CHECK_ENV_WIFI_HOTSPOT_STOP_NOW, url = "" };
+                    StandardButton chosen = await ShowEnvCheckDialogAsync(new AppEnvCheckResult(false, Resources.KEY_DETECTED_WIFIHOTSPOT_ENABLE_TITLE,
+                        Resources.KEY_CHECK_ENV_FAILED_WIFI_HOSTSPOT_ENABLE, AppEnvCheck.SetNotCheckHotpotForNext14Days), stopButton, continueButton);
+                    if (chosen == null)
+                    {
+                        return false;
+                    }
+                    if (chosen.name == stopButton.name)
+                    {
+                        await AppEnvCheck.StopWifiHotspotEnable();
+                        NotifierHelper.ShowInformation(Resources.KEY_CHECK_ENV_WIFI_HOTSPOT_STOP_SUCCESS);
+                    }
+                }
+
+                if (await Task.Run(AppEnvCheck.CheckHuoRong) && await ShowEnvCheckDialogAsync(new AppEnvCheckResult(false, Resources.KEY_DETECTED_HUORONG_RUNNING_TITLE,
+                    Resources.KEY_HUORONG_EMAIL_WARNING, AppEnvCheck.SetNotCheckHuoRongForNext14Days), continueButton) == null)
+                {
+                    return false;
+                }
+                return true;
+            }
+            finally
+            {
+                _isCheckingOSEnvAsync = false;
+            }
+        }
+
+        /// <summary>
+        /// Shows one environment warning with the given buttons, a help link when it has one, and a
+        /// "don't show again" box that runs its NotShowAgainAction. Gives the button chosen, or null
+        /// when the warning was closed without one.
+        /// </summary>
+        private async Task<StandardButton> ShowEnvCheckDialogAsync(AppEnvCheckResult appEnvCheckResult, params StandardButton[] buttons)
+        {
+            List<StandardButton> dialogButtons = buttons.ToList();
+            if (!string.IsNullOrEmpty(appEnvCheckResult.HelpUrl))
+            {
+                dialogButtons.Add(new StandardButton { name = "help", text = Resources.KEY_COMMON_VIEW, url = appEnvCheckResult.HelpUrl });
+            }
+            if (dialogButtons.Count == 0)
+            {
+                dialogButtons.Add(new StandardButton { name = "ok", text = Resources.KEY_COMMON_GOT_IT, url = "" });
+            }
+            DialogButtonResult dialogButtonResult = await DialogDisplayService.EnqAppDialogForApiStyleAsync(new AppDialogInfo
+            {
+                Title = appEnvCheckResult.TipTitle,
+                Message = appEnvCheckResult.TipContent,
+                Buttons = dialogButtons,
+                NotShowAgain = true,
+                AppDialogType = AppDialogType.ApiStyle,
+            });
+            if (dialogButtonResult?.NotShowAgainChecked == true)
+            {
+                appEnvCheckResult.NotShowAgainAction?.Invoke();
+            }
+            return dialogButtonResult?.SelectButton;
+        }
+
+        #endregion
 
 
         public static System.Windows.Thickness SlogonTextMargin

@@ -38,11 +38,13 @@ namespace NorviLio.View.Controls
             // Any value other than true, including an unset value, pauses the animation.
             if (e.NewValue is bool isNotifyAnimation && isNotifyAnimation)
             {
-                (sender as MainButton).storyboard.Resume();
+                var mainButton = sender as MainButton;
+                mainButton.storyboard.Resume(mainButton);
             }
             else
             {
-                (sender as MainButton).storyboard.Pause();
+                var mainButton = sender as MainButton;
+                mainButton.storyboard.Pause(mainButton);
             }
         }
 
@@ -51,10 +53,11 @@ namespace NorviLio.View.Controls
             InitializeComponent();
             this.storyboard = (Storyboard)FindResource("storyboard");
             // The storyboard must be begun once before Pause and Resume have any effect, so it
-            // starts here and is paused at once when animation is off.
-            this.storyboard?.Begin();
+            // starts here and is paused at once when animation is off. It is begun on this control,
+            // whose name scope holds its targets trans1 and trans2, as a controllable storyboard.
+            this.storyboard?.Begin(this, true);
             if (!IsShowAnimation)
-                this.storyboard?.Pause();
+                this.storyboard?.Pause(this);
 
             Loaded += MainButton_Loaded;
         }
@@ -85,16 +88,16 @@ namespace NorviLio.View.Controls
                         {
                             // The speed is changed only while the animation runs; a paused
                             // storyboard keeps its previous ratio.
-                            if (this.storyboard?.GetIsPaused() == false)
+                            if (this.storyboard?.GetIsPaused(this) == false)
                             {
-                                this.storyboard?.SetSpeedRatio(1.5);
+                                this.storyboard?.SetSpeedRatio(this, 1.5);
                             }
                         }
                         else
                         {
-                            if (this.storyboard?.GetIsPaused() == false)
+                            if (this.storyboard?.GetIsPaused(this) == false)
                             {
-                                this.storyboard.SetSpeedRatio(1);
+                                this.storyboard.SetSpeedRatio(this, 1);
                             }
                         }
                     }
