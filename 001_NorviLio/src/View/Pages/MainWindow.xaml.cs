@@ -143,6 +143,25 @@ namespace NorviLio.View.Pages
             }
         }
 
+        private void MainButton_OnMainButtonClick(object sender, EventArgs e)
+        {
+            // The button follows the connection state rather than its own toggle state, so a start
+            // that failed is started again by the next click.
+            if (mainViewModel.CurrentVPNStatus == VPNStatus.Disconnected)
+            {
+                mainViewModel.ExecStartVPN(StartVPNTypes.StartByButton);
+            }
+            else
+            {
+                mainViewModel.ExecStopVPNAsync(StartVPNTypes.StartByButton);
+            }
+        }
+
+        private void BannerImage_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            mainViewModel.ShowBannerWebPage();
+        }
+
         private void ButtonMenu_Click(object sender, RoutedEventArgs e)
         {
             (sender as Controls.MainMenuButton).ContextMenu.IsOpen = true;
