@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using NorviLio.Helpers;
+using NorviLio.Model;
+using NorviLio.ViewModel;
+using Utils;
+using Xunit;
+
+namespace NorviLio.Tests
+{
+    /// <summary>
+    /// The VPN jobs MainViewModel hands to DLLHelper and SDKInitHelper (MainViewModel itself needs WPF),
+    /// over the libwin.dll stand-in. The callbacks are the test's own: DLLHelper's reach MainViewModel.
+    /// </summary>
+    public class VpnTests
+    {
+        private readonly List<string> states = new List<string>();
+        private readonly List<string> succeeded = new List<string>();
+        private readonly List<string> failed = new List<string>();
+
+        private void LibInit()
+        {
+            string initConfig = JsonHelper.MakeInitParam("10.0.19045", "en-us", "1.0.0", "norvilio", "./Log/Lets.log", "info", true, "norvilio", "prod");
+            Assert.Equal(0, DLLInterface.LibInit(initConfig, (refnum, result) => { }, info => { },
+                (status, extend) => { lock (states) failed.Add(extend); },
+                (status, extend) => { lock (states) succeeded.Add(extend); },
+                (current, old) => { lock (states) states.Add(current); },
+                node => { }, (txRate, rxRate, txTotal, rxTotal) => { }, (classify, info) => { }));
+        }
+
+        private void WaitForStates(int count)
+        {
+            Assert.True(SpinWait.SpinUntil(() => { lock (states) return states.Count >= count; }, 5000), string.Join(",", states));
+        }
+
+        private static void SaveNodes(string version, params string[] countries)
+        {
+            DLLInterface.SaveNodeCountryList(new Body_of_nodes_API
+            {
+                List = countries.Select(c => new NodeItem { Country = c, Ip = "ip-of-" + c }).ToList(),
+                Version = version,
+            }, 1);
+        }
+
+        private static MainViewModel.VPNConnectConfig Config(string node)
+        {
+            return new MainViewModel.VPNConnectConfig { VPNSelectNode = node, RoutingType = RoutingTypes.Auto };
+        }
+
+        [Fact]
+        public void ConnectSwitchAndDisconnectReachTheChosenNodes()
+        {
+            LibInit();
+            SaveNodes("3", "jp", "us");
+
+            var opened = DLLHelper.OpenVPN(StartVPNTypes.StartByButton, Config("us"));
+            Assert.True(opened.Item1);
+            WaitForStates(2);
+            var connected = JsonUtils.FromJSON<OnDealExtendResult>(succeeded.Single());
+            Assert.Equal("connected", connected.Status);
+            Assert.Equal("us", connected.Remote.Country);
+            Assert.NotNull(connected.Location);
+
+            Assert.True(DLLHelper.UpdateVPN(Config("jp")).Item1);
+            WaitForStates(4);
+            Assert.Equal("jp", JsonUtils.FromJSON<OnDealExtendResult>(succeeded.Last()).Remote.Country);
+
+            DLLHelper.CloseVPN(StartVPNTypes.StartByAuto);
+            WaitForStates(6);
+            Assert.Equal(new[] { "connecting", "connected", "connecting", "connected", "disconnecting", "disconnected" }, states);
+        }
+
+        [Fact]
+        public void SmartConnectTakesANodeAnUnavailableOneFailsAndNoNodeIsRefused()
+        {
+            LibInit();
+            SaveNodes("3", "jp");
+
+            // An empty node is smart connect ("00") for OpenVPN.
+            Assert.True(DLLHelper.OpenVPN(StartVPNTypes.StartByAuto, Config("")).Item1);
+            WaitForStates(2);
+            Assert.Equal("jp", JsonUtils.FromJSON<OnDealExtendResult>(succeeded.Single()).Remote.Country);
+
+            // UpdateVPN passes an empty node on, and the SDK refuses the config with its error 1.
+            var refused = DLLHelper.UpdateVPN(Config(""));
+            Assert.False(refused.Item1);
+            Assert.Equal(1, refused.Item2);
+            Assert.Equal(1, refused.Item3.ErrorCode);
+            Assert.False(string.IsNullOrEmpty(refused.Item3.ErrorStr));
+
+            DLLHelper.CloseVPN(StartVPNTypes.StartByAuto);
+            WaitForStates(4);
+
+            Assert.True(DLLHelper.OpenVPN(StartVPNTypes.StartByButton, Config("fr")).Item1);
+            WaitForStates(6);
+            var dealFailed = JsonUtils.FromJSON<OnDealFailedeExtend>(failed.Single());
+            Assert.Equal(103, dealFailed.Errno);
+            Assert.Equal("disconnected", states.Last());
+        }
+
+        [Fact]
+        public void BuiltinNodeListIsChosenOnlyWhenNewerThanTheStoredOne()
+        {
+            string Builtin(string version) => "{\"status\":1,\"version\":\"" + version + "\",\"list\":[{\"country\":\"de\"}]}";
+
+            SaveNodes("20", "jp");
+            SDKNodesData stored = DLLInterface.GetNodeCountryList();
+            Assert.Null(SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("12")));
+            Assert.Null(SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("20")));
+            Assert.Equal("de", SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("30")).List.Single().Country);
+
+            // No stored list (a first start) counts as version 0.
+            Assert.NotNull(SDKInitHelper.ChooseBuiltinNodeList(null, Builtin("1")));
+        }
+    }
+}
