@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Web.UI;
 using Utils;
 
 namespace NorviLio.Exceptions

@@ -29,5 +29,19 @@ namespace NorviLio.Helpers
         public T data;
         public ApiAgentError ApiAgentError { get; set; }
         public bool isErrorConsumed;
+
+        /// <summary>
+        /// Null on success; otherwise the error as an exception, carrying the reply's upgrade
+        /// request (APIUpgradeError) when there is one.
+        /// </summary>
+        public ApiAgentErrorException GetApiAgentException()
+        {
+            if (ApiAgentError == ApiAgentError.OK)
+            {
+                return null;
+            }
+
+            return new ApiAgentErrorException(ApiAgentError, (data as Body_of_API_Base)?.Upgrade);
+        }
     }
 }

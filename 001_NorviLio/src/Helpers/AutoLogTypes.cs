@@ -23,6 +23,12 @@ namespace NorviLio.Helpers
         /// </summary>
         [Description("vpn_connect_error_log")]
         VPNConnectErrLog = 1,
+
+        /// <summary>
+        /// upload [--logfile] from [analyze_log]
+        /// </summary>
+        [Description("analyze_log")]
+        AnalyzeLog = 2,
     }
 
     /// <summary>

@@ -40,7 +40,6 @@ namespace NorviLio.Helpers
 
                 if (_levelType != UserLevelType.Expired)
                 {
-                    _isSelect = value;
                     SetProperty(ref _isSelect, value);
                 }
             }

@@ -347,7 +347,7 @@ namespace NorviLio.ViewModel
                         DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
                     }
                 }
-                else if (response.ApiAgentError == EltaTia.On_api_agent_error.NorvilioApiOk)
+                else if (response.ApiAgentError == NorviLio.Exceptions.ApiAgentError.OK)
                 {
                     VersionUpgradeMessageBox.ShowUpgradeDialog(response.data, isShowLoading);
                 }

@@ -1,0 +1,11 @@
+namespace NorviLio.Helpers
+{
+    /// <summary>
+    /// The HTTP method of an API call.
+    /// </summary>
+    public enum APIMethod
+    {
+        GET,
+        POST,
+    }
+}
