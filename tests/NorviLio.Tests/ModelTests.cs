@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using NorviLio.Enums;
+using NorviLio.Model;
+using NorviLio.View.Converters;
+using Xunit;
+
+namespace NorviLio.Tests
+{
+    public class ModelTests
+    {
+        static LetsAccount LocalAccount() => new LetsAccount
+        {
+            GID = "old-gid", RID = "old-rid", Username = "old", Password = "secret", Level = "expired",
+            Previous_level = "standard", Purchased = true, CurrentCountryLocal = "jp",
+            List = new List<UserDeviceItem> { new UserDeviceItem { GID = 7, Alias = "laptop" } },
+        };
+
+        [Fact]
+        public void UserReplyMergesItsProfileAndKeepsTheRest()
+        {
+            var devices = new List<UserDeviceItem> { new UserDeviceItem { GID = 9 } };
+            var reply = new Body_of_user_API
+            {
+                GID = "gid", RID = "rid",
+                Data = new Data { Username = "me@example.com", Password = "pw", level = "platinum", Edate = 1234, Devices = devices },
+            };
+            var local = LocalAccount();
+
+            var merged = reply.MergeIntoLetsAccount(local);
+
+            Assert.Same(local, merged);
+            Assert.Equal(("gid", "rid", "me@example.com", "pw", "platinum", 1234L), (merged.GID, merged.RID, merged.Username, merged.Password, merged.Level, merged.Edate));
+            Assert.Same(devices, merged.List);
+            Assert.Equal(("standard", true, "jp"), (merged.Previous_level, merged.Purchased, merged.CurrentCountryLocal));
+
+            // Without Data only the ids change.
+            var idsOnly = new Body_of_user_API { GID = "g2", RID = "r2" }.MergeIntoLetsAccount(LocalAccount());
+            Assert.Equal(("g2", "r2", "old", "secret", "expired"), (idsOnly.GID, idsOnly.RID, idsOnly.Username, idsOnly.Password, idsOnly.Level));
+            Assert.NotNull(new Body_of_user_API().MergeIntoLetsAccount(null));
+        }
+
+        [Fact]
+        public void DeviceReplyMergesTheDeviceFieldsAndKeepsPasswordAndDevices()
+        {
+            var reply = new Body_of_device_API
+            {
+                GID = "gid", RID = "rid", Username = "dev", Edate = 99, Level = "standard", Previous_level = "platinum",
+                Purchased = false, Log_level = "DEBUG", CountryLocal = "us", RegisterTime = 86400,
+                Data = new Data { Domain = new DeviceDomain { Help = "h" } },
+            };
+            var local = LocalAccount();
+
+            var merged = reply.MergeIntoLetsAccount(local);
+
+            Assert.Same(local, merged);
+            Assert.Equal(("gid", "rid", "dev", 99L, "standard", "platinum", false, "DEBUG", "us"),
+                (merged.GID, merged.RID, merged.Username, merged.Edate, merged.Level, merged.Previous_level, merged.Purchased, merged.Log_level, merged.CurrentCountryLocal));
+            Assert.Equal("h", merged.Domain.Help);
+            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), merged.RegisterTime.ToUniversalTime());
+            Assert.Equal("secret", merged.Password);
+            Assert.Equal(7, Assert.Single(merged.List).GID);
+        }
+
+        [Theory]
+        [InlineData(-1, false)]
+        [InlineData(0, true)]
+        [InlineData(9, true)]
+        [InlineData(10, false)]
+        public void IsSuccessIsStatusZeroToNine(int status, bool success)
+        {
+            Assert.Equal(success, new Body_of_user_API { Status = status }.IsSuccess());
+        }
+
+        [Fact]
+        public void LevelFactoryMapsKnownLevelsAndGivesExpiredOtherwise()
+        {
+            Assert.Equal(UserLevelType.Platinum, UserLevelTypeFactory.Create("Platinum"));
+            Assert.Equal(UserLevelType.Standard, UserLevelTypeFactory.Create("STANDARD"));
+            Assert.Equal(UserLevelType.Expired, UserLevelTypeFactory.Create("expired"));
+            Assert.Equal(UserLevelType.Expired, UserLevelTypeFactory.Create(null));
+            Assert.Equal(UserLevelType.Expired, UserLevelTypeFactory.Create("gold"));
+            Assert.Equal(UserLevelType.Expired, default(UserLevelType));
+        }
+
+        // EdateDisplayHelper is internal to the app; it is reached by reflection.
+        static long Edate(string method, params object[] args) =>
+            (long)typeof(NorviLio.Helpers.APIMethod).Assembly.GetType("NorviLio.Helpers.EdateDisplayHelper").GetMethod(method).Invoke(null, args);
+
+        [Theory]
+        [InlineData(0, 0)]
+        [InlineData(1, 1)]              // minutes round up
+        [InlineData(17999, 300)]        // just under 5 hours: minutes
+        [InlineData(18000, 5)]          // 5 hours: hours
+        [InlineData(18001, 6)]
+        [InlineData(431999, 120)]       // just under 5 days: hours
+        [InlineData(432000, 5)]         // 5 days: days
+        [InlineData(432001, 6)]
+        public void RemainingTimeIsShownInTheUnitOfItsRange(long seconds, long shown)
+        {
+            Assert.Equal(shown, Edate("CalcEdataDisplayValue", seconds, UserLevelType.Standard));
+            Assert.Equal(0, Edate("CalcEdataDisplayValue", seconds, UserLevelType.Expired));
+        }
+
+        [Fact]
+        public void RemainingTimeDigitsAreReadFromTheRight()
+        {
+            var sep = typeof(NorviLio.Helpers.APIMethod).Assembly.GetType("NorviLio.Helpers.EdateDisplayHelper+SepUnit");
+            long Digit(string unit, long value) => Edate("CalcSepDisplayValue", Enum.Parse(sep, unit), value, UserLevelType.Standard);
+
+            Assert.Equal(new long[] { 3, 2, 1, 0 }, new[] { Digit("Ones", 123), Digit("Ten", 123), Digit("Handreds", 123), Digit("Thousands", 123) });
+            Assert.Equal(9, Digit("HandredThousands", 987654));
+            Assert.Equal(0, Edate("CalcSepDisplayValue", Enum.Parse(sep, "Ones"), 123L, UserLevelType.Expired));
+        }
+
+        [Fact]
+        public void MessageTypeIsReadFromItsDescription()
+        {
+            Assert.Equal(MessageType.Discounts, MessageType.None.FromDescriptionString("discounts"));
+            Assert.Equal(MessageType.Normal, MessageTypeExtensions.FromDescriptionString(MessageType.None, "normal"));
+            Assert.Equal(MessageType.None, MessageType.None.FromDescriptionString("no-such-type"));
+            Assert.Equal(MessageType.None, MessageType.None.FromDescriptionString(null));
+        }
+    }
+}
