@@ -84,33 +84,36 @@ namespace NorviLio.Tests
         }
 
         // EdateDisplayHelper is internal to the app; it is reached by reflection.
-        static long Edate(string method, params object[] args) =>
-            (long)typeof(NorviLio.Helpers.APIMethod).Assembly.GetType("NorviLio.Helpers.EdateDisplayHelper").GetMethod(method).Invoke(null, args);
+        static object Edate(string method, params object[] args) =>
+            typeof(NorviLio.Helpers.APIMethod).Assembly.GetType("NorviLio.Helpers.EdateDisplayHelper").GetMethod(method).Invoke(null, args);
 
         [Theory]
-        [InlineData(0, 0)]
-        [InlineData(1, 1)]              // minutes round up
-        [InlineData(17999, 300)]        // just under 5 hours: minutes
-        [InlineData(18000, 5)]          // 5 hours: hours
-        [InlineData(18001, 6)]
-        [InlineData(431999, 120)]       // just under 5 days: hours
-        [InlineData(432000, 5)]         // 5 days: days
-        [InlineData(432001, 6)]
-        public void RemainingTimeIsShownInTheUnitOfItsRange(long seconds, long shown)
+        [InlineData(0, 0, "MINUTES")]
+        [InlineData(1, 1, "MINUTES")]            // minutes round up
+        [InlineData(17999, 300, "MINUTES")]      // just under 5 hours
+        [InlineData(18000, 5, "HOURS")]
+        [InlineData(18001, 6, "HOURS")]
+        [InlineData(431999, 120, "HOURS")]       // just under 5 days
+        [InlineData(432000, 5, "DAYS")]
+        [InlineData(432001, 6, "DAYS")]
+        public void RemainingTimeIsShownInTheUnitOfItsRange(long seconds, long shown, string unit)
         {
             Assert.Equal(shown, Edate("CalcEdataDisplayValue", seconds, UserLevelType.Standard));
-            Assert.Equal(0, Edate("CalcEdataDisplayValue", seconds, UserLevelType.Expired));
+            string label = NorviLio.Properties.Resources.ResourceManager.GetString("KEY_TIME_UNIT_" + unit);
+            Assert.NotNull(label);
+            Assert.Equal(label, Edate("CalcEdataDisplayUnit", seconds));
+            Assert.Equal(0L, Edate("CalcEdataDisplayValue", seconds, UserLevelType.Expired));
         }
 
         [Fact]
         public void RemainingTimeDigitsAreReadFromTheRight()
         {
             var sep = typeof(NorviLio.Helpers.APIMethod).Assembly.GetType("NorviLio.Helpers.EdateDisplayHelper+SepUnit");
-            long Digit(string unit, long value) => Edate("CalcSepDisplayValue", Enum.Parse(sep, unit), value, UserLevelType.Standard);
+            long Digit(string unit, long value) => (long)Edate("CalcSepDisplayValue", Enum.Parse(sep, unit), value, UserLevelType.Standard);
 
             Assert.Equal(new long[] { 3, 2, 1, 0 }, new[] { Digit("Ones", 123), Digit("Ten", 123), Digit("Handreds", 123), Digit("Thousands", 123) });
             Assert.Equal(9, Digit("HandredThousands", 987654));
-            Assert.Equal(0, Edate("CalcSepDisplayValue", Enum.Parse(sep, "Ones"), 123L, UserLevelType.Expired));
+            Assert.Equal(0L, Edate("CalcSepDisplayValue", Enum.Parse(sep, "Ones"), 123L, UserLevelType.Expired));
         }
 
         [Fact]
