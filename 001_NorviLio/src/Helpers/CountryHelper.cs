@@ -1,13 +1,11 @@
 using NorviLio.Enums;
-using NorviLio.ViewModels;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using NorviLio.a;
 using Utils;
 using Windows.Globalization;
-using static JalneRix.Utils.DLLHelper;
-using static Utils.Extention;
 
 namespace NorviLio.Helpers
 {
@@ -186,7 +184,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to save country code"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to save country code"), e);
 
                 return false;
             }
@@ -202,7 +200,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to clear country code"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to clear country code"), e);
 
                 return false;
             }
@@ -232,7 +230,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to save country code"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to save country code"), e);
 
                 return false;
             }
@@ -261,7 +259,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception)
             {
-                LogHelper.WriteLog(LogLevel.ERROR, AppServices.LogAppService.serviceException($@"Country code not follow the ISO-3166-2 alpah-2 : " + cCode));
+                LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException($@"Country code not follow the ISO-3166-2 alpah-2 : " + cCode));
                 return string.Empty;
             }
         }
@@ -292,7 +290,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to get country code"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to get country code"), e);
 
                 cCode = "";
             }
@@ -320,7 +318,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to get country code"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to get country code"), e);
 
                 cCode = "";
             }
@@ -352,7 +350,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to SetIsPatchDeviceSendCountry"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to SetIsPatchDeviceSendCountry"), e);
                 return false;
             }
         }
@@ -384,7 +382,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to SetPendingDeviceCountry"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to SetPendingDeviceCountry"), e);
                 return false;
             }
         }
@@ -412,7 +410,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to get PendingDeviceCountry"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to get PendingDeviceCountry"), e);
                 cCode = "";
             }
 
@@ -448,7 +446,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to ClearPendingDeviceCountry"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to ClearPendingDeviceCountry"), e);
                 return false;
             }
 
@@ -468,7 +466,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to PatchDeviceSendCountryTime"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to PatchDeviceSendCountryTime"), e);
                 return false;
             }
         }
@@ -484,7 +482,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException($@"Fail to get PatchDeviceSendCountryTime"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException($@"Fail to get PatchDeviceSendCountryTime"), e);
             }
 
             return cCode;

@@ -2,10 +2,8 @@ using NorviLio.Model;
 using NorviLio.ViewModel;
 using System;
 using System.Threading.Tasks;
+using NorviLio.a;
 using Utils;
-using static Utils.Extention;
-using static JalneRix.Utils.DLLHelper;
-using NorviLio.ViewModels;
 using System.Windows;
 
 namespace NorviLio.Helpers
@@ -66,7 +64,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException("SDKInitHelper.InitAsync"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.InitAsync"), e);
                 message = e.Message;
             }
 
@@ -101,7 +99,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException("SDKInitHelper.WarmAPI"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.WarmAPI"), e);
                 message = e.Message;
             }
 

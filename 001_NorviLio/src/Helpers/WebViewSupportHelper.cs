@@ -1,4 +1,5 @@
 using System;
+using NorviLio.a;
 using Utils;
 
 namespace NorviLio.Helpers
@@ -27,7 +28,7 @@ namespace NorviLio.Helpers
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, AppServices.LogAppService.serviceException("WebViewSupportHelper IsEmbeddedWebViewSupportedOs"), e);
+                LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("WebViewSupportHelper IsEmbeddedWebViewSupportedOs"), e);
             }
 
             return false;
