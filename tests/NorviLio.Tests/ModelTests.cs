@@ -3,12 +3,19 @@ using System.Collections.Generic;
 using NorviLio.Enums;
 using NorviLio.Model;
 using NorviLio.View.Converters;
+using NorviLio.ViewModel;
+using Utils;
 using Xunit;
 
 namespace NorviLio.Tests
 {
     public class ModelTests
     {
+        public ModelTests()
+        {
+            MonoWpfTypes.Install();
+        }
+
         static LetsAccount LocalAccount() => new LetsAccount
         {
             GID = "old-gid", RID = "old-rid", Username = "old", Password = "secret", Level = "expired",
@@ -123,6 +130,36 @@ namespace NorviLio.Tests
             Assert.Equal(MessageType.Normal, MessageTypeExtensions.FromDescriptionString(MessageType.None, "normal"));
             Assert.Equal(MessageType.None, MessageType.None.FromDescriptionString("no-such-type"));
             Assert.Equal(MessageType.None, MessageType.None.FromDescriptionString(null));
+        }
+
+        [Fact]
+        public void CacheDataIsSetAndReadBackThroughItsJson()
+        {
+            DLLCacheData.SetInstance(null);
+            var data = DLLCacheData.Instance;
+            Assert.Equal(("00", RoutingTypes.OutsideTheMainland), (data.VPNSelectNode, data.DNSRoutingType));
+
+            var account = new LetsAccount { GID = "g", RID = "r", Username = "u", Password = "p", Level = "platinum", Edate = 5 };
+            data.CurrentLetsAccount = account;
+            account.Username = "changed later";
+            data.DNSRoutingType = RoutingTypes.Auto;
+            data.VPNSelectNode = "jp";
+            data.IsVPNConnected = true;
+            data.PushClientChannelId = "channel";
+            Assert.True(data.SetAppVersionInstalled("1.2.3", true));
+            Assert.False(data.SetAppVersionInstalled("1.2.3", true));
+            data.HardWareInfo = new HardWareInfo { CPUID = "cpu", NetCardMACAddresses = new List<string> { "aa", "bb" } };
+            data.IsUpdateHardwareInfo = true;
+
+            var back = JsonUtils.FromJSON<DLLCacheData>(JsonUtils.ToJSON(data));
+
+            Assert.Equal(("g", "r", "u", "p", "platinum", 5L),
+                (back.CurrentLetsAccount.GID, back.CurrentLetsAccount.RID, back.CurrentLetsAccount.Username, back.CurrentLetsAccount.Password, back.CurrentLetsAccount.Level, back.CurrentLetsAccount.Edate));
+            Assert.Equal((RoutingTypes.Auto, "jp", true, "channel"), (back.DNSRoutingType, back.VPNSelectNode, back.IsVPNConnected, back.PushClientChannelId));
+            Assert.True(back.GetAppVersionInstalled("1.2.3"));
+            Assert.False(back.GetAppVersionInstalled("9.9.9"));
+            Assert.Equal(data.HardWareInfo, back.HardWareInfo);
+            Assert.False(back.IsUpdateHardwareInfo);
         }
     }
 }

@@ -1,0 +1,32 @@
+using System;
+using System.Reflection;
+
+// Mono has no PresentationFramework, and DLLCacheData keeps the window state (System.Windows.WindowState)
+// in a field, so Mono can't load DLLCacheData on its own. A test that uses it calls MonoWpfTypes.Install()
+// first (in its class's constructor): Mono is then handed this assembly for PresentationFramework, and this
+// assembly declares WindowState with WPF's values. On .NET Framework the real assembly is found first.
+namespace System.Windows
+{
+    public enum WindowState
+    {
+        Normal = 0,
+        Minimized = 1,
+        Maximized = 2,
+    }
+}
+
+namespace NorviLio.Tests
+{
+    static class MonoWpfTypes
+    {
+        static MonoWpfTypes()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                new AssemblyName(args.Name).Name == "PresentationFramework" ? typeof(MonoWpfTypes).Assembly : null;
+        }
+
+        public static void Install()
+        {
+        }
+    }
+}
