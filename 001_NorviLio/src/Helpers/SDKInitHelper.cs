@@ -3,6 +3,7 @@ using NorviLio.Model;
 using NorviLio.ViewModel;
 using System;
 using System.Threading.Tasks;
+using NorviLio.a;
 using Utils;
 using System.Windows;
 
