@@ -10,7 +10,7 @@ namespace NorviLio.Service
     {
         Task<bool> EnqueueAppDialogAndWaitResult(AppDialogInfo appDialogInfo);
 
-        Task<DialogButtonResult> EnqAppDialogForApiStyleAsync(AppDialogInfo dialog);
+        Task<DialogButtonResult> EnqueAppDialogForApiStyleAsync(AppDialogInfo dialog);
 
         void EnqueApiDialog(Dialog dialog, bool isLandingPage = false, bool processImageDialog = false);
 
