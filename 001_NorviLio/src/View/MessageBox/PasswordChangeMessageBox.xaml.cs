@@ -74,7 +74,7 @@ namespace NorviLio.View.MessageBox
             }
             Loaded += PasswordChangeMessageBox_Loaded;
             
-            WeakReferenceMessenger.Default.Register<LoginPwdFocusMsg>(this, (r, m) =>
+            WeakReferenceMessenger.Default.Register<PwdChangePwdFocusMsg>(this, (r, m) =>
             {
                 // Messages may arrive off the UI thread, so control access is marshalled through
                 // the dispatcher.
