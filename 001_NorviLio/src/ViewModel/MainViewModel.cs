@@ -2051,7 +2051,7 @@ namespace NorviLio.ViewModel
         /// </summary>
         public void ShowConnectVPNExpired()
         {
-            DialogDisplayService.EnqAppDialogForApiStyleAsync(new AppDialogInfo
+            DialogDisplayService.EnqueAppDialogForApiStyleAsync(new AppDialogInfo
             {
                 Title = Resources.KEY_SDK_ERROR_102_TITLE,
                 Message = Resources.KEY_SDK_ERROR_102_CONTENT,
@@ -2208,7 +2208,7 @@ namespace NorviLio.ViewModel
             {
                 dialogButtons.Add(new StandardButton { name = "ok", text = Resources.KEY_COMMON_GOT_IT, url = "" });
             }
-            DialogButtonResult dialogButtonResult = await DialogDisplayService.EnqAppDialogForApiStyleAsync(new AppDialogInfo
+            DialogButtonResult dialogButtonResult = await DialogDisplayService.EnqueAppDialogForApiStyleAsync(new AppDialogInfo
             {
                 Title = appEnvCheckResult.TipTitle,
                 Message = appEnvCheckResult.TipContent,
