@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Utils;
 using NorviLio.Helpers;
-using NorviLio.Services;
+using NorviLio.a;
 
 namespace PelvaNia.GA4Analytics
 {
@@ -267,12 +267,14 @@ namespace PelvaNia.GA4Analytics
 
         
         /// <summary>
-        /// Encodes to UTF-8 with no trailing zero byte; the native side gets the array only for the
-        /// duration of the call. A null data throws from GetBytes before any native call is made.
+        /// Encodes to UTF-8 with a trailing zero byte, which StrToNstr reads up to; the native side
+        /// gets the array only for the duration of the call. A null data throws from GetBytes
+        /// before any native call is made.
         /// </summary>
         private static GoString CSharpStringToGoString(string data)
         {
             byte[] arr = Encoding.UTF8.GetBytes(data);
+            Array.Resize(ref arr, arr.Length + 1);
             GoString goString=StrToNstr(arr);
             return goString;
         }

@@ -920,7 +920,7 @@ namespace NorviLio.Helpers
                 {
                     // Runs on a worker task. It only sets the country while the status reads
                     // Connected.
-                    mainViewModel.CurrentConnectCountry = DLLInterface.GetLinkInfo();
+                    mainViewModel.CurrentConnectCountry = DLLInterface.GetNodeCountry();
                 }
             });
         }

@@ -321,7 +321,10 @@ namespace NorviLio.Helpers
         /// </summary>
         private static GoString CSharpStringToGoString(string data)
         {
-            return StrToNstr(Encoding.UTF8.GetBytes(data));
+            // StrToNstr reads up to a zero byte, so one is appended.
+            byte[] bytes = Encoding.UTF8.GetBytes(data);
+            Array.Resize(ref bytes, bytes.Length + 1);
+            return StrToNstr(bytes);
         }
 
         [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
@@ -481,6 +484,17 @@ namespace NorviLio.Helpers
         }
 
         [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_CloseVPNSync();
+
+        /// <summary>
+        /// 关闭vpn连接，关闭完成后返回
+        /// </summary>
+        public static void CloseVPNSync()
+        {
+            WinDLL_CloseVPNSync();
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
         static extern int WinDLL_UpdateConfig(GoString config);
 
         /// <summary>
@@ -539,7 +553,68 @@ namespace NorviLio.Helpers
         }
 
         [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
-        static extern void WinDLL_CrashIt();
+        static extern GoString WinDLL_GetNetworkSettings();
+
+        public static string GetNetworkSettings()
+        {
+            return GoStringToCSharpString(WinDLL_GetNetworkSettings(), true);
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern GoString WinDLL_DisableNetIPv6();
+
+        public static string DisableNetIPv6()
+        {
+            return GoStringToCSharpString(WinDLL_DisableNetIPv6(), true);
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_APIAgentResetData(GoString classify);
+
+        public static void APIAgentResetData(string classify)
+        {
+            WinDLL_APIAgentResetData(CSharpStringToGoString(classify));
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_CrashIt(int type);
+
+        public static void CrashIt(int type)
+        {
+            WinDLL_CrashIt(type);
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_InternalPProfAllocMemoryOnHeap(int size);
+
+        public static void InternalPProfAllocMemoryOnHeap(int size)
+        {
+            WinDLL_InternalPProfAllocMemoryOnHeap(size);
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_InternalPProfFreeMemoryAllocOnHeap();
+
+        public static void InternalPProfFreeMemoryAllocOnHeap()
+        {
+            WinDLL_InternalPProfFreeMemoryAllocOnHeap();
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_InternalPProfAllocMemoryOnStack();
+
+        public static void InternalPProfAllocMemoryOnStack()
+        {
+            WinDLL_InternalPProfAllocMemoryOnStack();
+        }
+
+        [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
+        static extern void WinDLL_InternalPProfFreeMemoryAllocOnStack();
+
+        public static void InternalPProfFreeMemoryAllocOnStack()
+        {
+            WinDLL_InternalPProfFreeMemoryAllocOnStack();
+        }
         [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
         static extern void WinDLL_SetLang(GoString LanguageName);
 
