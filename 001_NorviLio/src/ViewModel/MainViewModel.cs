@@ -17,7 +17,6 @@ using WindowsRegHelper;
 using Hardcodet.Wpf.TaskbarNotification;
 
 using Newtonsoft.Json;
-using ToastNotifications;
 
 using NorviLio.Service;
 using NorviLio.Model;
@@ -31,9 +30,6 @@ using System.Windows.Media.Imaging;
 using System.Windows;
 using Microsoft.Web.WebView2.Core;
 using System.Windows.Input;
-using ToastNotifications.Position;
-using ToastNotifications.Lifetime.Clear;
-using ToastNotifications.Lifetime;
 using System.IO;
 using System.Resources;
 using System.Windows.Controls;
@@ -43,17 +39,11 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Windows.Media.TextFormatting;
 using System.Globalization;
-using ToastNotifications.Core;
-using Microsoft.Toolkit.Uwp.Notifications;
 using NorviLio.Util;
-using PusherClient;
 using ADClassLibrary;
 using Microsoft.Win32;
-using Windows.UI.WebUI;
 using ScriptHelperForCSharp;
-using Squirrel;
 using System.Reflection.Emit;
-using NuGet;
 using System.Threading;
 using System.Security.Principal;
 using Microsoft.VisualBasic.Logging;
@@ -347,7 +337,7 @@ namespace NorviLio.ViewModel
                         DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
                     }
                 }
-                else if (response.ApiAgentError == EltaTia.On_api_agent_error.NorvilioApiOk)
+                else if (response.ApiAgentError == NorviLio.Exceptions.ApiAgentError.OK)
                 {
                     VersionUpgradeMessageBox.ShowUpgradeDialog(response.data, isShowLoading);
                 }
