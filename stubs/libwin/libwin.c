@@ -20,11 +20,14 @@
  *
  * Tunnel: OpenVPN/UpdateConfig read the node from the config's "node" ("00" = auto); a config with
  * none returns 1 (invalid config). A node is available when its country is in the kept node list
- * (auto takes the first); an unavailable one ends in dealFailed errno 103. Operations run on their
- * own thread, one at a time in call order; the callbacks follow DESIGN: connecting, dealSucceed with
- * the remote node, nodeChanged, connected, one traffic report (nothing carried); a close goes
- * disconnecting, disconnected. CrashIt reports through the crash callback. StubSDK_Event is a
- * second test-only export: the tunnel's event (e.g. "connlimit","tcp"), which this one never meets.
+ * (auto takes the first). Operations run on their own thread, one at a time in call order (the
+ * blocking CloseVPNSync waits for its turn). Open: state connecting<-disconnected, dealSucceed("OK",
+ * {"status":"connected","location":{"country":"","ip":""},"remote":{"country","ip" of the node}}),
+ * nodeChanged(country), state connected<-connecting, traffic(0,0,0,0). An unavailable node:
+ * connecting, dealFailed("failed", {"errno":103,...}), back. UpdateConfig while connected goes the
+ * same way from connected, else does nothing. Close: disconnecting<-connected, disconnected<-
+ * disconnecting. CrashIt(type) reports through the crash callback. StubSDK_Event(classify, info) is
+ * a second test-only export: the tunnel's own event (e.g. "connlimit","tcp"), which this one never meets.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
