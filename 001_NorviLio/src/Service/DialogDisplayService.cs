@@ -725,7 +725,7 @@ namespace NorviLio.Service
                 if (string.IsNullOrEmpty(imageDialog.url))
                 {
                     // 仅展示图片的弹框
-                    dialog.standard = new Standard
+                    dialog.standard = new NorviLio.Model.Standard
                     {
                         title = Resources.KEY_TIPS,
                         desc = message,
@@ -748,7 +748,7 @@ namespace NorviLio.Service
                 else
                 {
                     // 展示图片+查看按钮的弹框
-                    dialog.standard = new Standard
+                    dialog.standard = new NorviLio.Model.Standard
                     {
                         title = Resources.KEY_TIPS,
                         desc = message,

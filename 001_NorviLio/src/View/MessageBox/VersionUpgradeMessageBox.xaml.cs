@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Windows;
 using NorviLio.Model;
-using NorviLio.Properties;
 using NorviLio.Service;
 using NorviLio.ViewModel;
 
@@ -69,11 +68,11 @@ namespace NorviLio.View.MessageBox
             VersionUpgradeViewModel.Instance.RecommendedUpgradeCacheVersion = version;
             _ = MainViewModel.Instance.DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo
             {
-                Title = string.IsNullOrEmpty(title) ? Resources.KEY_TIPS : title,
+                Title = string.IsNullOrEmpty(title) ? NorviLio.Properties.Resources.KEY_TIPS : title,
                 Message = string.IsNullOrEmpty(desc) ? version : desc,
                 UpgradeUrl = url,
-                LeftButton = Resources.KEY_COMMON_OK,
-                RightButton = Resources.KEY_TRY_IT_LATER,
+                LeftButton = NorviLio.Properties.Resources.KEY_COMMON_OK,
+                RightButton = NorviLio.Properties.Resources.KEY_TRY_IT_LATER,
                 AppDialogType = AppDialogType.VersionUpgrade,
             });
         }
