@@ -1677,23 +1677,47 @@ namespace NorviLio.ViewModel
         public bool IsShownBackgroundNotify { get; set; }
 
         /// <summary>
-        /// Traces the main window's tab as an analytics screen, named after its tab.
+        /// Traces the main window's tab as an analytics screen; the account tab by the panel it shows.
         /// </summary>
         public void TracePageEvent(int tabIndex)
         {
-            string screenName = Enum.IsDefined(typeof(SideMenuConverter.SideMenuButtonType), tabIndex)
-                ? ((SideMenuConverter.SideMenuButtonType)tabIndex).ToString().ToLower()
-                : "main";
+            string screenName;
+            switch ((SideMenuConverter.SideMenuButtonType)tabIndex)
+            {
+                case SideMenuConverter.SideMenuButtonType.Account:
+                    switch (CurrentUserInfoShowType)
+                    {
+                        case UserInfoShowType.Login: screenName = GA4ScreenPageName.AccountLogin; break;
+                        case UserInfoShowType.Register: screenName = GA4ScreenPageName.AccountRegister; break;
+                        case UserInfoShowType.UserInfo: screenName = GA4ScreenPageName.Account; break;
+                        case UserInfoShowType.AccountSetting: screenName = GA4ScreenPageName.AccountSettings; break;
+                        case UserInfoShowType.ChangePassword: screenName = GA4ScreenPageName.AccountPassword; break;
+                        case UserInfoShowType.DeleteAccount: screenName = GA4ScreenPageName.AccountDelete; break;
+                        default: screenName = GA4ScreenPageName.AccountGuide; break;
+                    }
+                    break;
+                case SideMenuConverter.SideMenuButtonType.NetworkSetting: screenName = GA4ScreenPageName.Country; break;
+                case SideMenuConverter.SideMenuButtonType.Referral: screenName = GA4ScreenPageName.Referral; break;
+                case SideMenuConverter.SideMenuButtonType.FreeTrial: screenName = GA4ScreenPageName.FreeTrial; break;
+                case SideMenuConverter.SideMenuButtonType.Message: screenName = GA4ScreenPageName.Message; break;
+                case SideMenuConverter.SideMenuButtonType.Settings: screenName = GA4ScreenPageName.Settings; break;
+                default: screenName = GA4ScreenPageName.Main; break;
+            }
             GA4Service.TraceScreenEvent(screenName);
         }
 
         /// <summary>
         /// The server data the main window shows when it loads: the messages (the menu counts the
-        /// unread ones) and, on its first load, a silent upgrade check.
+        /// unread ones), the device's account when older than a minute and, on the first load, a
+        /// silent upgrade check.
         /// </summary>
         public void WindowLoadedAPIAction(bool mainWindowEverLoaded)
         {
             GetRequesGetBrodcastInfo(true);
+            if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - RefershDeviceInfoDataTimestamp > 60)
+            {
+                GetDeviceInfo(false);
+            }
             if (!mainWindowEverLoaded)
             {
                 GetRequesAppUpgradeInfo(false, true);
