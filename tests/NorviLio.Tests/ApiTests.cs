@@ -38,7 +38,7 @@ namespace NorviLio.Tests
         public async Task AccountReplyIsTheTypedModelAndItsMergeSavedIsReadBack()
         {
             Reply("GET", "/user", 200, "{\"status\":0,\"gid\":\"g-api\",\"rid\":\"r-api\",\"data\":{\"username\":\"api@example.com\",\"edate\":1700000000,"
-                + "\"devices\":[{\"gid\":\"g-api\"}],\"dialog\":{\"name\":\"welcome\",\"toast\":{\"text\":\"hi\"}}}}");
+                + "\"dialog\":{\"name\":\"welcome\",\"toast\":{\"text\":\"hi\"}}}}");
 
             var response = await api.GetRequesOfGetAccountInfo();
 
