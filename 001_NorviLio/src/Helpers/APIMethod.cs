@@ -7,5 +7,6 @@ namespace NorviLio.Helpers
     {
         GET,
         POST,
+        DELETE,
     }
 }

@@ -14,7 +14,8 @@ namespace NorviLio.Helpers
         public class AppEnv
         {
             [JsonProperty("marketingVersion")]
-            public string MarketingVersion { get; private set; }
+            // Without a config value the version is the program's own.
+            public string MarketingVersion { get; private set; } = typeof(AppEnv).Assembly.GetName().Version.ToString();
 
             [JsonProperty("buildNumber")]
             public int BuildNumber { get; private set; }
