@@ -19,6 +19,11 @@ namespace NorviLio.Tests
     {
         private readonly APIHelper api = new APIHelper();
 
+        public ApiTests()
+        {
+            MonoWpfTypes.Install();
+        }
+
         [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern void StubAPI_SetReply(GoString methodAndPath, int code, GoString body);
 
@@ -80,7 +85,7 @@ namespace NorviLio.Tests
             Assert.Null(failed.data);
             Assert.True(failed.isErrorConsumed);
             Assert.NotEmpty(failed.errorMsg);
-            Assert.Equal(new[] { ApiAgentError.Network, ApiAgentError.Network }, seen.Select(e => e.ApiAgentError));
+            Assert.Equal(new[] { ApiAgentError.Network, ApiAgentError.Network }, seen.Select(e => e.ApiAgentError).ToArray());
             Assert.Equal("general", seen[1].ApiClassify);
 
             // A silent call leaves its error to the caller.
