@@ -21,7 +21,6 @@ namespace NorviLio.Tests
 
         public ApiTests()
         {
-            MonoWpfTypes.Install();
         }
 
         [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]

@@ -13,7 +13,6 @@ namespace NorviLio.Tests
     {
         public ModelTests()
         {
-            MonoWpfTypes.Install();
         }
 
         static LetsAccount LocalAccount() => new LetsAccount

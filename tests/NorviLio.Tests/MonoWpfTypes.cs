@@ -2,9 +2,9 @@ using System;
 using System.Reflection;
 
 // Mono has no PresentationFramework, and DLLCacheData keeps the window state (System.Windows.WindowState)
-// in a field, so Mono can't load DLLCacheData on its own. A test that uses it calls MonoWpfTypes.Install()
-// first (in its class's constructor): Mono is then handed this assembly for PresentationFramework, and this
-// assembly declares WindowState with WPF's values. On .NET Framework the real assembly is found first.
+// in a field, so Mono can't load DLLCacheData on its own. When this test assembly loads, its module
+// initializer hands Mono this assembly for PresentationFramework, and this assembly declares WindowState
+// with WPF's values. On .NET Framework the real assembly is found first.
 namespace System.Windows
 {
     public enum WindowState
@@ -25,8 +25,17 @@ namespace NorviLio.Tests
                 new AssemblyName(args.Name).Name == "PresentationFramework" ? typeof(MonoWpfTypes).Assembly : null;
         }
 
-        public static void Install()
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Install()
         {
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+    sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

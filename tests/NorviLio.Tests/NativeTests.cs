@@ -27,7 +27,6 @@ namespace NorviLio.Tests
 
         public NativeTests()
         {
-            MonoWpfTypes.Install();
         }
 
         [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]

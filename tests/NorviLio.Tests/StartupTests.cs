@@ -23,7 +23,6 @@ namespace NorviLio.Tests
 
         public StartupTests()
         {
-            MonoWpfTypes.Install();
         }
 
         [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
