@@ -12,6 +12,8 @@ namespace NorviLio.Tests
     /// <summary>
     /// The VPN jobs MainViewModel hands to DLLHelper and SDKInitHelper (MainViewModel itself needs WPF),
     /// over the libwin.dll stand-in. The callbacks are the test's own: DLLHelper's reach MainViewModel.
+    /// DLLHelper.CloseVPN reads MainViewModel.Instance, so Mono can't compile it: the close is
+    /// DLLInterface.CloseVPN, the call it hands on to.
     /// </summary>
     public class VpnTests
     {
@@ -66,7 +68,7 @@ namespace NorviLio.Tests
             WaitForStates(4);
             Assert.Equal("jp", JsonUtils.FromJSON<OnDealExtendResult>(succeeded.Last()).Remote.Country);
 
-            DLLHelper.CloseVPN(StartVPNTypes.StartByAuto);
+            DLLInterface.CloseVPN();
             WaitForStates(6);
             Assert.Equal(new[] { "connecting", "connected", "connecting", "connected", "disconnecting", "disconnected" }, states);
         }
@@ -89,7 +91,7 @@ namespace NorviLio.Tests
             Assert.Equal(1, refused.Item3.ErrorCode);
             Assert.False(string.IsNullOrEmpty(refused.Item3.ErrorStr));
 
-            DLLHelper.CloseVPN(StartVPNTypes.StartByAuto);
+            DLLInterface.CloseVPN();
             WaitForStates(4);
 
             Assert.True(DLLHelper.OpenVPN(StartVPNTypes.StartByButton, Config("fr")).Item1);
