@@ -1,4 +1,3 @@
-using NorviLio.a;
 using NorviLio.Model;
 using NorviLio.ViewModel;
 using System;
