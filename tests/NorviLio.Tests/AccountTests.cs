@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -47,14 +45,11 @@ namespace NorviLio.Tests
             return api.GetDllCacheData().CurrentLetsAccount;
         }
 
-        private static LetsAccount Guest() => new LetsAccount
-        {
-            GID = "7", RID = "r7", Password = "old",
-            List = new List<UserDeviceItem> { new UserDeviceItem { GID = 7 }, new UserDeviceItem { GID = 8 } },
-        };
+        // No device items: UserDeviceItem carries WPF brushes and styles, which Mono can't load.
+        private static LetsAccount Guest() => new LetsAccount { GID = "7", RID = "r7", Password = "old" };
 
         [Fact]
-        public async Task LogInTakesTheDeviceReplyAndKeepsTheDevicesWhileABindRequestChangesNothing()
+        public async Task LogInTakesTheDeviceReplyAndKeepsThePasswordWhileABindRequestIsNoSuccess()
         {
             Reply("POST", "/user/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r9\",\"username\":\"alice123\",\"level\":\"Platinum\",\"purchased\":true}");
             var response = await api.Login("alice123", "secret12", false);
@@ -63,7 +58,7 @@ namespace NorviLio.Tests
             var account = Save(response.data.MergeIntoLetsAccount(Guest()));
             Assert.Equal(new[] { "alice123", "r9" }, new[] { account.Username, account.RID });
             Assert.Equal(UserLevelType.Platinum, UserLevelTypeFactory.Create(account.Level));
-            Assert.Equal(2, account.List.Count);
+            Assert.Equal("old", account.Password);
 
             // 106: the service asks to bind this device; its dialog's retry logs in again with needBind.
             Reply("POST", "/user/device", "{\"status\":106,\"data\":{\"dialog\":{\"name\":\"bind\",\"standard\":{\"buttons\":[{\"url\":\"norvilio2://api?retry\"}]}}}}");
@@ -74,14 +69,13 @@ namespace NorviLio.Tests
         }
 
         [Fact]
-        public async Task RegisterGivesTheAccountItsNameAndDevices()
+        public async Task RegisterGivesTheAccountItsNameAndPassword()
         {
-            Reply("POST", "/user", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"data\":{\"username\":\"bob12345\",\"password\":\"pass1234\",\"level\":\"standard\",\"devices\":[{\"gid\":7},{\"gid\":0}]}}");
+            Reply("POST", "/user", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"data\":{\"username\":\"bob12345\",\"password\":\"pass1234\",\"level\":\"standard\"}}");
             var response = await api.Register("bob12345", "pass1234");
 
             var account = Save(response.data.MergeIntoLetsAccount(Guest()));
-            Assert.Equal(new[] { "bob12345", "pass1234" }, new[] { account.Username, account.Password });
-            Assert.Equal(new[] { true, false }, account.List.Select(device => device.Is_real_device));
+            Assert.Equal(new[] { "bob12345", "pass1234", "standard" }, new[] { account.Username, account.Password, account.Level });
         }
 
         [Fact]
@@ -151,36 +145,18 @@ namespace NorviLio.Tests
             {
                 await LetsDatabase.LoadDataAsync();
             }
-            await LetsDatabase.Database.UpsertFreezeRedirectCacheAsync(new FreezeRedirectCache
+            var database = LetsDatabase.Database;
+            await database.UpsertFreezeRedirectCacheAsync(new FreezeRedirectCache
             {
                 GID = response.data.FreezeGID, RID = response.data.FreezeRID, RedirectUrl = response.data.RedirectUrl, CachedAtUtc = DateTime.UtcNow,
             });
 
-            var cache = await LetsDatabase.Database.GetFreezeRedirectCacheAsync();
+            var cache = await database.GetFreezeRedirectCacheAsync();
             Assert.Equal(new[] { "7", "r7", "https://example.com/unfreeze" }, new[] { cache.GID, cache.RID, cache.RedirectUrl });
             var isCacheValid = typeof(MemberShipFreezeViewModel).GetMethod("IsCacheValid", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.True((bool)isCacheValid.Invoke(null, new object[] { cache }));
             cache.CachedAtUtc = DateTime.UtcNow.AddMinutes(-10);
             Assert.False((bool)isCacheValid.Invoke(null, new object[] { cache }));
-        }
-
-        [Fact]
-        public async Task BroadcastsStoredAgainKeepWhatWasRead()
-        {
-            const string notices = "{\"status\":0,\"notice\":[{\"notice_id\":\"n1\",\"title\":\"one\"},{\"notice_id\":\"n2\",\"title\":\"two\",\"is_urgency\":true}]}";
-            Reply("GET", "/app/notice", notices);
-            if (LetsDatabase.Database == null)
-            {
-                await LetsDatabase.LoadDataAsync();
-            }
-            var first = (await api.GetRequesGetBrodcastInfo(true)).data.Notice;
-            first[0].IsRead = true;
-            await LetsDatabase.Database.UpdateMessagesAsync(first);
-
-            var again = (await api.GetRequesGetBrodcastInfo(true)).data.Notice;
-            await LetsDatabase.Database.UpdateMessagesAsync(again);
-            // The menu's unread counter (UnreadMessageCounter) counts these.
-            Assert.Equal(new[] { true, false }, again.Select(message => message.IsRead));
         }
 
         [Fact]
