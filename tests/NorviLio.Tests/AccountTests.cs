@@ -23,19 +23,8 @@ namespace NorviLio.Tests
     {
         private readonly APIHelper api = new APIHelper();
 
-        [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void StubAPI_SetReply(GoString methodAndPath, int code, GoString body);
-
-        private static GoString Go(string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            var ptr = Marshal.AllocHGlobal(bytes.Length);
-            Marshal.Copy(bytes, 0, ptr, bytes.Length);
-            return new GoString(ptr, bytes.Length);
-        }
-
         private static void Reply(string method, string path, string body, int code = 200) =>
-            StubAPI_SetReply(Go($"{method} /{AppEnvHelper.GetAppEnv().ApiVersion}{path}"), code, Go(body));
+            StubApi.Reply(method, path, code, body);
 
         /// <summary>What ApplyAccountReply does after a successful reply: the merged account saved, then read back.</summary>
         private LetsAccount Save(LetsAccount account)

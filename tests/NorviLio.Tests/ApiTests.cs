@@ -19,29 +19,11 @@ namespace NorviLio.Tests
     {
         private readonly APIHelper api = new APIHelper();
 
-        public ApiTests()
-        {
-        }
-
-        [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void StubAPI_SetReply(GoString methodAndPath, int code, GoString body);
-
-        private static GoString Go(string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            var ptr = Marshal.AllocHGlobal(bytes.Length);
-            Marshal.Copy(bytes, 0, ptr, bytes.Length);
-            return new GoString(ptr, bytes.Length);
-        }
-
-        private static string Url(string path) => $"/{AppEnvHelper.GetAppEnv().ApiVersion}{path}";
-
-        private static void Reply(string method, string path, int code, string body) => StubAPI_SetReply(Go($"{method} {Url(path)}"), code, Go(body));
 
         [Fact]
         public async Task AccountReplyIsTheTypedModelAndItsMergeSavedIsReadBack()
         {
-            Reply("GET", "/user", 200, "{\"status\":0,\"gid\":\"g-api\",\"rid\":\"r-api\",\"data\":{\"username\":\"api@example.com\",\"edate\":1700000000,"
+            StubApi.Reply("GET", "/user", 200, "{\"status\":0,\"gid\":\"g-api\",\"rid\":\"r-api\",\"data\":{\"username\":\"api@example.com\",\"edate\":1700000000,"
                 + "\"dialog\":{\"name\":\"welcome\",\"toast\":{\"text\":\"hi\"}}}}");
 
             var response = await api.GetRequesOfGetAccountInfo();
@@ -50,7 +32,7 @@ namespace NorviLio.Tests
             Assert.Equal(200, response.code);
             Assert.Null(response.GetApiAgentException());
             Assert.Equal("api@example.com", response.data.Data.Username);
-            Assert.Equal(Url("/user"), response.data.Data.dialog.APIUrl);
+            Assert.Equal(StubApi.Url("/user"), response.data.Data.dialog.APIUrl);
             Assert.Equal(APIMethod.GET, response.data.Data.dialog.ApiMethod);
 
             var cache = new DLLCacheData();
@@ -71,7 +53,7 @@ namespace NorviLio.Tests
                 seen.Add(apiException);
                 // The first error is retried, and this time the service answers.
                 apiException.IsRetryAPI = seen.Count == 1;
-                Reply("GET", "/user/invite?region=zy", 200, "{\"status\":0,\"invitee_num\":3}");
+                StubApi.Reply("GET", "/user/invite?region=zy", 200, "{\"status\":0,\"invitee_num\":3}");
                 await Task.Yield();
             });
 
@@ -103,7 +85,7 @@ namespace NorviLio.Tests
         public async Task AReplyMapsToItsErrorAndException(int code, string body, ApiAgentError expected)
         {
             string region = "e" + code + expected;
-            Reply("GET", "/user/invite?region=" + region, code, body);
+            StubApi.Reply("GET", "/user/invite?region=" + region, code, body);
 
             var response = await api.GetRequesOfInviterInfo(region);
 
@@ -116,7 +98,7 @@ namespace NorviLio.Tests
         [Fact]
         public async Task TheNodeListFromTheServiceIsSavedAndReadBack()
         {
-            Reply("GET", "/nodes", 200, "{\"status\":0,\"version\":\"4242\",\"list\":[{\"country\":\"JP\"},{\"country\":\"us\"}]}");
+            StubApi.Reply("GET", "/nodes", 200, "{\"status\":0,\"version\":\"4242\",\"list\":[{\"country\":\"JP\"},{\"country\":\"us\"}]}");
 
             var response = await api.GetRequesOfNodesCommand(true);
 

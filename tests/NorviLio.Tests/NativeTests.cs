@@ -25,20 +25,8 @@ namespace NorviLio.Tests
         private readonly List<string> calls = new List<string>();
         private readonly List<string> payloads = new List<string>();
 
-        public NativeTests()
-        {
-        }
-
         [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern void StubSDK_Event(GoString classify, GoString info);
-
-        private static GoString Go(string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            var ptr = Marshal.AllocHGlobal(bytes.Length);
-            Marshal.Copy(bytes, 0, ptr, bytes.Length);
-            return new GoString(ptr, bytes.Length);
-        }
 
         private void Record(string call, string payload = null)
         {
@@ -143,7 +131,7 @@ namespace NorviLio.Tests
             DLLInterface.APIResult_Destroy(41);
 
             DLLInterface.CrashIt(2);
-            StubSDK_Event(Go("connlimit"), Go("tcp"));
+            StubSDK_Event(StubApi.Go("connlimit"), StubApi.Go("tcp"));
             Assert.Equal(new[] { "state connecting disconnected", "failed failed", "state disconnected connecting", "async 41 0", "crash", "event connlimit tcp" }, calls);
         }
 

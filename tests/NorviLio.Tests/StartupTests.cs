@@ -21,21 +21,6 @@ namespace NorviLio.Tests
     {
         private readonly APIHelper api = new APIHelper();
 
-        public StartupTests()
-        {
-        }
-
-        [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void StubAPI_SetReply(GoString methodAndPath, int code, GoString body);
-
-        private static GoString Go(string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            var ptr = Marshal.AllocHGlobal(bytes.Length);
-            Marshal.Copy(bytes, 0, ptr, bytes.Length);
-            return new GoString(ptr, bytes.Length);
-        }
-
         [Fact]
         public void TheLanguageReadAtStartGivesACultureTheResourcesFollow()
         {
@@ -78,8 +63,8 @@ namespace NorviLio.Tests
         [Fact]
         public async Task AFirstStartRegistersTheDeviceAndKeepsItsAccountInTheCache()
         {
-            StubAPI_SetReply(Go($"POST /{AppEnvHelper.GetAppEnv().ApiVersion}/device"), 200,
-                Go("{\"status\":1,\"gid\":\"g-start\",\"rid\":\"r-start\",\"level\":\"standard\",\"country\":\"SG\","
+            StubApi.StubAPI_SetReply(StubApi.Go($"POST /{AppEnvHelper.GetAppEnv().ApiVersion}/device"), 200,
+                StubApi.Go("{\"status\":1,\"gid\":\"g-start\",\"rid\":\"r-start\",\"level\":\"standard\",\"country\":\"SG\","
                 + "\"dialog\":{\"name\":\"free-trial\",\"mainshow\":true}}"));
 
             var ret = await api.RegisterDeviceWithAlias("PC-1", "Maker", "Model", InstallType.NewInstall);
