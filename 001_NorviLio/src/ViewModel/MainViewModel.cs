@@ -1376,7 +1376,6 @@ namespace NorviLio.ViewModel
             {
                 CurrentUserInfoShowType = UserInfoShowType.UserInfo;
             }
-            RaisePropertyChanged(nameof(VPNSelectNode));
         }
 
         /// <summary>
@@ -1644,7 +1643,7 @@ namespace NorviLio.ViewModel
             set
             {
                 _stateToRecover = value;
-                if (DLLCacheData.Instance != null && DLLCacheData.Instance.CurrentWindowState != value)
+                if (DLLCacheData.Instance.CurrentWindowState != value)
                 {
                     DLLCacheData.Instance.CurrentWindowState = value;
                     SaveCacheData();
@@ -1820,7 +1819,7 @@ namespace NorviLio.ViewModel
         /// <summary>
         /// The chosen node, kept in the cache: a country code, or "00" for smart connect.
         /// </summary>
-        public string VPNSelectNode => DLLCacheData.Instance?.VPNSelectNode ?? "00";
+        public string VPNSelectNode => DLLCacheData.Instance.VPNSelectNode;
 
         public List<NodeItem> NodeList
         {
@@ -1975,7 +1974,6 @@ namespace NorviLio.ViewModel
                 DLLCacheData.Instance.VPNSelectNode = vpnConnectConfig.VPNSelectNode;
                 DLLCacheData.Instance.DNSRoutingType = vpnConnectConfig.RoutingType;
                 SaveCacheData();
-                RaisePropertyChanged(nameof(VPNSelectNode));
             }
             onUpdated?.Invoke(isUpdated);
         }
@@ -1987,9 +1985,8 @@ namespace NorviLio.ViewModel
         /// </summary>
         public Task ExecStopVPNAsync(StartVPNTypes stopVPNType)
         {
-            while (_vpnConnectConfigQueue.TryDequeue(out _))
-            {
-            }
+            // Configs queued while connecting are dropped with the connection.
+            TryGetLatestVPNConnectConfigFromQueue(out _);
             if (CurrentVPNStatus == VPNStatus.Disconnected)
             {
                 return Task.CompletedTask;
@@ -2085,7 +2082,6 @@ namespace NorviLio.ViewModel
                     new StandardButton { name = "close", text = Resources.KEY_COMMON_CANCEL, url = "" },
                 },
                 AppDialogType = AppDialogType.ApiStyle,
-                GroupName = "vpn-connect-expired",
             });
         }
 
