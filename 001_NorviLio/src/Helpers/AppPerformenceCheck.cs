@@ -6,32 +6,27 @@ using Utils;
 namespace NorviLio.Helpers
 {
     /// <summary>
-    /// Watches the UI thread once started: every few seconds it hands the dispatcher an empty item
-    /// and logs a warning when the item waited longer than the threshold.
+    /// Once started, checks every 5 seconds how long the UI thread takes to answer, and logs a
+    /// warning when it took more than a second.
     /// </summary>
     public static class AppPerformenceCheck
     {
-        private const int IntervalMs = 5000;
-        private const int SlowMs = 1000;
         private static Timer _timer;
 
         public static void StartListen()
         {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || _timer != null)
-                return;
-
-            // One-shot, re-armed after each check, so a blocked UI thread never stacks checks.
+            var dispatcher = Application.Current.Dispatcher;
             _timer = new Timer(_ =>
             {
                 var watch = Stopwatch.StartNew();
                 dispatcher.Invoke(() => { });
-                if (watch.ElapsedMilliseconds > SlowMs)
+                if (watch.ElapsedMilliseconds > 1000)
                 {
                     LogHelper.WriteLog(LogLevel.WARN, "AppPerformenceCheck: UI thread answered after " + watch.ElapsedMilliseconds + " ms");
                 }
-                _timer.Change(IntervalMs, Timeout.Infinite);
-            }, null, IntervalMs, Timeout.Infinite);
+                // Armed again only now, so a blocked UI thread does not pile up checks.
+                _timer.Change(5000, Timeout.Infinite);
+            }, null, 5000, Timeout.Infinite);
         }
     }
 }

@@ -12,23 +12,16 @@ namespace NorviLio.Helpers
     /// </summary>
     public static class UrlSchemeHelper
     {
-        public const string Scheme = "norvilio2";
-
         public static void Setup()
         {
             try
             {
-                string command = "\"" + Process.GetCurrentProcess().MainModule.FileName + "\" \"%1\"";
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + Scheme))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\norvilio2"))
                 using (RegistryKey commandKey = key.CreateSubKey(@"shell\open\command"))
                 {
-                    key.SetValue("", "URL:" + Scheme);
+                    key.SetValue("", "URL:norvilio2");
                     key.SetValue("URL Protocol", "");
-                    // Rewritten only when it names another path, e.g. after an upgrade moved the exe.
-                    if (!command.Equals(commandKey.GetValue("") as string, StringComparison.OrdinalIgnoreCase))
-                    {
-                        commandKey.SetValue("", command);
-                    }
+                    commandKey.SetValue("", "\"" + Process.GetCurrentProcess().MainModule.FileName + "\" \"%1\"");
                 }
             }
             catch (Exception ex)
