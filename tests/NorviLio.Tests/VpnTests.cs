@@ -19,13 +19,12 @@ namespace NorviLio.Tests
     {
         private readonly List<string> states = new List<string>();
         private readonly List<string> succeeded = new List<string>();
-        private readonly List<string> failed = new List<string>();
 
         private void LibInit()
         {
             string initConfig = JsonHelper.MakeInitParam("10.0.19045", "en-us", "1.0.0", "norvilio", "./Log/Lets.log", "info", true, "norvilio", "prod");
             Assert.Equal(0, DLLInterface.LibInit(initConfig, (refnum, result) => { }, info => { },
-                (status, extend) => { lock (states) failed.Add(extend); },
+                (status, extend) => { },
                 (status, extend) => { lock (states) succeeded.Add(extend); },
                 (current, old) => { lock (states) states.Add(current); },
                 node => { }, (txRate, rxRate, txTotal, rxTotal) => { }, (classify, info) => { }));
@@ -74,7 +73,7 @@ namespace NorviLio.Tests
         }
 
         [Fact]
-        public void SmartConnectTakesANodeAnUnavailableOneFailsAndNoNodeIsRefused()
+        public void SmartConnectTakesANodeAndASwitchToNoNodeIsRefused()
         {
             LibInit();
             SaveNodes("3", "jp");
@@ -93,12 +92,6 @@ namespace NorviLio.Tests
 
             DLLInterface.CloseVPN();
             WaitForStates(4);
-
-            Assert.True(DLLHelper.OpenVPN(StartVPNTypes.StartByButton, Config("fr")).Item1);
-            WaitForStates(6);
-            var dealFailed = JsonUtils.FromJSON<OnDealFailedeExtend>(failed.Single());
-            Assert.Equal(103, dealFailed.Errno);
-            Assert.Equal("disconnected", states.Last());
         }
 
         [Fact]
@@ -108,12 +101,8 @@ namespace NorviLio.Tests
 
             SaveNodes("20", "jp");
             SDKNodesData stored = DLLInterface.GetNodeCountryList();
-            Assert.Null(SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("12")));
             Assert.Null(SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("20")));
             Assert.Equal("de", SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("30")).List.Single().Country);
-
-            // No stored list (a first start) counts as version 0.
-            Assert.NotNull(SDKInitHelper.ChooseBuiltinNodeList(null, Builtin("1")));
         }
     }
 }

@@ -77,7 +77,7 @@ namespace NorviLio.Helpers
             public HostnameConfigNode(string hostname, List<string> ips)
             {
                 Hostname = hostname;
-                Ips = ips ?? new List<string>();
+                Ips = ips;
             }
         }
 

@@ -160,14 +160,13 @@ namespace NorviLio.Helpers
 
         /// <summary>
         /// Gives the built-in node list only when its numeric version is strictly higher than the
-        /// stored one, else null. Equal versions keep the stored data. An empty version, or no
-        /// stored list at all, counts as 0. A non-numeric version throws, and that exception is not
-        /// caught here.
+        /// stored one, else null. Equal versions keep the stored data. An empty version counts as 0.
+        /// A non-numeric version throws, and that exception is not caught here.
         /// </summary>
         public static Body_of_nodes_API ChooseBuiltinNodeList(SDKNodesData oldData, string builtinNodes)
         {
             long oldDataVersion = 0;
-            if (!string.IsNullOrEmpty(oldData?.Version))
+            if (!string.IsNullOrEmpty(oldData.Version))
             {
                 oldDataVersion = long.Parse(oldData.Version);
             }
