@@ -70,7 +70,7 @@ namespace NorviLio.Tests
         [Fact]
         public async Task LoggingOutOrDeletingTheAccountLeavesTheDevicesOwnAccount()
         {
-            Reply("DELETE", "/user/device", "{\"status\":0}");
+            Reply("DELETE", "/user/devices", "{\"status\":0}");
             Reply("DELETE", "/user", "{\"status\":0}");
             Reply("GET", "/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"expired\",\"whitelist\":[\"referrer-id\"]}");
 

@@ -169,7 +169,7 @@ namespace NorviLio.Helpers
 
         public Task<APIResponse<Body_of_common_API>> RemoveDevice(string gid)
         {
-            return CallAsync<Body_of_common_API>("general", APIMethod.DELETE, "/user/device", new { gid });
+            return CallAsync<Body_of_common_API>("general", APIMethod.DELETE, "/user/devices", new { gid });
         }
 
         public Task<APIResponse<Body_of_common_API>> DeleteAccount(string username, string password)
@@ -219,11 +219,6 @@ namespace NorviLio.Helpers
             };
             string text = DLLInterface.APIResult_GetBody(refnum);
             DLLInterface.APIResult_Destroy(refnum);
-            // The agent may give the body as a quoted JSON string.
-            if (text.StartsWith("\""))
-            {
-                text = JsonUtils.FromJSON<string>(text);
-            }
             response.data = JsonUtils.FromJSON<T>(text);
             response.ApiAgentError = ToApiAgentError(response.code, response.data);
             LogHelper.WriteLog(LogLevel.DEBUG, LogApiAgentService.agentResponse(func, response.ApiAgentError.ToString(), text, $"{response.error} {response.errorMsg}", response.code.ToString()));
