@@ -15,19 +15,17 @@
  * request matches when its method (any case) and its whole path (query included) equal the key's;
  * a reply stays until set again, and code 0 removes it. A request that matches none completes as an
  * unreachable server does: code 0, empty body, error "network". Each call completes on its own
- * thread: IsDone turns 1, then async(refnum, code). IsSuccessful is 1 for a 2xx code. A reply's
- * only header is Content-Type: application/json.
+ * thread: IsDone turns 1, then async(refnum, code). A reply's only header is
+ * Content-Type: application/json.
  *
  * Tunnel: OpenVPN/UpdateConfig read the node from the config's "node" ("00" = auto); a config with
  * none returns 1 (invalid config). A node is available when its country is in the kept node list
  * (auto takes the first). Operations run on their own thread, one at a time in call order (the
  * blocking CloseVPNSync waits for its turn). Open: state connecting<-disconnected, dealSucceed("OK",
  * {"status":"connected","location":{"country":"","ip":""},"remote":{"country","ip" of the node}}),
- * nodeChanged(country), state connected<-connecting, traffic(0,0,0,0). An unavailable node:
- * connecting, dealFailed("failed", {"errno":103,...}), back. UpdateConfig while connected goes the
- * same way from connected, else does nothing. Close: disconnecting<-connected, disconnected<-
- * disconnecting. CrashIt(type) reports through the crash callback. StubSDK_Event(classify, info) is
- * a second test-only export: the tunnel's own event (e.g. "connlimit","tcp"), which this one never meets.
+ * state connected<-connecting. An unavailable node: connecting, dealFailed("failed",
+ * {"errno":103,...}), back. UpdateConfig while connected goes the same way from connected, else does
+ * nothing. Close: disconnecting<-connected, disconnected<-disconnecting.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -40,14 +38,11 @@
 #include <strings.h>
 
 typedef struct { const char *p; int32_t n; } GoString;
-typedef void (*str_cb)(GoString);
 typedef void (*str2_cb)(GoString, GoString);
 
 static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
 static void (*on_async)(int, int);
-static void (*on_traffic)(int64_t, int64_t, int64_t, int64_t);
-static str_cb on_crash, on_node;
-static str2_cb on_failed, on_succeed, on_state, on_event;
+static str2_cb on_failed, on_succeed, on_state;
 
 /* ---- strings ---- */
 
@@ -277,13 +272,9 @@ int WinDLL_LibInit(GoString config, void *async, void *crash, void *dealFailed, 
                    void *stateChanged, void *nodeChanged, void *traffic, void *sdkEvent)
 {
     on_async = async;
-    on_crash = crash;
     on_failed = dealFailed;
     on_succeed = dealSucceed;
     on_state = stateChanged;
-    on_node = nodeChanged;
-    on_traffic = traffic;
-    on_event = sdkEvent;
     return 0;
 }
 
@@ -293,56 +284,14 @@ int WinDLL_GetRID(void) { return 0; }
 void WinDLL_HandleWinMessage(GoString classify) {}
 void WinDLL_SetLogLevel(GoString level) {}
 void WinDLL_WriteLog(GoString level, GoString content) {}
-void WinDLL_SetLang(GoString languageName) {}
 int WinDLL_UploadLog(GoString requestJson) { return 0; }
 void WinDLL_APIAgentResetData(GoString classify) {}
 char WinDLL_IsNetIPv6(void) { return 0; }
-char WinDLL_IsPPPoEIPv6Enable(void) { return 0; }
 void WinDLL_InternalPProfAllocMemoryOnStack(void) {}
 void WinDLL_InternalPProfFreeMemoryAllocOnStack(void) {}
-
-/* No Windows adapter is read here. */
-GoString WinDLL_GetNetworkSettings(void)
-{
-    return own(strdup("{\"available\":false,\"NICIndex\":0,\"NICName\":\"\",\"NICMac\":\"\",\"OutboundIPV4\":\"\","
-                      "\"DNS\":[],\"PPPoE\":false,\"IPV4\":[],\"IPV6\":[]}"));
-}
-
-GoString WinDLL_DisableNetIPv6(void)
-{
-    return own(strdup("{\"success\":true,\"error\":\"\",\"need_reboot\":false}"));
-}
-
-static void **heap;
-static int heap_n;
-
-void WinDLL_InternalPProfAllocMemoryOnHeap(int bytes)
-{
-    pthread_mutex_lock(&mu);
-    heap = realloc(heap, (heap_n + 1) * sizeof *heap);
-    heap[heap_n] = malloc(bytes > 0 ? bytes : 1);
-    memset(heap[heap_n++], 1, bytes > 0 ? bytes : 1);
-    pthread_mutex_unlock(&mu);
-}
-
-void WinDLL_InternalPProfFreeMemoryAllocOnHeap(void)
-{
-    pthread_mutex_lock(&mu);
-    while (heap_n) free(heap[--heap_n]);
-    pthread_mutex_unlock(&mu);
-}
-
-void WinDLL_CrashIt(int type)
-{
-    char info[64];
-    snprintf(info, sizeof info, "crash test %d", type);
-    if (on_crash) on_crash(gs(info));
-}
-
-void StubSDK_Event(GoString classify, GoString info)
-{
-    if (on_event) on_event(classify, info);
-}
+void WinDLL_InternalPProfAllocMemoryOnHeap(int bytes) {}
+void WinDLL_InternalPProfFreeMemoryAllocOnHeap(void) {}
+void WinDLL_CrashIt(int type) {}
 
 /* ---- API ---- */
 
@@ -439,26 +388,14 @@ GoString WinDLL_APIResult_GetError(int refnum) { return result_text(refnum, offs
 GoString WinDLL_APIResult_GetErrorMsg(int refnum) { return result_text(refnum, offsetof(result, msg)); }
 GoString WinDLL_APIResult_GetAllHeaders(int refnum) { return result_text(refnum, offsetof(result, headers)); }
 
-GoString WinDLL_APIResult_GetHeader(int refnum, GoString name)
-{
-    GoString all = WinDLL_APIResult_GetAllHeaders(refnum);
-    char *n = dup(name), *v = str_at(strcasecmp(n, "Content-Type") ? NULL : member(all.p, "Content-Type"));
-    free(n);
-    Free(all);
-    return own(v);
-}
-
-static int result_int(int refnum, int successful)
+int WinDLL_APIResult_GetCode(int refnum)
 {
     pthread_mutex_lock(&mu);
     result *r = *find_result(refnum);
-    int v = !r ? 0 : successful ? r->code >= 200 && r->code < 300 : r->code;
+    int code = r ? r->code : 0;
     pthread_mutex_unlock(&mu);
-    return v;
+    return code;
 }
-
-int WinDLL_APIResult_GetCode(int refnum) { return result_int(refnum, 0); }
-char WinDLL_APIResult_IsSuccessful(int refnum) { return (char)result_int(refnum, 1); }
 
 char WinDLL_APIResult_IsDone(int refnum)
 {
@@ -513,9 +450,7 @@ static void connect_node(const char *node, const char *from)
         linked = strdup(country);
         pthread_mutex_unlock(&mu);
         if (on_succeed) on_succeed(gs("OK"), gs(ext));
-        if (on_node) on_node(gs(country));
         set_state("connected");
-        if (on_traffic) on_traffic(0, 0, 0, 0);
     } else {
         if (on_failed) on_failed(gs("failed"), gs(ext));
         set_state(from);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using NorviLio.Helpers;
@@ -24,9 +23,6 @@ namespace NorviLio.Tests
         private const string Text = "Zoë 東京 ✓";
         private readonly List<string> calls = new List<string>();
         private readonly List<string> payloads = new List<string>();
-
-        [DllImport("libwin.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void StubSDK_Event(GoString classify, GoString info);
 
         private void Record(string call, string payload = null)
         {
@@ -105,7 +101,7 @@ namespace NorviLio.Tests
 
             Assert.Equal(new[]
             {
-                "state connecting disconnected", "succeed OK", "node jp", "state connected connecting", "traffic",
+                "state connecting disconnected", "succeed OK", "state connected connecting",
                 "state disconnecting connected", "state disconnected disconnecting",
             }, calls);
             var extend = JsonUtils.FromJSON<OnDealExtendResult>(payloads.Single());
@@ -129,10 +125,7 @@ namespace NorviLio.Tests
             WaitFor("async 41 0");
             Assert.Equal("network", DLLInterface.APIResult_GetError(41));
             DLLInterface.APIResult_Destroy(41);
-
-            DLLInterface.CrashIt(2);
-            StubSDK_Event(StubApi.Go("connlimit"), StubApi.Go("tcp"));
-            Assert.Equal(new[] { "state connecting disconnected", "failed failed", "state disconnected connecting", "async 41 0", "crash", "event connlimit tcp" }, calls);
+            Assert.Equal(new[] { "state connecting disconnected", "failed failed", "state disconnected connecting", "async 41 0" }, calls);
         }
 
         [Fact]
