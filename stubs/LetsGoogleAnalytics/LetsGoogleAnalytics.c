@@ -2,8 +2,8 @@
  * Stand-in for LetsGoogleAnalytics.dll, the vendor's native analytics library that
  * 003_PelvaNiaGA4Analytics/src/GA4AnalyticsDll.cs imports. A plain stand-in: it sends nothing.
  * Each GA4_* call answers {"success":true,"Description":"..."} naming what it received and passes
- * the same line to the logger callback given to GA4_InitGA4 (level 4, info); GA4_CrashIt reports
- * through the crash callback. The API secret is never repeated. The build compiles it with gcc into
+ * the same line to the logger callback given to GA4_InitGA4 (level 4, info); GA4_CrashIt only logs
+ * its line. The API secret is never repeated. The build compiles it with gcc into
  * a file named LetsGoogleAnalytics.dll. Strings are GoString {p, n} by value; a returned one is
  * malloc'd and given back through Free_nstring.
  */
@@ -17,7 +17,6 @@
 typedef struct { const char *p; int32_t n; } GoString;
 
 static void (*on_log)(int, GoString);
-static void (*on_crash)(GoString);
 
 /* The managed side never frees what StrToNstr gives and passes it to its next call: each thread
    keeps its last 16. */
@@ -73,7 +72,6 @@ static char *field(GoString json, const char *key)
 GoString GA4_InitGA4(GoString config, void *logger, void *crash)
 {
     on_log = logger;
-    on_crash = crash;
     char *id = field(config, "measurementId"), *level = field(config, "logLevel");
     GoString r = answer("GA4 InitGA4 measurementId=%s logLevel=%s", id, level);
     free(id);
@@ -84,11 +82,6 @@ GoString GA4_InitGA4(GoString config, void *logger, void *crash)
 GoString GA4_TraceEvent(GoString name, GoString params)
 {
     return answer("GA4 TraceEvent %.*s %.*s", name.n, name.p, params.n, params.p);
-}
-
-GoString GA4_TraceEventSync(GoString name, GoString params)
-{
-    return answer("GA4 TraceEventSync %.*s %.*s", name.n, name.p, params.n, params.p);
 }
 
 GoString GA4_UserIdSet(GoString userId) { return answer("GA4 UserIdSet %.*s", userId.n, userId.p); }
@@ -106,10 +99,4 @@ GoString GA4_UserPropertySet(GoString key, GoString value)
     return answer("GA4 UserPropertySet %.*s=%.*s", key.n, key.p, value.n, value.p);
 }
 
-void GA4_CrashIt(int type)
-{
-    char info[64];
-    Free_nstring(answer("GA4 CrashIt %d", type));
-    snprintf(info, sizeof info, "crash test %d", type);
-    if (on_crash) on_crash((GoString){info, (int32_t)strlen(info)});
-}
+void GA4_CrashIt(int type) { Free_nstring(answer("GA4 CrashIt %d", type)); }
