@@ -39,11 +39,9 @@ namespace ToastNotifications.Core
         protected NotificationBase(string message, MessageOptions options)
         {
             Message = message;
-            Options = options;
         }
 
         public string Message { get; }
-        public MessageOptions Options { get; }
         public abstract NotificationDisplayPart DisplayPart { get; }
 
         public void Bind(Action<INotification> closeAction)
