@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading.Tasks;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
@@ -18,7 +15,6 @@ namespace NorviLio.Tests
     public class ApiTests
     {
         private readonly APIHelper api = new APIHelper();
-
 
         [Fact]
         public async Task AccountReplyIsTheTypedModelAndItsMergeSavedIsReadBack()
