@@ -528,8 +528,8 @@ namespace NorviLio.ViewModel
         #region -- 链接 --
 
         /// <summary>
-        /// Opens a web page in the default browser. With isAppendUserInfo the page learns who asks:
-        /// gid, lang and version are added to its query, the context the freeze page is given.
+        /// Opens a web page in the default browser. With isAppendUserInfo (the support pages and the
+        /// service's dialog links; a complete link passes false) the page learns this device's gid.
         /// </summary>
         public Task OpenURL(string url, bool isAppendUserInfo = true)
         {
@@ -539,9 +539,7 @@ namespace NorviLio.ViewModel
                 {
                     if (isAppendUserInfo)
                     {
-                        url += (url.Contains("?") ? "&" : "?") + "gid=" + Uri.EscapeDataString(GID ?? "")
-                            + "&lang=" + Uri.EscapeDataString(SystemEnvHelper.GetCurrentUILang().ToLowerInvariant())
-                            + "&version=" + Uri.EscapeDataString(AppVersion ?? "");
+                        url += (url.Contains("?") ? "&" : "?") + "gid=" + Uri.EscapeDataString(GID ?? "");
                     }
                     Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                 }
