@@ -1,9 +1,7 @@
-using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -22,10 +20,7 @@ namespace NorviLio.View.Controls
         private bool _isShowPasswordError;
         private bool _isDisplayPassword;
         private bool _isDisplayPasswordIcon;
-        private SolidColorBrush _passwordBrush;
-        private SolidColorBrush _passwordTextBrush;
         private SolidColorBrush _passwordErrorBrush;
-        private BitmapImage _passwordImage = new BitmapImage(new Uri("../Images/passwordIcon.png", UriKind.Relative));
 
         public string defaultPassword => Resources.KEY_CHANGE_PASSWORD_EMPTY_TIP;
 
@@ -101,28 +96,10 @@ namespace NorviLio.View.Controls
             }
         }
 
-        public SolidColorBrush PasswordBrush
-        {
-            get => _passwordBrush;
-            set => SetProperty(ref _passwordBrush, value);
-        }
-
-        public SolidColorBrush PasswordTextBrush
-        {
-            get => _passwordTextBrush;
-            set => SetProperty(ref _passwordTextBrush, value);
-        }
-
         public SolidColorBrush PasswordErrorBrush
         {
             get => _passwordErrorBrush;
             set => SetProperty(ref _passwordErrorBrush, value);
-        }
-
-        public BitmapImage PasswordImage
-        {
-            get => _passwordImage;
-            set => SetProperty(ref _passwordImage, value);
         }
 
         public ICommand DisplayPasswordCommand { get; }
@@ -145,31 +122,24 @@ namespace NorviLio.View.Controls
         }
 
         /// <summary>
-        /// Blue border and icon while editing; the hint is blue when isValid, else red.
+        /// The hint is blue when isValid, else red.
         /// </summary>
         public void UpdatePasswordValid(bool isValid)
         {
-            PasswordBrush = (SolidColorBrush)new BrushConverter().ConvertFromString("#1064D1");
-            PasswordTextBrush = Password == defaultPassword ? Brushes.Gray : Brushes.Black;
             PasswordErrorBrush = isValid ? (SolidColorBrush)new BrushConverter().ConvertFromString("#1064D1") : Brushes.Red;
-            PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon_blue.png", UriKind.Relative));
         }
 
         /// <summary>
-        /// Grey, inactive styling; with reset true the field goes back to the placeholder, hidden.
+        /// With reset true the field goes back to the placeholder, hidden; the hint goes away.
         /// </summary>
         public void ResetPassword(bool reset)
         {
-            PasswordBrush = (SolidColorBrush)new BrushConverter().ConvertFromString("#FFABAdB3");
-            PasswordTextBrush = Brushes.Black;
             if (reset)
             {
                 Password = defaultPassword;
-                PasswordTextBrush = Brushes.Gray;
                 IsDisplayPasswordIcon = false;
             }
             IsShowPasswordError = false;
-            PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon.png", UriKind.Relative));
         }
     }
 }
