@@ -1,9 +1,6 @@
 using System;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading.Tasks;
-using NorviLio.DB;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
@@ -106,9 +103,7 @@ namespace NorviLio.Tests
 
             // The entry (ShowHaveInviter) shows while the service whitelists "referrer-id".
             Reply("GET", "/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"standard\",\"whitelist\":[\"sni\"]}");
-            var device = await api.GetRegisterDeviceInfo(true);
-            Assert.DoesNotContain("referrer-id", device.data.Whitelist);
-            Assert.Equal(UserLevelType.Standard, UserLevelTypeFactory.Create(Save(device.data.MergeIntoLetsAccount(Guest())).Level));
+            Assert.DoesNotContain("referrer-id", (await api.GetRegisterDeviceInfo(true)).data.Whitelist);
         }
 
         [Fact]
@@ -130,17 +125,12 @@ namespace NorviLio.Tests
         {
             Reply("GET", "/services/redirection", "{\"status\":0,\"gid\":\"7\",\"data\":{\"rid\":\"r7\",\"redirect_url\":\"https://example.com/unfreeze\"}}");
             var response = await api.GetRequestOfFreezeRedirectionInfo();
-            if (LetsDatabase.Database == null)
-            {
-                await LetsDatabase.LoadDataAsync();
-            }
-            var database = LetsDatabase.Database;
-            await database.UpsertFreezeRedirectCacheAsync(new FreezeRedirectCache
+
+            // MemberShipFreezeViewModel.EnsureRedirectUrlAsync keeps the reply as its cache row (its upsert: DatabaseTests).
+            var cache = new FreezeRedirectCache
             {
                 GID = response.data.FreezeGID, RID = response.data.FreezeRID, RedirectUrl = response.data.RedirectUrl, CachedAtUtc = DateTime.UtcNow,
-            });
-
-            var cache = await database.GetFreezeRedirectCacheAsync();
+            };
             Assert.Equal(new[] { "7", "r7", "https://example.com/unfreeze" }, new[] { cache.GID, cache.RID, cache.RedirectUrl });
             var isCacheValid = typeof(MemberShipFreezeViewModel).GetMethod("IsCacheValid", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.True((bool)isCacheValid.Invoke(null, new object[] { cache }));

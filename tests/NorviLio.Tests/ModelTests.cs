@@ -11,10 +11,6 @@ namespace NorviLio.Tests
 {
     public class ModelTests
     {
-        public ModelTests()
-        {
-        }
-
         static LetsAccount LocalAccount() => new LetsAccount
         {
             GID = "old-gid", RID = "old-rid", Username = "old", Password = "secret", Level = "expired",
