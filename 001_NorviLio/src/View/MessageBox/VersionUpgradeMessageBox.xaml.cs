@@ -44,7 +44,7 @@ namespace NorviLio.View.MessageBox
         /// </summary>
         public static void ShowUpgradeDialog(Body_of_upgrade_API upgrade, bool isShowAlways)
         {
-            ShowUpgradeDialog(upgrade?.Version, upgrade?.Title, upgrade?.Desc, upgrade?.Url, isShowAlways);
+            ShowUpgradeDialog(upgrade.Version, upgrade.Title, upgrade.Desc, upgrade.Url, isShowAlways);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace NorviLio.View.MessageBox
         /// </summary>
         public static void ShowUpgradeDialog(OnDealExtendResultUpgrade upgrade, bool isShowAlways)
         {
-            ShowUpgradeDialog(upgrade?.Version, null, null, upgrade?.Url, isShowAlways);
+            ShowUpgradeDialog(upgrade.Version, null, null, upgrade.Url, isShowAlways);
         }
 
         private static void ShowUpgradeDialog(string version, string title, string desc, string url, bool isShowAlways)
