@@ -770,7 +770,7 @@ namespace NorviLio.ViewModel
                 {
                     _isToastMessageVisable = value;
                     RaisePropertyChanged(nameof(IsToastMessageVisable));
-                    DialogDisplayService?.CheckNeedShowDialog();
+                    DialogDisplayService.CheckNeedShowDialog();
                 }
             }
         }
