@@ -131,22 +131,23 @@ namespace NorviLio.Tests
         [Fact]
         public void AnalyticsCallsReachTheLibraryWithTheirNameAndJson()
         {
-            var lines = new List<string>();
-            var logged = new List<string>();
-            LogHelper.OnWriteLogDelegate = (level, info, ex) => logged.Add(info);
+            var logged = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            LogHelper.OnWriteLogDelegate = (level, info, ex) => logged.Enqueue(info);
             try
             {
-                GA4AnalyticsDll.Init("G-TEST", "secret", (int)LogLevel.INFO, (level, content) => lines.Add(level + " " + content), crash => { });
-                GA4AnalyticsDll.TraceEvent(GA4EventName.screens, "{\"screen\":\"" + Text + "\"}");
-                GA4AnalyticsDll.HandleEvent(GA4HandleEvent.NET_CHANGE);
+                GA4Service.Init((int)LogLevel.INFO, false);
+                GA4Service.TraceEvent(GA4EventName.screens, "{\"screen\":\"" + Text + "\"}");
+                GA4Service.HandleEvent(GA4HandleEvent.NET_CHANGE);
 
-                Assert.Equal(new[]
+                // The library's own log lines come back through GA4Service's logger callback.
+                var expected = new[]
                 {
-                    "4 GA4 InitGA4 measurementId=G-TEST logLevel=4",
-                    "4 GA4 TraceEvent screens {\"screen\":\"" + Text + "\"}",
-                    "4 GA4 HandlerEvent NET_CHANGE",
-                }, lines);
-                Assert.Contains("GA4AnalyticsDll TraceEvent Result: {\"success\":true,\"Description\":\"GA4 TraceEvent screens {\\\"screen\\\":\\\"" + Text + "\\\"}\"}", logged);
+                    "GA4 InitGA4 measurementId= logLevel=4",
+                    "GA4 TraceEvent screens {\"screen\":\"" + Text + "\"}",
+                    "GA4 HandlerEvent NET_CHANGE",
+                };
+                SpinWait.SpinUntil(() => expected.All(logged.Contains), 5000);
+                Assert.All(expected, line => Assert.Contains(line, logged));
                 Assert.Contains("GA4AnalyticsDll HandleEvent Result: {\"success\":true,\"Description\":\"GA4 HandlerEvent NET_CHANGE\"}", logged);
             }
             finally

@@ -26,11 +26,12 @@ namespace NorviLio.Helpers
             [JsonProperty("sentryDSN")]
             public string SentryDSN { get; private set; }
 
+            // Without a config value the analytics library is started with no id, not with null.
             [JsonProperty("ga4MeasurementId")]
-            public string GA4MeasurementId { get; private set; }
+            public string GA4MeasurementId { get; private set; } = string.Empty;
 
             [JsonProperty("ga4ApiSecret")]
-            public string GA4ApiSecret { get; private set; }
+            public string GA4ApiSecret { get; private set; } = string.Empty;
 
             [JsonProperty("adCampaign")]
             public string ADCampaign { get; private set; }
