@@ -23,10 +23,11 @@ namespace NorviLio.Helpers
             [JsonProperty("clientPackage")]
             public string ClientPackage { get; private set; }
 
+            // Without config values the error reporter gets the empty DSN that disables it, and the
+            // analytics library is started with no id; neither takes null.
             [JsonProperty("sentryDSN")]
-            public string SentryDSN { get; private set; }
+            public string SentryDSN { get; private set; } = string.Empty;
 
-            // Without a config value the analytics library is started with no id, not with null.
             [JsonProperty("ga4MeasurementId")]
             public string GA4MeasurementId { get; private set; } = string.Empty;
 
