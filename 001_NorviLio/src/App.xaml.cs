@@ -833,6 +833,8 @@ namespace NorviLio
                 }
 
                 MainViewModel.Instance.CurrentAccount = DLLCacheData.Instance.CurrentLetsAccount;
+                MainViewModel.Instance.GID = DLLCacheData.Instance.CurrentLetsAccount.GID;
+                MainViewModel.Instance.RID = DLLCacheData.Instance.CurrentLetsAccount.RID;
                 MainViewModel.Instance.StartWindowsLoadingStatus = StartWindowsLoadingStatus.Finished;
 
 
