@@ -574,8 +574,8 @@ namespace NorviLio.ViewModel
 
         /// <summary>
         /// A norvilio2:// link from a second start or the banner (the pipe, code 1), an image dialog or
-        /// a dialog button. It is carried out on the loaded main window; until then it waits in
-        /// NotConsumeUrlSchemeCommand and the window is brought up.
+        /// a dialog button. Exit ends the program at once; any other is carried out on the loaded main
+        /// window, and until then it waits in NotConsumeUrlSchemeCommand and the window is brought up.
         /// </summary>
         public async Task ExecuteUrlSchemeAsync(int code, string url)
         {
@@ -583,6 +583,11 @@ namespace NorviLio.ViewModel
             Application application = Application.Current;
             if (application == null)
             {
+                return;
+            }
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && string.Equals(uri.Host, "exit", StringComparison.OrdinalIgnoreCase))
+            {
+                ExitAPP();
                 return;
             }
             bool isMainWindowLoaded = application.Dispatcher.Invoke(() => CurrentWindow is NorviLio.View.Pages.MainWindow && CurrentWindow.IsLoaded);
@@ -641,6 +646,17 @@ namespace NorviLio.ViewModel
             await ExecStopVPNAsyncAndWaitResult(3000);
             await SingleInstance.StopSingleInstanceWatcherAsync();
             Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, isAutoStartSinAPI ? "/silent" : "") { UseShellExecute = false });
+            Application.Current?.Dispatcher.Invoke(() => Application.Current.Shutdown());
+        }
+
+        /// <summary>
+        /// Ends the program (norvilio2://exit, the tray's close item), whatever window is open; the
+        /// tunnel is closed first.
+        /// </summary>
+        public async void ExitAPP()
+        {
+            LogHelper.WriteLog(LogLevel.INFO, "ExitAPP");
+            await ExecStopVPNAsyncAndWaitResult(3000);
             Application.Current?.Dispatcher.Invoke(() => Application.Current.Shutdown());
         }
 
