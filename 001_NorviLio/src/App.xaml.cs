@@ -24,6 +24,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 using Utils;
@@ -566,6 +567,12 @@ namespace NorviLio
                         {
                             // The tray is the way back to a closed window, as the notification click is.
                             taskbar.TrayMouseDoubleClick += (s, e) => MainViewModel.Instance.ShowWindow();
+                            // Its menu shows the window the same way, or ends the program as norvilio2://exit does.
+                            MenuItem showItem = new MenuItem { Header = NorviLio.Properties.Resources.KEY_WINDOW_SHOW, Style = (Style)FindResource("LetsMenuItem") };
+                            showItem.Click += (s, e) => MainViewModel.Instance.ShowWindow();
+                            MenuItem closeItem = new MenuItem { Header = NorviLio.Properties.Resources.KEY_COMMON_CLOSE_APP, Style = (Style)FindResource("LetsMenuItem") };
+                            closeItem.Click += (s, e) => MainViewModel.Instance.ExitAPP();
+                            taskbar.ContextMenu = new ContextMenu { Style = (Style)FindResource("LetsContextMenu"), ItemsSource = new[] { showItem, closeItem } };
                             taskbar.TrayMouseMove += (s, e) =>
                             {
                                 // Clearing first makes the next assignment a real change even when
