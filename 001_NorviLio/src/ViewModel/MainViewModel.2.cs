@@ -178,7 +178,7 @@ namespace NorviLio.ViewModel
         private string _gid;
         private string _rid;
         private bool _showHaveInviter;
-        private int _mainWindowTabSelectedIndex;
+        private int _mainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Main;
         private UserInfoLoginViewModel _userInfoLoginViewModel;
         private UserInfoRegisterViewModel _userInfoRegisterViewModel;
         private DeleteAccountViewModel _deleteAccountViewModel;
