@@ -49,6 +49,8 @@ namespace NorviLio.Helpers
                 else
                 {
                     LogHelper.WriteLog(LogLevel.DEBUG, "DLLHelper SDKInit Success");
+                    // From here on the app's log lines reach the SDK's log files too, which the log upload sends.
+                    DLLHelper.InitDllLog();
                 }
 
                 // GID and RID are read even when SDKInit fails. They are published only when gid >
