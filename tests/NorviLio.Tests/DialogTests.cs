@@ -34,7 +34,8 @@ namespace NorviLio.Tests
             var info = ErrorInfoService.GetErrorInfo(code, Resources.KEY_SDK_WIN_DLL_OPEN_VPN_ERROR_UNKNOWN);
 
             Assert.False(string.IsNullOrEmpty(info.ErrorStr));
-            Assert.Equal(Resources.ResourceManager.GetString("KEY_SDK_ERROR_" + code, Resources.Culture), info.ErrorStr);
+            Assert.DoesNotContain("{0}", info.ErrorStr);
+            Assert.Equal(string.Format(Resources.ResourceManager.GetString("KEY_SDK_ERROR_" + code, Resources.Culture), code), info.ErrorStr);
             Assert.Equal(new[] { restartApp, rebootOS, contactSupport },
                 new[] { info.IsNeedRebotApp, info.IsNeedRebootOS, info.IsNeedContactCustomer });
             Assert.Equal(code, info.ErrorCode);

@@ -106,7 +106,7 @@ namespace NorviLio.Service
             switch (errorCode)
             {
                 case 1:// 配置非法
-                    return new DLLHelper.ErrorInfoObject(Resources.KEY_SDK_ERROR_1, isNeedRebotApp: true, isNeedRebootOS: false, isNeedContactCustomer: true, errorCode);
+                    return new DLLHelper.ErrorInfoObject(string.Format(Resources.KEY_SDK_ERROR_1, errorCode), isNeedRebotApp: true, isNeedRebootOS: false, isNeedContactCustomer: true, errorCode);
                 case 2:// 未安装tun
                     return new DLLHelper.ErrorInfoObject(Resources.KEY_SDK_ERROR_2, isNeedRebotApp: true, isNeedRebootOS: true, isNeedContactCustomer: false, errorCode);
                 case 3:// tun不可用
