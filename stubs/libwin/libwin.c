@@ -19,11 +19,12 @@
  * Content-Type: application/json.
  *
  * Tunnel: OpenVPN/UpdateConfig read the node from the config's "node" ("00" = auto); a config with
- * none returns 1 (invalid config). A node is available when its country is in the kept node list
- * (auto takes the first). Operations run on their own thread, one at a time in call order (the
- * blocking CloseVPNSync waits for its turn). Open: state connecting<-disconnected, dealSucceed("OK",
- * {"status":"connected","location":{"country":"","ip":""},"remote":{"country","ip" of the node}}),
- * state connected<-connecting. An unavailable node: connecting, dealFailed("failed",
+ * none returns 1 (invalid config). A named node is available when its country is in the kept node
+ * list; auto takes the list's first, and with no list kept still connects (remote country and ip
+ * empty), as the SDK picks a node itself. Operations run on their own thread, one at a time in call
+ * order (the blocking CloseVPNSync waits for its turn). Open: state connecting<-disconnected,
+ * dealSucceed("OK", {"status":"connected","location":{"country":"","ip":""},"remote":{"country","ip"
+ * of the node}}), state connected<-connecting. An unavailable node: connecting, dealFailed("failed",
  * {"errno":103,...}), back. UpdateConfig while connected goes the same way from connected, else does
  * nothing. Close: disconnecting<-connected, disconnected<-disconnecting.
  */
@@ -428,10 +429,11 @@ static void connect_node(const char *node, const char *from)
     char *nodes = load("libwin.nodes.json");
     pthread_mutex_unlock(&mu);
     const char *item = find_node(nodes, strcmp(node, "00") ? node : NULL);
+    int ok = item || !strcmp(node, "00"); /* auto connects with no list kept, as the SDK picks a node itself */
     char *country = str_at(member(item, "country")), *ip = str_at(member(item, "ip")), *ext = NULL;
     size_t n = 0;
     FILE *f = open_memstream(&ext, &n);
-    if (item) {
+    if (ok) {
         fputs("{\"status\":\"connected\",\"location\":{\"country\":\"\",\"ip\":\"\"},\"remote\":{\"country\":", f);
         putq(f, country);
         fputs(",\"ip\":", f);
@@ -444,7 +446,7 @@ static void connect_node(const char *node, const char *from)
     }
     fclose(f);
     set_state("connecting");
-    if (item) {
+    if (ok) {
         pthread_mutex_lock(&mu);
         free(linked);
         linked = strdup(country);

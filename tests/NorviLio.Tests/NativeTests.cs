@@ -113,6 +113,18 @@ namespace NorviLio.Tests
         }
 
         [Fact]
+        public void AutoConnectsOnAFreshInstallWithNoNodeListKept()
+        {
+            LibInit();
+            File.Delete(Path.Combine(Path.GetDirectoryName(typeof(NativeTests).Assembly.Location), "libwin.nodes.json"));
+            Assert.Equal(0, DLLInterface.OpenVPN("{\"node\":\"00\"}"));
+            WaitFor("state connected connecting");
+            Assert.Equal("", JsonUtils.FromJSON<OnDealExtendResult>(payloads.Single()).Remote.Country);
+            DLLInterface.CloseVPN();
+            WaitFor("state disconnected disconnecting");
+        }
+
+        [Fact]
         public void LibInitHandsOnTheOtherCallbacks()
         {
             LibInit();
