@@ -95,14 +95,16 @@ namespace NorviLio.Tests
         }
 
         [Fact]
-        public void BuiltinNodeListIsChosenOnlyWhenNewerThanTheStoredOne()
+        public void TheNodeListKeptAtStartIsTheOnePublishedForThePicker()
         {
-            string Builtin(string version) => "{\"status\":1,\"version\":\"" + version + "\",\"list\":[{\"country\":\"de\"}]}";
+            string Builtin(string version) => "{\"status\":1,\"version\":\"" + version + "\",\"list\":[{\"country\":\"DE\"}]}";
+            var api = new APIHelper();
 
-            SaveNodes("20", "jp");
-            SDKNodesData stored = DLLInterface.GetNodeCountryList();
-            Assert.Null(SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("20")));
-            Assert.Equal("de", SDKInitHelper.ChooseBuiltinNodeList(stored, Builtin("30")).List.Single().Country);
+            // The stored list stays unless the built-in one is newer; either way the kept one is published.
+            SaveNodes("20", "jp", "us");
+            Assert.Equal(new[] { "jp", "us" }, SDKInitHelper.KeepNodeList(api, Builtin("20")).Select(node => node.Country));
+            Assert.Equal(new[] { "de" }, SDKInitHelper.KeepNodeList(api, Builtin("30")).Select(node => node.Country));
+            Assert.Equal(new[] { "de" }, DLLInterface.GetNodeCountryList().Country);
         }
     }
 }

@@ -1,6 +1,9 @@
+using NorviLio.Interface;
 using NorviLio.Model;
 using NorviLio.ViewModel;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using NorviLio.a;
 using Utils;
@@ -139,23 +142,34 @@ namespace NorviLio.Helpers
         }
 
         /// <summary>
-        /// Replaces the stored node list with the built-in one when ChooseBuiltinNodeList picks it.
+        /// Publishes the node list kept at start (KeepNodeList), so the node picker has it before any connect.
         /// </summary>
         public bool UpdateNodeList()
         {
             bool isSuccess = true;
 
-            //Check existed NodeList data version
-            SDKNodesData oldData = MainViewModel.Instance.APIHelperService.GetNodeCountryList();
-            Body_of_nodes_API builtinNodeListBody = ChooseBuiltinNodeList(oldData, AppEnvHelper.GetAppEnv().BuiltinNodes);
-            if (builtinNodeListBody != null)
-            {
-                MainViewModel.Instance.APIHelperService.SaveNodeCountryList(builtinNodeListBody);
-
-                MainViewModel.Instance.NodeList = builtinNodeListBody.List;
-            }
+            MainViewModel.Instance.NodeList = KeepNodeList(MainViewModel.Instance.APIHelperService, AppEnvHelper.GetAppEnv().BuiltinNodes);
 
             return isSuccess;
+        }
+
+        /// <summary>
+        /// Replaces the stored node list with the built-in one when ChooseBuiltinNodeList picks it, and
+        /// gives the list the SDK keeps then (of a stored list, the SDK keeps the countries only).
+        /// </summary>
+        public static List<NodeItem> KeepNodeList(IAPIHelper api, string builtinNodes)
+        {
+            //Check existed NodeList data version
+            SDKNodesData oldData = api.GetNodeCountryList();
+            Body_of_nodes_API builtinNodeListBody = ChooseBuiltinNodeList(oldData, builtinNodes);
+            if (builtinNodeListBody != null)
+            {
+                api.SaveNodeCountryList(builtinNodeListBody);
+
+                return builtinNodeListBody.List;
+            }
+
+            return oldData.Country.Select(country => new NodeItem { Country = country }).ToList();
         }
 
         /// <summary>
