@@ -678,7 +678,8 @@ namespace NorviLio.Helpers
             {
                 if (switchRegion)
                 {
-                    // Tab index 3 is the tab that region switching moves the user to.
+                    // Tab index 3 is the node picker; the tabs show in the wide layout.
+                    MainViewModel.Instance.StateToRecover = System.Windows.WindowState.Maximized;
                     MainViewModel.Instance.MainWindowTabSelectedIndex = 3;
                 }
                 else

@@ -1141,6 +1141,8 @@ namespace NorviLio.ViewModel
 
         private List<NodeItem> _nodeList;
 
+        private List<ContinentData> _continentDatas;
+
 
         #endregion
 
@@ -1821,6 +1823,10 @@ namespace NorviLio.ViewModel
         /// </summary>
         public string VPNSelectNode => DLLCacheData.Instance.VPNSelectNode;
 
+        /// <summary>
+        /// The node list the SDK keeps, published at start and after each refresh; the node picker is
+        /// built again from each.
+        /// </summary>
         public List<NodeItem> NodeList
         {
             get => _nodeList;
@@ -1828,7 +1834,43 @@ namespace NorviLio.ViewModel
             {
                 _nodeList = value;
                 RaisePropertyChanged(nameof(NodeList));
+                UpdateContinentDatas();
             }
+        }
+
+        /// <summary>
+        /// The node picker of the network setting tab: NodeList's countries by continent, the chosen
+        /// node selected (Auto when the list doesn't hold it).
+        /// </summary>
+        public List<ContinentData> ContinentDatas
+        {
+            get => _continentDatas;
+            private set
+            {
+                _continentDatas = value;
+                RaisePropertyChanged(nameof(ContinentDatas));
+            }
+        }
+
+        private void UpdateContinentDatas()
+        {
+            string selectCountryCode = VPNSelectNode;
+            ContinentDatas = CountryHelper.GetContinentData(NodeList.Select(node => node.Country).ToList(), ref selectCountryCode, OnCountryNodeChange, LevelType);
+        }
+
+        /// <summary>
+        /// A country chosen in the node picker: switched to while connected (the user confirms), else
+        /// kept for the next connect. A switch declined or failed shows the kept node again.
+        /// </summary>
+        private void OnCountryNodeChange(string countryCode)
+        {
+            ExecUpdateVPN(new VPNConnectConfig { VPNSelectNode = countryCode, RoutingType = DLLCacheData.Instance.DNSRoutingType }, false, isUpdated =>
+            {
+                if (!isUpdated)
+                {
+                    UpdateContinentDatas();
+                }
+            });
         }
 
         /// <summary>
