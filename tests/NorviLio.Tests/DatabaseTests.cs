@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using NorviLio.DB;
 using NorviLio.Model;
@@ -18,21 +19,19 @@ namespace NorviLio.Tests
         }
 
         [Fact]
-        public async Task MessagesAreKeptAndTheirReadStateIsReadBack()
+        public async Task AMessageMarkedReadStaysReadAfterTheNextRefresh()
         {
             await OpenFreshAsync();
-            await LetsDatabase.Database.UpdateMessagesAsync(new List<MessageNode>
-            {
-                new MessageNode { Notice_id = "a", Title = "A", IsRead = true },
-                new MessageNode { Notice_id = "b", Title = "B" },
-            });
+            var messages = new List<MessageNode> { new MessageNode { Notice_id = "a", Title = "A" }, new MessageNode { Notice_id = "b", Title = "B" } };
+            await LetsDatabase.Database.UpdateMessagesAsync(messages);
+            await LetsDatabase.Database.MarkMessageReadAsync(messages[0]);
 
-            var refreshed = new List<MessageNode> { new MessageNode { Notice_id = "a", Title = "A2" }, new MessageNode { Notice_id = "c" } };
+            var refreshed = new List<MessageNode> { new MessageNode { Notice_id = "a", Title = "A2" }, new MessageNode { Notice_id = "b" }, new MessageNode { Notice_id = "c" } };
             await LetsDatabase.Database.UpdateMessagesAsync(refreshed);
 
-            Assert.True(refreshed[0].IsRead);
-            Assert.False(refreshed[1].IsRead);
-            Assert.NotNull(refreshed[1].ID);
+            // The unread count (MainViewModel.UnreadMessageCounter) counts these marks.
+            Assert.Equal(new[] { true, false, false }, refreshed.Select(message => message.IsRead));
+            Assert.NotNull(refreshed[2].ID);
         }
 
         [Fact]

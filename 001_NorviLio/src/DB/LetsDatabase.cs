@@ -62,6 +62,15 @@ namespace NorviLio.DB
             });
         }
 
+        /// <summary>
+        /// Marks a message read and stores the mark, so the next UpdateMessagesAsync hands it on.
+        /// </summary>
+        public Task<int> MarkMessageReadAsync(MessageNode message)
+        {
+            message.IsRead = true;
+            return _connection.ExecuteAsync("UPDATE MessageCenter SET is_read = ? WHERE notice_id = ?", message.IsRead, message.Notice_id);
+        }
+
         public Task<List<ImageCache>> GetImageCacheAsync()
         {
             return _connection.Table<ImageCache>().ToListAsync();

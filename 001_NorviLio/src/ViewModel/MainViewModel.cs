@@ -960,16 +960,31 @@ namespace NorviLio.ViewModel
                 if (_messages != value)
                 {
                     _messages = value;
-                    RaisePropertyChanged("Messages");
-                    RaisePropertyChanged("IsShowMessageCenterEmptyTip");
-                    RaisePropertyChanged("IsHasUnreadUrgencyMessage");
-                    RaisePropertyChanged("UnreadUrgencyMessage");
-                    RaisePropertyChanged("UnreadMessageCounter");
-                    RaisePropertyChanged("IsHasUnreadMessage");
-                    RaisePropertyChanged("UnreadMessageCounterDisplayStr");
-                    RaisePropertyChanged("MenuItems");
+                    RaiseMessagesChanged();
                 }
             }
+        }
+
+        private void RaiseMessagesChanged()
+        {
+            RaisePropertyChanged("Messages");
+            RaisePropertyChanged("IsShowMessageCenterEmptyTip");
+            RaisePropertyChanged("IsHasUnreadUrgencyMessage");
+            RaisePropertyChanged("UnreadUrgencyMessage");
+            RaisePropertyChanged("UnreadMessageCounter");
+            RaisePropertyChanged("IsHasUnreadMessage");
+            RaisePropertyChanged("UnreadMessageCounterDisplayStr");
+            RaisePropertyChanged("MenuItems");
+        }
+
+        /// <summary>
+        /// A message opened in the message center: marked read in the database, so the unread count
+        /// drops and the next refresh keeps the mark.
+        /// </summary>
+        public async void ReadMessage(MessageNode message)
+        {
+            await NorviLio.DB.LetsDatabase.Database.MarkMessageReadAsync(message);
+            RaiseMessagesChanged();
         }
 
 

@@ -208,6 +208,11 @@ namespace NorviLio.View.Pages
             WindowState = WindowState.Minimized;
         }
 
+        private void Message_Expanded(object sender, RoutedEventArgs e)
+        {
+            mainViewModel.ReadMessage((MessageNode)((FrameworkElement)sender).DataContext);
+        }
+
         /// <summary>
         /// Keeps the right edge fixed while switching width; height is always 608 scaled. With a
         /// rate of 1, Left 100 and width 808, going Normal gives Left 550, so the right edge stays
