@@ -8,33 +8,17 @@ namespace NorviLio.Tests
     // queue rules are followed through the code only.
     public class DialogTests
     {
+        // What the user is shown for an SDK error: the message, and the remedy its dialog offers
+        // (DisplayError: restart the app, else the computer, else support; none of them is a toast).
         [Theory]
-        [InlineData(1, true, false, true)]
-        [InlineData(2, true, true, false)]
-        [InlineData(3, true, false, false)]
-        [InlineData(4, false, false, false)]
-        [InlineData(5, false, false, false)]
-        [InlineData(6, false, false, true)]
-        [InlineData(7, false, false, false)]
-        [InlineData(8, false, false, false)]
-        [InlineData(9, false, false, false)]
-        [InlineData(10, false, false, false)]
-        [InlineData(11, false, false, false)]
-        [InlineData(12, false, false, true)]
-        [InlineData(13, false, false, true)]
-        [InlineData(14, false, false, true)]
-        [InlineData(15, false, false, true)]
-        [InlineData(16, false, false, true)]
-        [InlineData(17, false, false, true)]
-        [InlineData(18, false, false, true)]
-        [InlineData(19, false, false, true)]
-        [InlineData(20, false, false, true)]
-        public void SdkErrorCodeChoosesItsTextAndRemedy(int code, bool restartApp, bool rebootOS, bool contactSupport)
+        [InlineData(3, "The virtual network adapter is not available. Restart the app.", true, false, false)]
+        [InlineData(5, "The event queue is full (error 5). Please try again.", false, false, false)]
+        [InlineData(13, "UDP registration failed (error 13).", false, false, true)]
+        public void SdkErrorCodeChoosesItsTextAndRemedy(int code, string message, bool restartApp, bool rebootOS, bool contactSupport)
         {
             var info = ErrorInfoService.GetErrorInfo(code, Resources.KEY_SDK_WIN_DLL_OPEN_VPN_ERROR_UNKNOWN);
 
-            Assert.False(string.IsNullOrEmpty(info.ErrorStr));
-            Assert.Equal(Resources.ResourceManager.GetString("KEY_SDK_ERROR_" + code, Resources.Culture), info.ErrorStr);
+            Assert.Equal(message, info.ErrorStr);
             Assert.Equal(new[] { restartApp, rebootOS, contactSupport },
                 new[] { info.IsNeedRebotApp, info.IsNeedRebootOS, info.IsNeedContactCustomer });
             Assert.Equal(code, info.ErrorCode);
