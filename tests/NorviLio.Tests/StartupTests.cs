@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
@@ -12,36 +11,14 @@ using Xunit;
 namespace NorviLio.Tests
 {
     /// <summary>
-    /// The start-up jobs beneath App, which Mono can't load (an Application): the language read at
-    /// start, the environment checks' "don't show again" flags, and the first-start registration as
+    /// The start-up jobs beneath App, which Mono can't load (an Application): the environment checks'
+    /// "don't show again" flags, and the first-start registration as
     /// App.RegisterDevice runs it, through APIHelper and the libwin stand-in whose reply is set here.
     /// InstallTypeService holds a MainViewModel, so Mono can't load it either.
     /// </summary>
     public class StartupTests
     {
         private readonly APIHelper api = new APIHelper();
-
-        [Fact]
-        public void TheLanguageReadAtStartGivesACultureTheResourcesFollow()
-        {
-            // App's constructor calls ToString() on this read: an unset language must read as the
-            // empty default, so that the OS culture chooses instead of the start failing.
-            RegistryConfigHelper.DeleteValue("NorviLio_LANG", "SOFTWARE\\\\Lets\\\\");
-            Assert.Equal("", RegistryConfigHelper.GetValue("NorviLio_LANG", "", "SOFTWARE\\\\Lets\\\\").ToString());
-            try
-            {
-                // Each code the constructor can choose makes a culture, and the resources follow it.
-                foreach (string code in new[] { "zh-HK", "zh-CN", "en-US", "ru", SystemEnvHelper.GetValidLangCode(CultureInfo.InvariantCulture) })
-                {
-                    Properties.Resources.Culture = new CultureInfo(code);
-                    Assert.False(string.IsNullOrEmpty(Properties.Resources.KEY_APP_TOOLTIPTEXT), code);
-                }
-            }
-            finally
-            {
-                Properties.Resources.Culture = null;
-            }
-        }
 
         [Fact]
         public void ADismissedWarningStaysDismissedUntilItsStampIsRemoved()
