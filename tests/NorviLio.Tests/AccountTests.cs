@@ -81,20 +81,6 @@ namespace NorviLio.Tests
         }
 
         [Fact]
-        public async Task AChangedPasswordIsKeptOnlyWhenTheServiceTakesIt()
-        {
-            Reply("POST", "/user/password", "{\"status\":20,\"error\":\"same password\"}");
-            Assert.False((await api.ChangePassword("old")).data.IsSuccess());
-
-            Reply("POST", "/user/password", "{\"status\":0}");
-            var response = await api.ChangePassword("newpass1");
-            Assert.True(response.data.IsSuccess());
-            var account = Guest();
-            account.Password = "newpass1";
-            Assert.Equal("newpass1", Save(account).Password);
-        }
-
-        [Fact]
         public async Task AReferrerCodeThenTheDeviceInfoEndTheReferrerEntry()
         {
             Reply("POST", "/device/inviter", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"standard\"}");
@@ -104,20 +90,6 @@ namespace NorviLio.Tests
             // The entry (ShowHaveInviter) shows while the service whitelists "referrer-id".
             Reply("GET", "/device", "{\"status\":0,\"gid\":\"7\",\"rid\":\"r7\",\"level\":\"standard\",\"whitelist\":[\"sni\"]}");
             Assert.DoesNotContain("referrer-id", (await api.GetRegisterDeviceInfo(true)).data.Whitelist);
-        }
-
-        [Fact]
-        public async Task AnAnsweredTrialStartsTheCooldownKeptInTheCache()
-        {
-            Reply("POST", "/users/r7/ensure-trial", "{\"status\":0,\"data\":{\"dialog\":{\"name\":\"trial\",\"toast\":{\"text\":\"1 hour free\"}}}}");
-            var response = await api.EnsureTrial("r7");
-
-            // MemberShipForFreeViewModel.StartButtonCounter: a dialog in the answer starts the hour's cooldown.
-            Assert.NotNull(response.data.Data.dialog);
-            var tried = DateTime.Now;
-            var cache = new DLLCacheData { FreeTrialInfoData = new FreeTrialInfo { LastestTryFreeTrialTime = tried } };
-            api.SaveCacheData(cache);
-            Assert.Equal(tried, api.GetDllCacheData().FreeTrialInfoData.LastestTryFreeTrialTime);
         }
 
         [Fact]

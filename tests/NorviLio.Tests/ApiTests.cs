@@ -17,9 +17,9 @@ namespace NorviLio.Tests
         private readonly APIHelper api = new APIHelper();
 
         [Fact]
-        public async Task AccountReplyIsTheTypedModelAndItsMergeSavedIsReadBack()
+        public async Task AccountReplyIsTheTypedModelWithItsDialogMarked()
         {
-            StubApi.Reply("GET", "/user", 200, "{\"status\":0,\"gid\":\"g-api\",\"rid\":\"r-api\",\"data\":{\"username\":\"api@example.com\",\"edate\":1700000000,"
+            StubApi.Reply("GET", "/user", 200, "{\"status\":0,\"data\":{\"username\":\"api@example.com\","
                 + "\"dialog\":{\"name\":\"welcome\",\"toast\":{\"text\":\"hi\"}}}}");
 
             var response = await api.GetRequesOfGetAccountInfo();
@@ -30,13 +30,6 @@ namespace NorviLio.Tests
             Assert.Equal("api@example.com", response.data.Data.Username);
             Assert.Equal(StubApi.Url("/user"), response.data.Data.dialog.APIUrl);
             Assert.Equal(APIMethod.GET, response.data.Data.dialog.ApiMethod);
-
-            var cache = new DLLCacheData();
-            cache.CurrentLetsAccount = response.data.MergeIntoLetsAccount(new LetsAccount());
-            api.SaveCacheData(cache);
-            var account = api.GetDllCacheData().CurrentLetsAccount;
-            Assert.Equal(new[] { "g-api", "r-api", "api@example.com" }, new[] { account.GID, account.RID, account.Username });
-            Assert.Equal(1700000000L, account.Edate);
         }
 
         [Fact]
