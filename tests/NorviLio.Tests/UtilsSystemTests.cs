@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.IO.Pipes;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using NorviLio.Model;
@@ -82,9 +86,25 @@ namespace NorviLio.Tests
             await SingleInstance.StopSingleInstanceWatcherAsync();
         }
 
+        // Held while this process lives, as its receiver holds the pipe name (see below).
+        private static TcpListener pipeGate;
+
         [Fact]
         public async Task LinkSentThroughThePipeReachesTheReceiver()
         {
+            // Copies of these tests running at once share the pipe name: each waits until the copy
+            // before it has ended, whose receiver listens as long as its process lives.
+            pipeGate = new TcpListener(IPAddress.Loopback, 47117);
+            for (int tries = 0; ; tries++)
+            {
+                try { pipeGate.Start(); break; }
+                catch (SocketException) when (tries < 600) { await Task.Delay(100); }
+            }
+            // Under Mono a pipe is a socket file of that name in the temp folder, and a new server
+            // replaces whatever another process bound there: one made and closed here leaves nobody
+            // listening, whatever else runs on the machine.
+            var pipeName = (string)typeof(NamedPipeHelper).GetField("PipeName", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            new NamedPipeServerStream(pipeName, PipeDirection.In).Dispose();
             Assert.False(await NamedPipeHelper.SendAsync("norvilio2://nobody-listens"));
 
             var received = new TaskCompletionSource<string>();
