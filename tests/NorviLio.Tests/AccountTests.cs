@@ -1,11 +1,13 @@
 using System;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Service;
+using NorviLio.View.Controls;
 using NorviLio.ViewModel;
 using Xunit;
 
@@ -52,6 +54,22 @@ namespace NorviLio.Tests
             Assert.False(bind.data.IsSuccess());
             Assert.Equal(106, bind.data.Data.dialog.ApiStatus);
             Assert.Equal(APIMethod.POST, bind.data.Data.dialog.ApiMethod);
+        }
+
+        [Fact]
+        public void AnEmptyFieldsPlaceholderIsRefusedByTheFormsInputRule()
+        {
+            // Loaded, not created: the forms' constructors paint brushes, which Mono can't. An empty field
+            // holds its placeholder, which the log-in, register and delete forms must not send.
+            var login = (UserInfoLoginViewModel)FormatterServices.GetUninitializedObject(typeof(UserInfoLoginViewModel));
+            typeof(UserInfoViewModel).GetField("_username", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, login.defaultName);
+            typeof(UserInfoViewModel).GetField("_password", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, login.defaultPassword);
+            Assert.False(login.IsShowUsernameValid);
+            Assert.False(login.IsShowPasswordValid);
+
+            var delete = (DeleteAccountViewModel)FormatterServices.GetUninitializedObject(typeof(DeleteAccountViewModel));
+            typeof(DeleteAccountViewModel).GetField("_password", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(delete, delete.defaultPassword);
+            Assert.False(delete.IsShowPasswordValid);
         }
 
         [Fact]
