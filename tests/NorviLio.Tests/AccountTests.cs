@@ -102,7 +102,10 @@ namespace NorviLio.Tests
         public async Task AChangedPasswordIsKeptOnlyWhenTheServiceTakesIt()
         {
             Reply("POST", "/user/password", "{\"status\":20,\"error\":\"same password\"}");
-            Assert.False((await api.ChangePassword("old")).data.IsSuccess());
+            var refused = await api.ChangePassword("old");
+            Assert.False(refused.data.IsSuccess());
+            // ApplyAccountReply shows a refusal's error text when no dialog came with it.
+            Assert.Equal("same password", refused.data.Error);
 
             Reply("POST", "/user/password", "{\"status\":0}");
             var response = await api.ChangePassword("newpass1");

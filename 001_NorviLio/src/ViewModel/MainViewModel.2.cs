@@ -316,6 +316,10 @@ namespace NorviLio.ViewModel
             {
                 DialogDisplayService.EnqueApiDialog(response.data.Data.dialog, false, false);
             }
+            else if (!string.IsNullOrWhiteSpace(response.data.Error))
+            {
+                NotifierHelper.ShowInformation(response.data.Error, 3, "");
+            }
             if (!response.data.IsSuccess())
             {
                 return false;
