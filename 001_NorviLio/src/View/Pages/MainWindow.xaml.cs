@@ -214,6 +214,15 @@ namespace NorviLio.View.Pages
         }
 
         /// <summary>
+        /// The urgent message's "show detail" link opens the message center as the menu's item does.
+        /// </summary>
+        private void UrgencyMessageDetail_Click(object sender, RoutedEventArgs e)
+        {
+            mainViewModel.StateToRecover = WindowState.Maximized;
+            mainViewModel.MainWindowTabSelectedIndex = 6;
+        }
+
+        /// <summary>
         /// Keeps the right edge fixed while switching width; height is always 608 scaled. With a
         /// rate of 1, Left 100 and width 808, going Normal gives Left 550, so the right edge stays
         /// at 908. Other states are ignored.
