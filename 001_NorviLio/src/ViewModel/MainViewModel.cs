@@ -1036,16 +1036,13 @@ namespace NorviLio.ViewModel
             }
         }
 
-        /// <summary>
-        /// This counts urgent messages whether read or not, despite the Unread in the names.
-        /// </summary>
         public bool IsHasUnreadUrgencyMessage
         {
             get
             {
                 foreach (MessageNode messageNode in Messages)
                 {
-                    if (messageNode.Is_urgency) { return true; }
+                    if (messageNode.Is_urgency && !messageNode.IsRead) { return true; }
                 }
                 return false;
             }
@@ -1057,7 +1054,7 @@ namespace NorviLio.ViewModel
             {
                 foreach (MessageNode messageNode in Messages)
                 {
-                    if (messageNode.Is_urgency) { return messageNode; }
+                    if (messageNode.Is_urgency && !messageNode.IsRead) { return messageNode; }
                 }
                 return null;
             }

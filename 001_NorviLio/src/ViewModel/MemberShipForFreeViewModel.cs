@@ -309,9 +309,6 @@ namespace NorviLio.ViewModel
             MainViewModel.Instance.DialogDisplayService.ClearApiDialogNameList();
 
             SetIsLoading(true);
-            // This re-enables the button right after SetIsLoading disabled it, while the spinner
-            // stays visible.
-            IsButtonIsEnable = true;
             ButtonContent = Resources.KEY_DELIVERING;
 
             //判断用户的试用身份
