@@ -609,8 +609,8 @@ namespace NorviLio
 
         /// <summary>
         /// Returns 0 when the file is missing or cannot be read. On an access-denied error it tries
-        /// to grant full control to Administrators and the current user and clear read-only, then
-        /// reads once more.
+        /// to grant full control to Administrators and read access to the current user and clear
+        /// read-only, then reads once more.
         /// </summary>
         private static int CalcEtcHostLines()
         {
@@ -640,7 +640,7 @@ namespace NorviLio
                             FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.NoPropagateInherit,
                             AccessControlType.Allow));
                         accessControl.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().Name,
-                            FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.NoPropagateInherit,
+                            FileSystemRights.Read, InheritanceFlags.None, PropagationFlags.NoPropagateInherit,
                             AccessControlType.Allow));
                         File.SetAccessControl(text, accessControl);
                         var fileAttributes = File.GetAttributes(text);

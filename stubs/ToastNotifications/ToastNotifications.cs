@@ -20,6 +20,10 @@ namespace ToastNotifications
         public void Notify<T>(Func<T> createNotificationFunc)
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 }
 

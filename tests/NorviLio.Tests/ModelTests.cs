@@ -115,6 +115,7 @@ namespace NorviLio.Tests
 
             Assert.Equal(new long[] { 3, 2, 1, 0 }, new[] { Digit("Ones", 123), Digit("Ten", 123), Digit("Handreds", 123), Digit("Thousands", 123) });
             Assert.Equal(9, Digit("HandredThousands", 987654));
+            Assert.Equal(0, Digit("Handreds", -12));                 // a remainder gone negative
             Assert.Equal(0L, Edate("CalcSepDisplayValue", Enum.Parse(sep, "Ones"), 123L, UserLevelType.Expired));
         }
 

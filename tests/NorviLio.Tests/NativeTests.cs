@@ -141,6 +141,19 @@ namespace NorviLio.Tests
         }
 
         [Fact]
+        public void TheDnsOptionChosenStaysWhenTheOtherOneIsUnchecked()
+        {
+            var settings = new NorviLio.ViewModel.DNSSettingViewModel();
+            settings.PropertyChanged += delegate { };
+            settings.DNSSettingTwo = true;
+            settings.DNSSettingOne = false;
+            Assert.Equal(1, DLLInterface.GetDNSPolicy());
+            Assert.True(settings.DNSSettingTwo);
+            settings.DNSSettingOne = true;
+            Assert.Equal((0, false), (DLLInterface.GetDNSPolicy(), settings.DNSSettingTwo));
+        }
+
+        [Fact]
         public void AnalyticsCallsReachTheLibraryWithTheirNameAndJson()
         {
             var logged = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -161,6 +174,15 @@ namespace NorviLio.Tests
                 SpinWait.SpinUntil(() => expected.All(logged.Contains), 5000);
                 Assert.All(expected, line => Assert.Contains(line, logged));
                 Assert.Contains("GA4AnalyticsDll HandleEvent Result: {\"success\":true,\"Description\":\"GA4 HandlerEvent NET_CHANGE\"}", logged);
+
+                // A performance event reports the hosts scanned apart from the hosts listed.
+                var performance = new GA4_API_PerformanceParam(new MonitorInfo
+                {
+                    Count = new CountInfo { Ip = new IpInfo(), Host = 2 },
+                    Scan = new ScanInfo { Ip = 3, Sni = 5 },
+                    Time = new TimeInfo(),
+                }, 0);
+                Assert.Equal((2, 3, 5), (performance.List_Host, performance.Scan_IP, performance.Scan_Host));
             }
             finally
             {

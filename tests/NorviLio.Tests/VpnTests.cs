@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using NorviLio.Enums;
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.ViewModel;
@@ -105,6 +108,29 @@ namespace NorviLio.Tests
             Assert.Equal(new[] { "jp", "us" }, SDKInitHelper.KeepNodeList(api, Builtin("20")).Select(node => node.Country));
             Assert.Equal(new[] { "de" }, SDKInitHelper.KeepNodeList(api, Builtin("30")).Select(node => node.Country));
             Assert.Equal(new[] { "de" }, DLLInterface.GetNodeCountryList().Country);
+        }
+
+        [Fact]
+        public async Task ARequestOfTheTypeRunningFromTheQueueJoinsIt()
+        {
+            var type = typeof(DLLHelper).Assembly.GetType("NorviLio.ViewModel.VpnOperationDeduplicator");
+            object deduplicator = Activator.CreateInstance(type, true);
+            Task Exec(VpnOperationType operationType, Func<Task> operation) =>
+                (Task)type.GetMethod("ExecAsync").Invoke(deduplicator, new object[] { operationType, operation });
+
+            var connecting = new TaskCompletionSource<bool>();
+            var disconnecting = new TaskCompletionSource<bool>();
+            int disconnects = 0;
+            _ = Exec(VpnOperationType.Connect, () => connecting.Task);
+            Task queued = Exec(VpnOperationType.Disconnect, () => { Interlocked.Increment(ref disconnects); return disconnecting.Task; });
+            connecting.SetResult(true);
+            Assert.True(SpinWait.SpinUntil(() => disconnects == 1, 5000));
+
+            // The queued disconnect now runs: another one joins it instead of running again.
+            Assert.Same(queued, Exec(VpnOperationType.Disconnect, () => { Interlocked.Increment(ref disconnects); return Task.CompletedTask; }));
+            disconnecting.SetResult(true);
+            await queued;
+            Assert.Equal(1, disconnects);
         }
     }
 }

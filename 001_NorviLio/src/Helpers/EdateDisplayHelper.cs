@@ -129,8 +129,8 @@ namespace NorviLio.Helpers
 
             // Reverses the decimal text so index 0 is the ones digit, then pads with '0' up to 6
             // characters. For example, 123 becomes "321000", so Thousands gives 0. Digits beyond
-            // the sixth are never read.
-            char[] chars = edate.ToString().ToCharArray();
+            // the sixth are never read. A negative remainder shows as zero.
+            char[] chars = Math.Max(0, edate).ToString().ToCharArray();
             Array.Reverse(chars);
             String temp = new string(chars);
             for (int i = temp.Length; i < 6; i++)

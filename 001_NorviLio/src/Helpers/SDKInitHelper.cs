@@ -27,8 +27,7 @@ namespace NorviLio.Helpers
         }
 
         /// <summary>
-        /// Returns (success, message). A thrown exception still leaves isSuccess true, with only
-        /// the message set.
+        /// Returns (success, message). A thrown exception gives false, with its message.
         /// </summary>
         public Tuple<bool, string> Init()
         {
@@ -70,6 +69,7 @@ namespace NorviLio.Helpers
             catch (Exception e)
             {
                 LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.InitAsync"), e);
+                isSuccess = false;
                 message = e.Message;
             }
 

@@ -66,6 +66,8 @@ namespace NorviLio.Notification
                 if ((int)error.PusherCode != IgnoredPusherErrorCode)
                 {
                     _pusher?.DisconnectAsync().Wait();
+                    // A later Init connects again.
+                    _pusher = null;
                 }
             }
             catch (Exception ex)

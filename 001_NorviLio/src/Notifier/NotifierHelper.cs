@@ -15,13 +15,19 @@ namespace NorviLio.Notifier
         const int maxCachedMsgCount = 1000;
         private static Queue<string> msgQueue = new Queue<string>();
         private static HashSet<string> hs = new HashSet<string>();
+        private static ToastNotifications.Notifier _notifier;
+        /// <summary>
+        /// Each access makes a new notifier and disposes the one before it, which shows at most one
+        /// message anyway.
+        /// </summary>
         private static ToastNotifications.Notifier Notifier
         {
             get
             {
                 if (MainViewModel.Instance.HasWindowShown())
                 {
-                    return new ToastNotifications.Notifier(cfg =>
+                    _notifier?.Dispose();
+                    return _notifier = new ToastNotifications.Notifier(cfg =>
                     {
                         cfg.PositionProvider = new WindowPositionProvider(
                             parentWindow: MainViewModel.Instance.CurrentWindow,

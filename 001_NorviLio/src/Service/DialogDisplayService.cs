@@ -5,6 +5,7 @@ using NorviLio.View.MessageBox;
 using NorviLio.ViewModel;
 using NorviLio.ViewModel.MessageBox;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -60,10 +61,10 @@ namespace NorviLio.Service
             $"/{AppEnvHelper.GetAppEnv().ApiVersion}/services/redirection"
         };
 
-        private Queue<Dialog> ApiDialogQueue { get; } = new Queue<Dialog>();
-        private Queue<Dialog> ApiDialogMainShowQueue { get; } = new Queue<Dialog>();
-        private Queue<AppDialogInfo> AppDialogQueue { get; } = new Queue<AppDialogInfo>();
-        private Queue<AppToastDialog> AppToastQueue { get; } = new Queue<AppToastDialog>();
+        private ConcurrentQueue<Dialog> ApiDialogQueue { get; } = new ConcurrentQueue<Dialog>();
+        private ConcurrentQueue<Dialog> ApiDialogMainShowQueue { get; } = new ConcurrentQueue<Dialog>();
+        private ConcurrentQueue<AppDialogInfo> AppDialogQueue { get; } = new ConcurrentQueue<AppDialogInfo>();
+        private ConcurrentQueue<AppToastDialog> AppToastQueue { get; } = new ConcurrentQueue<AppToastDialog>();
         public List<string> ApiDialogNameList { get; set; } = new List<string>();
         public List<string> AppDialogGroupNameList { get; set; } = new List<string>();
         private AutoResetEvent waitDialogSignal = new AutoResetEvent(false);
@@ -82,12 +83,18 @@ namespace NorviLio.Service
 
         public void ClearAppDialogGroupNameList() 
         {
-            AppDialogGroupNameList.Clear();
+            lock (AppDialogGroupNameList)
+            {
+                AppDialogGroupNameList.Clear();
+            }
         }
 
         public void ClearApiDialogNameList() 
         {
-            ApiDialogNameList.Clear();
+            lock (ApiDialogNameList)
+            {
+                ApiDialogNameList.Clear();
+            }
         }
 
         public void CheckNeedShowDialog()
@@ -130,7 +137,7 @@ namespace NorviLio.Service
                                 // A visible toast holds back the app dialog unless the item asks
                                 // to remove the toast. Skipping with continue leaves the item at
                                 // the head of the queue until a later signal.
-                                if (!AppDialogQueue.Peek().ShouldRemoveToast)//避免Toast一直在前面，阻塞住后面任务
+                                if (AppDialogQueue.TryPeek(out var head) && !head.ShouldRemoveToast)//避免Toast一直在前面，阻塞住后面任务
                                 {
                                     if (MainViewModel.Instance.IsToastMessageVisable)
                                         continue;
@@ -138,7 +145,7 @@ namespace NorviLio.Service
                                 // Removes the first toast even if none is visible, so a toast
                                 // shown just before does not sit over the dialog.
                                 MainViewModel.Instance.RemoveFirstToastMessage();
-                                var appDialogInfo = AppDialogQueue.Dequeue();
+                                AppDialogQueue.TryDequeue(out var appDialogInfo);
                                 // Signals again right after the dequeue so the next queued item is
                                 // considered once this dialog ends.
                                 CheckNeedShowDialog();
@@ -168,7 +175,7 @@ namespace NorviLio.Service
                             }
                             else if (AppToastQueue.Count > 0)
                             {
-                                var appToast = AppToastQueue.Dequeue();
+                                AppToastQueue.TryDequeue(out var appToast);
                                 CheckNeedShowDialog();
                                 if (appToast != null)
                                 {
@@ -183,7 +190,7 @@ namespace NorviLio.Service
                                     {
                                         if (!MainViewModel.Instance.IsShowImageDialog)
                                         {
-                                            var dialog = ApiDialogMainShowQueue.Dequeue();
+                                            ApiDialogMainShowQueue.TryDequeue(out var dialog);
                                             CheckNeedShowDialog();
                                             if (dialog != null)
                                             {
@@ -211,7 +218,7 @@ namespace NorviLio.Service
                                     {
                                         if (!MainViewModel.Instance.IsShowImageDialog)
                                         {
-                                            var dialog = ApiDialogQueue.Dequeue();
+                                            ApiDialogQueue.TryDequeue(out var dialog);
                                             CheckNeedShowDialog();
                                             if (dialog != null)
                                             {
@@ -350,11 +357,14 @@ namespace NorviLio.Service
         {
             LogHelper.WriteLog(LogLevel.DEBUG, "Display app dialog:" + JsonUtils.ToJSON(appDialogInfo));
 
-            if (!string.IsNullOrEmpty(appDialogInfo.GroupName) && AppDialogGroupNameList.Contains(appDialogInfo.GroupName))
+            lock (AppDialogGroupNameList)
             {
-                return false;
+                if (!string.IsNullOrEmpty(appDialogInfo.GroupName) && AppDialogGroupNameList.Contains(appDialogInfo.GroupName))
+                {
+                    return false;
+                }
+                AppDialogGroupNameList.Add(appDialogInfo.GroupName);
             }
-            AppDialogGroupNameList.Add(appDialogInfo.GroupName);
 
             bool result = false;
             if (appDialogInfo.AppDialogType == AppDialogType.Standard || appDialogInfo.AppDialogType == AppDialogType.Normal)
@@ -458,19 +468,22 @@ namespace NorviLio.Service
         {
             // The same name is never shown twice until ClearApiDialogNameList is called or a retry
             // removes the name.
-            if (ApiDialogNameList.Contains(dialog.name))
+            lock (ApiDialogNameList)
             {
-                LogHelper.WriteLog(LogLevel.DEBUG, "ShowApiDialogCore ApiDialogNameList Contains:" + dialog.name);
-                //对于同一个接口，弹框在name值不变的情况下不会弹出第二次。
-                return;
-            }
+                if (ApiDialogNameList.Contains(dialog.name))
+                {
+                    LogHelper.WriteLog(LogLevel.DEBUG, "ShowApiDialogCore ApiDialogNameList Contains:" + dialog.name);
+                    //对于同一个接口，弹框在name值不变的情况下不会弹出第二次。
+                    return;
+                }
 
-            // Only API dialogs whose URL is not whitelisted are recorded. Whitelisted endpoints
-            // can show the same dialog name again.
-            if (!whiteList.Contains(dialog.APIUrl)
-                && dialog.IsApiDialog)
-            {
-                ApiDialogNameList.Add(dialog.name);
+                // Only API dialogs whose URL is not whitelisted are recorded. Whitelisted endpoints
+                // can show the same dialog name again.
+                if (!whiteList.Contains(dialog.APIUrl)
+                    && dialog.IsApiDialog)
+                {
+                    ApiDialogNameList.Add(dialog.name);
+                }
             }
 
             if (dialog.DialogType == ApiDialogType.standard)
@@ -620,7 +633,10 @@ namespace NorviLio.Service
                             {
                                 // Removing the name lets the retried request's error dialog show
                                 // again.
-                                ApiDialogNameList.Remove(dialog.name);
+                                lock (ApiDialogNameList)
+                                {
+                                    ApiDialogNameList.Remove(dialog.name);
+                                }
 
                                 string curApiVersion = NorviLio.Helpers.AppEnvHelper.GetAppEnv().ApiVersion;
                                 if (dialog.APIUrl == $"/{curApiVersion}/app/log"

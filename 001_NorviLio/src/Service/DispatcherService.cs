@@ -1,5 +1,5 @@
 using System;
-using System.Windows.Threading;
+using System.Windows;
 using NorviLio.Interface;
 
 namespace NorviLio.Service
@@ -10,7 +10,7 @@ namespace NorviLio.Service
         {
             if (action != null)
             {
-                Dispatcher.CurrentDispatcher.Invoke(action);
+                Application.Current?.Dispatcher.Invoke(action);
             }
         }
     }

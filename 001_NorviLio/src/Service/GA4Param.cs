@@ -110,7 +110,7 @@ namespace NorviLio.Service
             List_Disabled = monitorInfo.Count.Ip.Disabled;
             List_Host = monitorInfo.Count.Host;
             Scan_IP = monitorInfo.Scan.Ip;
-            Scan_Host = monitorInfo.Count.Host;
+            Scan_Host = monitorInfo.Scan.Sni;
             Result = monitorInfo.Result;
             Time = monitorInfo.Time.Data;
         }

@@ -71,7 +71,7 @@ namespace NorviLio.Service
                     if (response.IsSuccessStatusCode)
                     {
                         var expired = response.Headers.CacheControl?.MaxAge != null ? DateTime.Now + response.Headers.CacheControl.MaxAge : DateTime.Now;
-                        var eTag = response.Headers.ETag.Tag;
+                        var eTag = response.Headers.ETag?.Tag;
 
                         // base on STK-20, we will always download image even the Expired has time need to add non-necessary libray only for reading http header
                         var log1 = $@"[DownloadImage Response Success] url:{url}, status:{response.StatusCode}, eTag:{eTag}, MaxAge:{response.Headers.CacheControl?.MaxAge}";

@@ -15,8 +15,12 @@ namespace NorviLio.ViewModel
 
             set
             {
-                // Any assignment, even false, selects policy 0 and calls the helper before the
-                // field changes.
+                // Only a check selects policy 0; the uncheck that choosing the other option causes
+                // changes nothing.
+                if (!value)
+                {
+                    return;
+                }
                 NorviLio.Helpers.DLLInterface.SetDNSPolicy(0);
                 _DNSSettingValue = 0;
 
@@ -36,6 +40,10 @@ namespace NorviLio.ViewModel
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
                 NorviLio.Helpers.DLLInterface.SetDNSPolicy(1);
                 _DNSSettingValue = 1;
 

@@ -984,9 +984,10 @@ namespace NorviLio.ViewModel
                     // 跳过已取消或已完成的任务
                     while (_pendingQueue.Count > 0)
                     {
-                        nextItem = _pendingQueue.Dequeue();
+                        nextItem = _pendingQueue.Peek();
                         // Entries whose tcs is already complete are dropped, including the entry
-                        // of the operation that just finished.
+                        // of the operation that just finished. The one started stays at the head,
+                        // as a first request does, so a same-type request joins it.
                         if (!nextItem.Value.tcs.Task.IsCompleted)
                         {
                             // 找到一个有效的任务，执行它
@@ -994,6 +995,7 @@ namespace NorviLio.ViewModel
                             _ = _currentTask;
                             break;
                         }
+                        _pendingQueue.Dequeue();
                     }
                 }
             }

@@ -405,33 +405,37 @@ namespace NorviLio.ViewModel
             // Serializes uploads so that concurrent callers cannot send the same campaign
             // attributes twice.
             await gendDeviceAttributeSemaphore.WaitAsync();
-            // Uploads only when not yet marked sent and there is content. After success the
-            // content is cleared and Status.Self is set, so later calls do nothing.
-            if (!DLLCacheData.Instance.CampaignAttributeData.Status.Self && !string.IsNullOrEmpty(DLLCacheData.Instance.CampaignAttributeData.Content.Self))
+            try
             {
-                APIResponse<Body_of_device_API> response2 = await APIHelperService.SendDeviceAttributeCommand(DLLCacheData.Instance.CampaignAttributeData);
-                if (response2.data != null && response2.data.IsSuccess())
+                // Uploads only when not yet marked sent and there is content. After success the
+                // content is cleared and Status.Self is set, so later calls do nothing.
+                if (!DLLCacheData.Instance.CampaignAttributeData.Status.Self && !string.IsNullOrEmpty(DLLCacheData.Instance.CampaignAttributeData.Content.Self))
                 {
-                    DLLCacheData.Instance.CampaignAttributeData.Content.TimeStamp = string.Empty;
-                    DLLCacheData.Instance.CampaignAttributeData.Content.Self = string.Empty;
-                    DLLCacheData.Instance.CampaignAttributeData.Status.Self = true;
-
-                    string nowCampaign = AppEnvHelper.GetAppEnv().ADCampaign;
-                    string uploadedCampaign = DLLCacheData.Instance.UploadAdCampaignInfo;
-                    // The last two conditions test the same thing. The stored campaign changes
-                    // only when the current one is non-empty and differs.
-                    if (!string.IsNullOrEmpty(nowCampaign) && nowCampaign != uploadedCampaign && DLLCacheData.Instance.UploadAdCampaignInfo != nowCampaign)
+                    APIResponse<Body_of_device_API> response2 = await APIHelperService.SendDeviceAttributeCommand(DLLCacheData.Instance.CampaignAttributeData);
+                    if (response2.data != null && response2.data.IsSuccess())
                     {
-                        DLLCacheData.Instance.UploadAdCampaignInfo = nowCampaign;
+                        DLLCacheData.Instance.CampaignAttributeData.Content.TimeStamp = string.Empty;
+                        DLLCacheData.Instance.CampaignAttributeData.Content.Self = string.Empty;
+                        DLLCacheData.Instance.CampaignAttributeData.Status.Self = true;
+
+                        string nowCampaign = AppEnvHelper.GetAppEnv().ADCampaign;
+                        string uploadedCampaign = DLLCacheData.Instance.UploadAdCampaignInfo;
+                        // The last two conditions test the same thing. The stored campaign changes
+                        // only when the current one is non-empty and differs.
+                        if (!string.IsNullOrEmpty(nowCampaign) && nowCampaign != uploadedCampaign && DLLCacheData.Instance.UploadAdCampaignInfo != nowCampaign)
+                        {
+                            DLLCacheData.Instance.UploadAdCampaignInfo = nowCampaign;
+                        }
+
+                        SaveCacheData();
+
                     }
-
-                    SaveCacheData();
-
                 }
             }
-            // This release is not in a finally block. An exception from the API call or
-            // SaveCacheData would leave the semaphore held, and later calls would wait forever.
-            gendDeviceAttributeSemaphore.Release();
+            finally
+            {
+                gendDeviceAttributeSemaphore.Release();
+            }
         }
 
         public async Task<APIResponse<Body_of_device_API>> GetRegisterDeviceInfo(bool silentFlag = false)

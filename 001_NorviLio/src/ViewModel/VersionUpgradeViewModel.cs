@@ -438,11 +438,13 @@ namespace NorviLio.ViewModel
         {
             await Task.Run(() =>
             {
-                if (_InstalUpgradeMRESlim != null)
+                // The install side sets the event and drops it; the waiter keeps its own reference
+                // and disposes it once woken.
+                var installMRESlim = _InstalUpgradeMRESlim;
+                if (installMRESlim != null)
                 {
-                    _InstalUpgradeMRESlim?.Wait();
-                    _InstalUpgradeMRESlim?.Dispose();
-                    _InstalUpgradeMRESlim = null;
+                    installMRESlim.Wait();
+                    installMRESlim.Dispose();
                 }
             });
         }
@@ -460,9 +462,11 @@ namespace NorviLio.ViewModel
 
         public void InstallUpgradeFinshed()
         {
-            _InstalUpgradeMRESlim?.Set();
-            _InstalUpgradeMRESlim?.Dispose();
-            _InstalUpgradeMRESlim = null;
+            lock (locker)
+            {
+                _InstalUpgradeMRESlim?.Set();
+                _InstalUpgradeMRESlim = null;
+            }
         }
 
         public static bool IsExistRequested
@@ -1042,11 +1046,11 @@ namespace NorviLio.ViewModel
                                 {
                                     throw new Exception("Upgrade is in progress, please wait or try again latter");
                                 }
-                                GetInstalMRESlim();
                                 if (IsExistRequested)
                                 {
                                     throw new Exception("Exist App is required. Could not start upgrade process");
                                 }
+                                GetInstalMRESlim();
                                 if (Directory.Exists(App.LogFolderPath))
                                 {
                                     try
@@ -1113,8 +1117,6 @@ namespace NorviLio.ViewModel
                     await SingleInstance.StopSingleInstanceWatcherAsync();
                     UpdateRegistryValue();
                     InstallUpgradeFinshed();
-                    VersionUpgradeStatus = UpgradeStatus.Restarting;
-                    UpdateManager.RestartApp();
 
                     if (!IsExistRequested)
                     {
@@ -1137,9 +1139,12 @@ namespace NorviLio.ViewModel
             }
             finally
             {
-                LogHelper.WriteLog(LogLevel.ERROR, "install task finished with error");
-                VersionUpgradeStatus = UpgradeStatus.UpgradeError;
-                ErrorInfo = Resources.KEY_UPGRAD_FAILED_1;
+                if (releaseEntry == null)
+                {
+                    LogHelper.WriteLog(LogLevel.ERROR, "install task finished with error");
+                    VersionUpgradeStatus = UpgradeStatus.UpgradeError;
+                    ErrorInfo = Resources.KEY_UPGRAD_FAILED_1;
+                }
                 InstallUpgradeFinshed();
             }
         }

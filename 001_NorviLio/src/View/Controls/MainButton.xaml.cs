@@ -60,6 +60,7 @@ namespace NorviLio.View.Controls
                 this.storyboard?.Pause(this);
 
             Loaded += MainButton_Loaded;
+            Unloaded += MainButton_Unloaded;
         }
 
         private void MainButton_Loaded(object sender, RoutedEventArgs e)
@@ -69,6 +70,15 @@ namespace NorviLio.View.Controls
             if (DataContext is MainViewModel vm)
             {
                 vm.PropertyChanged += MainViewModel_PropertyChanged;
+            }
+        }
+
+        private void MainButton_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // The next load subscribes again.
+            if (DataContext is MainViewModel vm)
+            {
+                vm.PropertyChanged -= MainViewModel_PropertyChanged;
             }
         }
         private void MainViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -81,7 +91,7 @@ namespace NorviLio.View.Controls
                 {
                     lock (this)
                     {
-                        var vm = this.DataContext as MainViewModel;
+                        var vm = (MainViewModel)sender;
                         // While the connection is changing state the rings spin 1.5 times faster,
                         // so each two-second turn takes about 1.33 seconds.
                         if (vm.CurrentVPNStatus == MainViewModel.VPNStatus.Connecting || vm.CurrentVPNStatus == MainViewModel.VPNStatus.Disconnecting)

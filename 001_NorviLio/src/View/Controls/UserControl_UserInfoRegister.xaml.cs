@@ -21,7 +21,8 @@ namespace NorviLio.View.Controls
 
         /// <summary>
         /// Each flag makes the next LostFocus of its field return early once. The Reset pair is set
-        /// by the "Reset" message, and IsSwitchPasswordDisplay by pressing a show/hide button.
+        /// by the "Reset" message, and IsSwitchPasswordDisplay by pressing a show/hide button while
+        /// a password input holds the focus.
         /// </summary>
         bool IsUsernameReset = false, IsPasswordReset = false, IsSwitchPasswordDisplay = false;
         public UserControl_UserInfoRegister()
@@ -377,7 +378,7 @@ namespace NorviLio.View.Controls
         /// </summary>
         private void HiddenPasswordBtn_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            IsSwitchPasswordDisplay = true;
+            IsSwitchPasswordDisplay = passwordBox.IsKeyboardFocused || RegistPasswordTextBox.IsKeyboardFocused;
         }
 
         private void BackBtn_OnClick(object sender, RoutedEventArgs e)

@@ -194,8 +194,7 @@ namespace NorviLio.View.Controls
 
         private async void Confirm_Click(object sender, RoutedEventArgs e)
         {
-            // Every exception is caught and ignored, so a failed dialog or deletion leaves the
-            // form as it was.
+            // An exception is logged and its message shown, and the form stays as it was.
             try
             {
                 if (!MainViewModel.Instance.DeleteAccountViewModel.IsShowPasswordValid)
@@ -245,8 +244,10 @@ namespace NorviLio.View.Controls
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.LogHelper.WriteLog(Utils.LogLevel.ERROR, NorviLio.a.LogAppService.serviceException("UserControl_UserInfoDeleteAccount.Confirm_Click"), ex);
+                NorviLio.Notifier.NotifierHelper.ShowInformation(ex.Message, 3, "");
             }
         }
 

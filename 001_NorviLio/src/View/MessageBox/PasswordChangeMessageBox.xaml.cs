@@ -181,6 +181,7 @@ namespace NorviLio.View.MessageBox
 
                 if (MainViewModel.Instance.PasswordChangeViewModel.IsShowPasswordValid )
                 {                    
+                    Password = viewModel.Password;
                     this.DialogResult = true;
                 }
                 else
