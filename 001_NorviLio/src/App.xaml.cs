@@ -192,12 +192,16 @@ namespace NorviLio
             try
             {
                 // 捕捉线程内未经处理的异常  
-                TaskScheduler.UnobservedTaskException += (s, ex) => { ex.SetObserved(); };
+                TaskScheduler.UnobservedTaskException += (s, ex) =>
+                {
+                    LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException("UnobservedTaskException"), ex.Exception);
+                    ex.SetObserved();
+                };
 
                 // 设置捕获未处理异常  
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                 // Both crash handlers write through SaveCrashInfo. Unobserved task exceptions are
-                // marked observed, so faulted tasks started without await, such as
+                // logged and marked observed, so faulted tasks started without await, such as
                 // ExecAppInitAsync, never end the process.
                 DispatcherUnhandledException += App_DispatcherUnhandledException;
 

@@ -56,9 +56,10 @@ namespace PusherClient
             return Task.FromResult(ConnectionState.Connected);
         }
 
-        public Task<Channel> SubscribeAsync(string channelName)
+        public Task<Channel> SubscribeAsync(string channelName, SubscriptionEventHandler subscribedEventHandler = null)
         {
             var channel = new Channel(channelName);
+            channel.Subscribed += subscribedEventHandler;
             _channels.Add(channel);
             channel.SetSubscribed(true);
             return Task.FromResult(channel);

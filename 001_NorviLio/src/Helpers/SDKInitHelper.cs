@@ -105,6 +105,7 @@ namespace NorviLio.Helpers
             catch (Exception e)
             {
                 LogHelper.WriteLog(LogLevel.DEBUG, LogAppService.serviceException("SDKInitHelper.WarmAPI"), e);
+                isSuccess = false;
                 message = e.Message;
             }
 

@@ -122,6 +122,7 @@ namespace NorviLio.Notification
                 toast.Failed += delegate (ToastNotification o, ToastFailedEventArgs args)
                 {
                     var errorCode = args.ErrorCode;
+                    LogHelper.WriteLog(LogLevel.ERROR, "NotificationHelper toast failed", errorCode);
                 };
                 toast.Activated += delegate (ToastNotification sender, object args)
                 {

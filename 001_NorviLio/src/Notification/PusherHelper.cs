@@ -34,9 +34,7 @@ namespace NorviLio.Notification
                     var state = await _pusher.ConnectAsync();
 
                     LogHelper.WriteLog(LogLevel.DEBUG, "PusherHelper Init result: " + state.ToString());
-                    _myChannel = await _pusher.SubscribeAsync(pubnubChannelId);
-
-                    _myChannel.Subscribed += MyChannel_Subscribed;
+                    _myChannel = await _pusher.SubscribeAsync(pubnubChannelId, MyChannel_Subscribed);
 
                     _myChannel.Bind(PUSHER_EVENT_NAME, (dynamic data) =>
                     {

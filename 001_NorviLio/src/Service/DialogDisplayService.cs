@@ -344,7 +344,7 @@ namespace NorviLio.Service
                 {
                     // When loading fails, the popup stays hidden because IsShowImageDialog is not
                     // set.
-                    Console.WriteLine(ex);
+                    LogHelper.WriteLog(LogLevel.ERROR, "OpenImageDialog failed to load " + imagePath, ex);
                 }
             });
         }

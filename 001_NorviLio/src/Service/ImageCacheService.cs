@@ -116,7 +116,7 @@ namespace NorviLio.Service
             }
             catch (Exception e)
             {
-                Console.WriteLine("Failed to download image. Exception:" + e.Message);
+                LogHelper.WriteLog(LogLevel.ERROR, "Failed to download image: " + url, e);
             }
 
             return null;

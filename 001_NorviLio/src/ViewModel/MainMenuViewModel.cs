@@ -75,7 +75,7 @@ namespace NorviLio.ViewModel
                 // failure category is Network.
                 if (exception != null && exception.IsRetryAPI && response.ApiAgentError == ApiAgentError.Network)
                 {
-                    UploadLogAsyncAction();
+                    await UploadLogAsyncAction();
                 }
             }
 
@@ -431,7 +431,7 @@ namespace NorviLio.ViewModel
                 AppEnvCheck.IsDebug = true;
                 Task.Run(async () =>
                 {
-                    MainViewModel.Instance.CheckOSEnvForOpenVPNAsync();
+                    await MainViewModel.Instance.CheckOSEnvForOpenVPNAsync();
                     AppEnvCheck.IsDebug = false;
                 });
             }

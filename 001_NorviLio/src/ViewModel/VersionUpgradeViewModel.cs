@@ -977,7 +977,7 @@ namespace NorviLio.ViewModel
 
                     LogHelper.WriteLog(LogLevel.ERROR, "try start download task");
                     //prepare webclient for download
-                    var customClient = CreateWebClient(cancelMRES, downloadMRES);
+                    using var customClient = CreateWebClient(cancelMRES, downloadMRES);
                     var baseUri = EnsureTrailingSlash(new Uri(requestUrl));
                     string release = updateInfo.FutureReleaseEntry.BaseUrl + updateInfo.FutureReleaseEntry.Filename;
                     if (!String.IsNullOrEmpty(updateInfo.FutureReleaseEntry.Query))
