@@ -1,6 +1,6 @@
 /*
  * Stand-in for libwin.dll, the vendor's native SDK (tunnel device and API agent) that
- * 001_NorviLio/src/Helpers/DLLInterface.cs imports. A plain stand-in: it makes no tunnel and
+ * NorviLio/src/Helpers/DLLInterface.cs imports. A plain stand-in: it makes no tunnel and
  * reaches no server. Written from DLLInterface's imports and what its callers read; the build
  * compiles it with gcc into a file named libwin.dll, which Mono loads from beside the assembly.
  *
