@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Utils;
 using NorviLio.Helpers;
-using NorviLio.a;
+using NorviLio.Logging;
 
 namespace PelvaNia.GA4Analytics
 {

@@ -3,7 +3,7 @@ using NorviLio.DI;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Model;
 using NorviLio.Notification;
 using NorviLio.Notifier;

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using Windows.Networking.Connectivity;
 using Windows.Networking.NetworkOperators;
 using NorviLio.Helpers;
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.ViewModel;
 using Utils;
 

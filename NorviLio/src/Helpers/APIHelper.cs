@@ -1,4 +1,4 @@
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Exceptions;
 using NorviLio.Interface;
 using NorviLio.Model;

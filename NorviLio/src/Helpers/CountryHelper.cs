@@ -3,7 +3,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using NorviLio.a;
+using NorviLio.Logging;
 using Utils;
 using Windows.Globalization;
 

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using NorviLio.DI;
 using NorviLio.Enums;
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Model;
 using NorviLio.Notifier;
 using NorviLio.Properties;

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NorviLio.a;
+using NorviLio.Logging;
 using Utils;
 using System.Windows;
 

@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using NorviLio.a;
+using NorviLio.Logging;
 using System;
 using System.Diagnostics;
 using Utils;

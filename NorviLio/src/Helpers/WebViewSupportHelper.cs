@@ -1,5 +1,5 @@
 using System;
-using NorviLio.a;
+using NorviLio.Logging;
 using Utils;
 
 namespace NorviLio.Helpers

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Threading;
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.ViewModel;
 using NorviLio.View.Notification;
 using Windows.UI.Notifications;

@@ -4,7 +4,7 @@ using PusherClient;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Interop;
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Model;
 using NorviLio.Helpers;
 

@@ -1,4 +1,4 @@
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Service;
 using NorviLio.ViewModel;
 using System;

@@ -1,4 +1,4 @@
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Enums;
 using NorviLio.Exceptions;
 using NorviLio.Helpers;

@@ -16,7 +16,7 @@ using Hardcodet.Wpf.TaskbarNotification;
 
 using Newtonsoft.Json;
 
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Service;
 using NorviLio.Model;
 using NorviLio.Notifier;

@@ -1,4 +1,4 @@
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Notifier;
 using NorviLio.Properties;
 using NorviLio.ViewModel;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Utils;
-using NorviLio.a;
+using NorviLio.Logging;
 
 using NorviLio.Service;
 using NorviLio.View.Converters;

@@ -246,7 +246,7 @@ namespace NorviLio.View.Controls
             }
             catch (Exception ex)
             {
-                Utils.LogHelper.WriteLog(Utils.LogLevel.ERROR, NorviLio.a.LogAppService.serviceException("UserControl_UserInfoDeleteAccount.Confirm_Click"), ex);
+                Utils.LogHelper.WriteLog(Utils.LogLevel.ERROR, NorviLio.Logging.LogAppService.serviceException("UserControl_UserInfoDeleteAccount.Confirm_Click"), ex);
                 NorviLio.Notifier.NotifierHelper.ShowInformation(ex.Message, 3, "");
             }
         }

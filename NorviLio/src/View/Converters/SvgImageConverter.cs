@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
-using NorviLio.a;
+using NorviLio.Logging;
 using Svg;
 using Utils;
 

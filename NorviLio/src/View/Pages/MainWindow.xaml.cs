@@ -1,4 +1,4 @@
-using NorviLio.a;
+using NorviLio.Logging;
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Notifier;

@@ -1,8 +1,7 @@
-namespace NorviLio.a
-{
+namespace NorviLio.Logging {
     /// <summary>
     /// Holds no members, so there is nothing here to call yet.
     /// </summary>
-    public class LogSDKDebuggerService{
+    public class LogPayService {
     }
 }

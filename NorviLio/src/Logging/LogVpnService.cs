@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace NorviLio.a {
+namespace NorviLio.Logging {
     /// <summary>
     /// Formats VPN state and config reload log lines.
     /// </summary>

@@ -1,7 +1,7 @@
 using Demo;
 using System;
 
-namespace NorviLio.a {
+namespace NorviLio.Logging {
     /// <summary>
     /// Formats API agent log lines. Each method returns one line and writes nothing itself.
     /// </summary>

@@ -1,7 +1,7 @@
 using Demo;
 using System;
 
-namespace NorviLio.a {
+namespace NorviLio.Logging {
     /// <summary>
     /// Formats local proxy log lines.
     /// </summary>

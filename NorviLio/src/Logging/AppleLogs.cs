@@ -1,4 +1,4 @@
-namespace NorviLio.a
+namespace NorviLio.Logging
 {
   /// <summary>
   /// Holds no members, so there is nothing here to call yet.

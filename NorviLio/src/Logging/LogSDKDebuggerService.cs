@@ -1,7 +1,8 @@
-namespace NorviLio.a {
+namespace NorviLio.Logging
+{
     /// <summary>
     /// Holds no members, so there is nothing here to call yet.
     /// </summary>
-    public class LogPayService {
+    public class LogSDKDebuggerService{
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace NorviLio.a {
+namespace NorviLio.Logging {
     /// <summary>
     /// Formats tunnel engine log lines for start, stop, link info and state callbacks.
     /// </summary>

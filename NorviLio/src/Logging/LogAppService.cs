@@ -1,7 +1,7 @@
 using Demo;
 using System;
 
-namespace NorviLio.a {
+namespace NorviLio.Logging {
     /// <summary>
     /// Formats app lifecycle, link redirect and node update log lines.
     /// </summary>
