@@ -1,6 +1,6 @@
 /*
  * Stand-in for LetsGoogleAnalytics.dll, the vendor's native analytics library that
- * 003_PelvaNiaGA4Analytics/src/GA4AnalyticsDll.cs imports. A plain stand-in: it sends nothing.
+ * NorviLio/src/PelvaNia/GA4Analytics/GA4AnalyticsDll.cs imports. A plain stand-in: it sends nothing.
  * Each GA4_* call answers {"success":true,"Description":"..."} naming what it received and passes
  * the same line to the logger callback given to GA4_InitGA4 (level 4, info); GA4_CrashIt only logs
  * its line. The API secret is never repeated. The build compiles it with gcc into
