@@ -103,7 +103,7 @@ namespace PelvaNia.GA4Analytics
             _dllCrashCallback = crashCallback;
             // Each argument is built by StrToNstr, so the native library owns those buffers; only
             // the returned GoString is released here through Free_nstring.
-            GoString loggerStr = GA4_InitGA4(CSharpStringToGoString(
+            GoString resultGo = GA4_InitGA4(CSharpStringToGoString(
                     JsonConvert.SerializeObject(new GA4InitConfig
                     {
                         LogLevel = loglevel,
@@ -114,9 +114,9 @@ namespace PelvaNia.GA4Analytics
             
                  // The result must be copied into a managed string before Free_nstring, because
                  // after that call the pointer must not be read.
-                 string result = GoStringToCSharpString(loggerStr);
+                 string result = GoStringToCSharpString(resultGo);
                  LogHelper.WriteLog(LogLevel.INFO, "GA4AnalyticsDll Init Result: "+result);
-                 Free_nstring(loggerStr);
+                 Free_nstring(resultGo);
         }
 
         public static void TraceEvent( string eventName, string paramJson)
@@ -275,8 +275,7 @@ namespace PelvaNia.GA4Analytics
         {
             byte[] arr = Encoding.UTF8.GetBytes(data);
             Array.Resize(ref arr, arr.Length + 1);
-            GoString goString=StrToNstr(arr);
-            return goString;
+            return StrToNstr(arr);
         }
         
         private static string GoStringToCSharpString(GoString goString)
