@@ -158,7 +158,7 @@ namespace NorviLio
         /// </summary>
         public static AppEnvCheckResult CheckExpressServiceRun()
         {
-            AppEnvCheckResult appEnvCheckResults = null;
+            AppEnvCheckResult appEnvCheckResult = null;
             var stepStartTime = DateTime.Now;
             App.TraceAppInitSpeed("before  CheckExpressServiceRunning");
             var registerKey = "expressVPNNextCheckTime";
@@ -171,7 +171,7 @@ namespace NorviLio
                 // IsDebug overrides both the dismissal flag and the real service state.
                 if ((needCheck && expressVpnRunning) || IsDebug)
                 {
-                    appEnvCheckResults = new AppEnvCheckResult(false,
+                    appEnvCheckResult = new AppEnvCheckResult(false,
                         Properties.Resources.KEY_DETECTED_EXPRESSVPN_RUNNING_TITLE,
                         string.Format(Properties.Resources.KEY_CHECK_ENV_FAILED_OTHER_SOFTWARE_EXIST, "ExpressVPN"),
                         () => { AddNotShowAgainToRegistry(registerKey); });
@@ -184,7 +184,7 @@ namespace NorviLio
             }
 
             App.TraceAppInitSpeed("after  CheckExpressServiceRunning", stepStartTime);
-            return appEnvCheckResults;
+            return appEnvCheckResult;
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace NorviLio
             bool needCheck = NeedToCheckNow(registerKey);
             var stepStartTime = DateTime.Now;
             App.TraceAppInitSpeed("before  CheckWlanAutoConfigServiceRunning");
-            AppEnvCheckResult appEnvCheckResults = null;
+            AppEnvCheckResult appEnvCheckResult = null;
             try
             {
                 if ((needCheck && !isRunning) || IsDebug)
@@ -401,7 +401,7 @@ namespace NorviLio
                     // still returned whether or not that succeeds. An exception here is logged and
                     // leaves the result null, so no warning is shown.
                     ServiceControllerHelper.OpenService(serviceName);
-                    appEnvCheckResults = new AppEnvCheckResult(false,
+                    appEnvCheckResult = new AppEnvCheckResult(false,
                         Properties.Resources.KEY_DETECTED_WLAN_AUTOCONFIG_RUNNNING_TITLE,
                         Properties.Resources.KEY_DETECTED_WLAN_AUTOCONFIG_RUNNNING_CONTENT,
                         () =>
@@ -419,7 +419,7 @@ namespace NorviLio
             // The trace label names the host network check although this method checks WLAN
             // AutoConfig.
             App.TraceAppInitSpeed("after  CheckHostNetworkServiceRunning", stepStartTime);
-            return appEnvCheckResults;
+            return appEnvCheckResult;
         }
 
 
@@ -428,7 +428,7 @@ namespace NorviLio
         /// </summary>
         public static AppEnvCheckResult CheckIpv6()
         {
-            AppEnvCheckResult appEnvCheckResults = null;
+            AppEnvCheckResult appEnvCheckResult = null;
             try
             {
                 if (NeedToCheckNow("IPv6NextCheckTime") || IsDebug)
@@ -437,13 +437,13 @@ namespace NorviLio
                     App.TraceAppInitSpeed("before  WinDLL_IsNetIPv6");
                     // The native call returns a char; only the value 1 is treated as IPv6, every
                     // other value as IPv4.
-                    char c = DLLInterface.IsNetIPv6();
-                    LogHelper.WriteLog(LogLevel.ERROR, "Internet protocol version: " + (c == 1 ? "IPv6" : "IPv4"));
+                    char ipv6Flag = DLLInterface.IsNetIPv6();
+                    LogHelper.WriteLog(LogLevel.ERROR, "Internet protocol version: " + (ipv6Flag == 1 ? "IPv6" : "IPv4"));
                     // Under IsDebug the warning is raised even when the log line above reported
                     // IPv4.
-                    if (c == 1 || IsDebug)
+                    if (ipv6Flag == 1 || IsDebug)
                     {
-                        appEnvCheckResults = new AppEnvCheckResult(false,
+                        appEnvCheckResult = new AppEnvCheckResult(false,
                             Properties.Resources.KEY_DETECTED_IPV6_ENABLE_TITLE,
                             Properties.Resources.KEY_CHECK_ENV_FAILED_IP_V6_TIP,
                             Properties.Resources.KEY_URL_HELPER_ENV_IP_V6, () =>
@@ -461,7 +461,7 @@ namespace NorviLio
             }
 
 
-            return appEnvCheckResults;
+            return appEnvCheckResult;
         }
 
         /// <summary>
@@ -614,13 +614,13 @@ namespace NorviLio
         /// </summary>
         private static int CalcEtcHostLines()
         {
-            int num = 0;
+            int lineCount = 0;
             try
             {
-                string text = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
+                string hostFilePath = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
                 try
                 {
-                    num = CalcEtcHostLines(text);
+                    lineCount = CalcEtcHostLines(hostFilePath);
                 }
                 catch (IOException ex)
                 {
@@ -634,7 +634,7 @@ namespace NorviLio
                     {
                         // Only ArgumentException is caught around the ACL change; any other
                         // failure there escapes to the outer catch and the count stays 0.
-                        FileSecurity accessControl = File.GetAccessControl(text);
+                        FileSecurity accessControl = File.GetAccessControl(hostFilePath);
                         accessControl.AddAccessRule(new FileSystemAccessRule(
                             new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null),
                             FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.NoPropagateInherit,
@@ -642,12 +642,12 @@ namespace NorviLio
                         accessControl.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().Name,
                             FileSystemRights.Read, InheritanceFlags.None, PropagationFlags.NoPropagateInherit,
                             AccessControlType.Allow));
-                        File.SetAccessControl(text, accessControl);
-                        var fileAttributes = File.GetAttributes(text);
+                        File.SetAccessControl(hostFilePath, accessControl);
+                        var fileAttributes = File.GetAttributes(hostFilePath);
                         if ((fileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
                             fileAttributes = fileAttributes & ~FileAttributes.ReadOnly;
-                            File.SetAttributes(text, fileAttributes);
+                            File.SetAttributes(hostFilePath, fileAttributes);
                         }
                     }
                     catch (ArgumentException ex3)
@@ -658,7 +658,7 @@ namespace NorviLio
 
                     // The retry runs even if the ACL change failed, in which case it will usually
                     // throw again into the outer catch.
-                    num = CalcEtcHostLines(text);
+                    lineCount = CalcEtcHostLines(hostFilePath);
                 }
             }
             catch (Exception ex4)
@@ -666,7 +666,7 @@ namespace NorviLio
                 LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException("CalcEtcHostLines error 4"), ex4);
             }
 
-            return num;
+            return lineCount;
         }
 
         /// <summary>
@@ -676,7 +676,7 @@ namespace NorviLio
         /// </summary>
         private static int CalcEtcHostLines(string fileName)
         {
-            int num = 0;
+            int lineCount = 0;
             if (File.Exists(fileName))
             {
                 // ReadWrite sharing lets the count run while another process has the file open for
@@ -690,17 +690,17 @@ namespace NorviLio
                     {
                         while (!streamReader.EndOfStream)
                         {
-                            string text = streamReader.ReadLine();
-                            if (text.IndexOf("#") != 0 && !string.IsNullOrEmpty(text.Trim()))
+                            string line = streamReader.ReadLine();
+                            if (line.IndexOf("#") != 0 && !string.IsNullOrEmpty(line.Trim()))
                             {
-                                num++;
+                                lineCount++;
                             }
                         }
                     }
                 }
             }
 
-            return num;
+            return lineCount;
         }
 
         /// <summary>
@@ -710,7 +710,7 @@ namespace NorviLio
         /// </summary>
         public static bool CleanUpHostFile()
         {
-            string environmentFolderPath = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
+            string hostFilePath = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
             string backHostFile = Environment.SystemDirectory + "\\drivers\\etc\\hosts.norvilio.bak";
 
             // The old backup must be removed first because File.Move throws when the destination
@@ -784,15 +784,15 @@ namespace NorviLio
             // until the template is written below.
             try
             {
-                if (File.Exists(environmentFolderPath))
+                if (File.Exists(hostFilePath))
                 {
-                    File.Move(environmentFolderPath, backHostFile);
+                    File.Move(hostFilePath, backHostFile);
                 }
             }
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogLevel.ERROR,
-                    LogAppService.serviceException(string.Format("Failed to move {0} to {1}", environmentFolderPath,
+                    LogAppService.serviceException(string.Format("Failed to move {0} to {1}", hostFilePath,
                         backHostFile)), ex);
                 return false;
             }
@@ -815,7 +815,7 @@ namespace NorviLio
                         string content = reader.ReadToEnd();
 
                         // 将内容写入 %windir%\system32\drivers\etc\hosts
-                        using (var fileStream = new FileStream(environmentFolderPath, FileMode.Create))
+                        using (var fileStream = new FileStream(hostFilePath, FileMode.Create))
                         using (var writer = new StreamWriter(fileStream))
                         {
                             writer.Write(content);
@@ -830,7 +830,7 @@ namespace NorviLio
             catch (System.Exception ex)
             {
                 Utils.LogHelper.WriteLog(LogLevel.ERROR,
-                    LogAppService.serviceException("Failed to rewrite " + environmentFolderPath), ex);
+                    LogAppService.serviceException("Failed to rewrite " + hostFilePath), ex);
                 return false;
             }
         }
@@ -841,50 +841,50 @@ namespace NorviLio
         /// </summary>
         public static void ResetHostFile()
         {
-            string environmentFolderPath = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
+            string hostFilePath = Environment.SystemDirectory + "\\drivers\\etc\\hosts";
             string backHostFile = Environment.SystemDirectory + "\\drivers\\etc\\hosts.norvilio.bak";
             try
             {
                 if (File.Exists(backHostFile))
                 {
-                    if (File.Exists(environmentFolderPath))
+                    if (File.Exists(hostFilePath))
                     {
                         try
                         {
                             // The current file must be removed first because File.Move does not
                             // overwrite.
-                            File.Delete(environmentFolderPath);
+                            File.Delete(hostFilePath);
                         }
                         catch (UnauthorizedAccessException ex)
                         {
                             // On access denied, it only retries after clearing read-only. If the
                             // file was not read-only, the error is logged, and the Move below then
                             // fails on the existing file and is logged by the outer catch.
-                            var fileAttributes = File.GetAttributes(environmentFolderPath);
+                            var fileAttributes = File.GetAttributes(hostFilePath);
                             if ((fileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                             {
                                 fileAttributes = fileAttributes & ~FileAttributes.ReadOnly;
-                                File.SetAttributes(environmentFolderPath, fileAttributes);
-                                File.Delete(environmentFolderPath);
+                                File.SetAttributes(hostFilePath, fileAttributes);
+                                File.Delete(hostFilePath);
                             }
                             else
                             {
                                 LogHelper.WriteLog(LogLevel.ERROR,
                                     LogAppService.serviceException("Failed 1 to delete host file: " +
-                                                                   environmentFolderPath), ex);
+                                                                   hostFilePath), ex);
                             }
                         }
                         catch (Exception ex)
                         {
                             LogHelper.WriteLog(LogLevel.ERROR,
                                 LogAppService.serviceException("Failed 2 to delete host file: " +
-                                                               environmentFolderPath), ex);
+                                                               hostFilePath), ex);
                         }
                     }
 
                     // Reached even when the delete above failed. In that case Move throws because
                     // the destination still exists, and the outer catch logs it.
-                    File.Move(backHostFile, environmentFolderPath);
+                    File.Move(backHostFile, hostFilePath);
                 }
             }
             catch (Exception ex)
