@@ -1170,9 +1170,8 @@ namespace NorviLio
             string softName =
                 (string)Utils.RegistryConfigHelper.GetValue("DisplayName", "", Registry.LocalMachine,
                     "SYSTEM\\CurrentControlSet\\Services\\SmartByte Network Service x64");
-            // softName is already a string, so ToString adds nothing. A DisplayName without
-            // "smartbyte" counts as absent.
-            if (softName != null && softName.ToString().ToLower().Contains("smartbyte".ToLower()))
+            // A DisplayName without "smartbyte" counts as absent.
+            if (softName != null && softName.ToLower().Contains("smartbyte".ToLower()))
             {
                 result = true;
             }
