@@ -37,9 +37,9 @@ namespace NorviLio
     /// </summary>
     public partial class App : Application
     {
-        private string sysCulstr;
+        private string appLangCode;
         private CultureInfo sysCul = null;
-        private bool isGetException = false;
+        private bool isCrashInfoSaved = false;
 
         /// <summary>
         /// Static, so it is fixed once per process before the constructor runs. It is the zero
@@ -116,7 +116,7 @@ namespace NorviLio
 
                     langCode = SystemEnvHelper.GetValidLangCode(CultureInfo.CurrentCulture);
                 }
-                sysCulstr = langCode;
+                appLangCode = langCode;
 
                 // An unknown code makes CultureInfo throw, and the catch rethrows, so the app does
                 // not start. Resources.Culture is set too, so resource lookups follow the chosen
@@ -166,11 +166,11 @@ namespace NorviLio
         {
             // Both handlers can fire for the same failure. The flag keeps the crash record to the
             // first one.
-            if (isGetException)
+            if (isCrashInfoSaved)
                 return;
             Exception ex = e.ExceptionObject as Exception;
             SaveCrashInfo(ex);
-            isGetException = true;
+            isCrashInfoSaved = true;
         }
 
         /// <summary>
@@ -180,10 +180,10 @@ namespace NorviLio
         /// <param name="e"></param>
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            if (isGetException)
+            if (isCrashInfoSaved)
                 return;
             SaveCrashInfo(e.Exception);
-            isGetException = true;
+            isCrashInfoSaved = true;
 
         }
 
@@ -348,7 +348,7 @@ namespace NorviLio
                     var marketingVersion = AppEnvHelper.GetAppEnv().MarketingVersion;
                     var appLauchEvent = LogAppService.onAppLaunch(versionCode.ToString(), marketingVersion);
                     LogHelper.WriteLog(LogLevel.INFO, appLauchEvent);
-                    var appStartEvent = LogUiService.appStart(versionCode.ToString(), marketingVersion, sysCulstr);
+                    var appStartEvent = LogUiService.appStart(versionCode.ToString(), marketingVersion, appLangCode);
                     LogHelper.WriteLog(LogLevel.INFO, appStartEvent);
 
                     OnAppStartUp(args);
