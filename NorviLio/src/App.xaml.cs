@@ -962,13 +962,13 @@ namespace NorviLio
                 {
                     //need upgrade, apierr=1001, apiErrorMsg=XXXX
                     MainViewModel.Instance.DialogDisplayService.ClearAppDialogGroupNameList();
-                    APIUpgradeError ex = ret.GetApiAgentException().ErrorData as APIUpgradeError;
+                    APIUpgradeError upgradeError = ret.GetApiAgentException().ErrorData as APIUpgradeError;
                     AppDialogInfo appDialogInfo = new AppDialogInfo
                     {
                         Title = NorviLio.Properties.Resources.KEY_TIPS,
-                        Message = ex.Desc,
-                        UpgradeUrl = ex.Url,
-                        LeftButton = ex.Button,
+                        Message = upgradeError.Desc,
+                        UpgradeUrl = upgradeError.Url,
+                        LeftButton = upgradeError.Button,
                         RightButton = NorviLio.Properties.Resources.KEY_COMMON_CLOSE_APP,
                         IsForceUpgrade = true,
                         AppDialogType = AppDialogType.VersionUpgrade,
@@ -1350,10 +1350,10 @@ namespace NorviLio
                     {
                         try
                         {
-                            var temp = new Version(appDirInfo.Name.Substring(4));
-                            if (latestVersionInfo.CompareTo(temp) < 0)
+                            var folderVersion = new Version(appDirInfo.Name.Substring(4));
+                            if (latestVersionInfo.CompareTo(folderVersion) < 0)
                             {
-                                latestVersionInfo = temp;
+                                latestVersionInfo = folderVersion;
                             }
                         }
                         catch (Exception ex1)
@@ -1363,7 +1363,7 @@ namespace NorviLio
                     }
                 }
 
-                var latestAppPath = System.IO.Path.Combine(appRootPath.FullName, current.Name);
+                var currentAppPath = System.IO.Path.Combine(appRootPath.FullName, current.Name);
 
                 foreach (var appDirInfo in allAppDirInfos)
                 {
@@ -1371,14 +1371,14 @@ namespace NorviLio
                     {
                         try
                         {
-                            var temp = new Version(appDirInfo.Name.Substring(4));
+                            var folderVersion = new Version(appDirInfo.Name.Substring(4));
                             // A folder is deleted only if three things hold: its version differs
                             // from the running version, it differs from the highest version found,
                             // and its path is not the running folder. With app-1.2.0, app-1.3.0
                             // and app-1.4.0 present while 1.3.0 runs, only app-1.2.0 is removed. A
                             // name after "app-" that does not parse as a Version throws and is
                             // logged, so that folder stays.
-                            if (temp.CompareTo(currentVerionInfo) != 0 && temp.CompareTo(latestVersionInfo) != 0 && !string.Equals(System.IO.Path.Combine(appRootPath.FullName, appDirInfo.Name), latestAppPath, StringComparison.InvariantCultureIgnoreCase))
+                            if (folderVersion.CompareTo(currentVerionInfo) != 0 && folderVersion.CompareTo(latestVersionInfo) != 0 && !string.Equals(System.IO.Path.Combine(appRootPath.FullName, appDirInfo.Name), currentAppPath, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 appDirInfo.Delete(recursive: true);
                             }
