@@ -1202,7 +1202,7 @@ namespace NorviLio
 
         private void SystemEvents_SessionEnding(object sender, SessionEndingEventArgs e)
         {
-            OnSystemShutdownAsync(e.Reason);
+            OnSystemShutdown(e.Reason);
         }
 
         private static void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
@@ -1256,7 +1256,7 @@ namespace NorviLio
             }
         }
 
-        static void OnSystemShutdownAsync(SessionEndReasons sessionEndReason)
+        static void OnSystemShutdown(SessionEndReasons sessionEndReason)
         {
             if (MainViewModel.Instance.IsSDKInitSuccess)
             {
