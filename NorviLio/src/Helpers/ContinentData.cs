@@ -17,8 +17,8 @@ namespace NorviLio.Helpers
         public List<CountryNode> CountryDataList { get; private set; }
         public string ContinentId { get { return ContinentType.ToDescriptionString(); } }
         /// <summary>
-        /// The header is hidden only for the ContinentTypes member whose value is 0.
+        /// The header is hidden only for the Auto group.
         /// </summary>
-        public bool HeaderVisible { get { return (int)ContinentType != 0; } }
+        public bool HeaderVisible { get { return ContinentType != ContinentTypes.Auto; } }
     }
 }
