@@ -678,9 +678,9 @@ namespace NorviLio.Helpers
             {
                 if (switchRegion)
                 {
-                    // Tab index 3 is the node picker; the tabs show in the wide layout.
+                    // The network setting tab is the node picker; the tabs show in the wide layout.
                     MainViewModel.Instance.StateToRecover = System.Windows.WindowState.Maximized;
-                    MainViewModel.Instance.MainWindowTabSelectedIndex = 3;
+                    MainViewModel.Instance.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.NetworkSetting;
                 }
                 else
                 {
