@@ -199,30 +199,30 @@ namespace NorviLio.Helpers
         /// Handlers must be assigned before the pointers are handed over, since native code may
         /// call back during WinDLL_LibInit.
         /// </summary>
-        public static int LibInit(string param_env, OnAsyncCallbackDelegate onAsyncCallbackDelegate1, OnCrashCallbackDelegate onCrashCallbackDelegate1,
-            OnDealFailedCallbackDelegate onDealFailedCallbackDelegate1,
-            OnDealSucceedCallbackDelegate onDealSucceedCallbackDelegate1, OnStateChangedCallbackDelegate onStateChangedCallbackDelegate1, OnNodeChangedCallbackDelegate onNodeChangedCallbackDelegate1,
-            OnTrafficUpdatedCallbackDelegate onTrafficUpdatedCallbackDelegate1, OnSDKCallbackDelegate onSDKCallbackDelegate1)
+        public static int LibInit(string param_env, OnAsyncCallbackDelegate onAsyncCallback, OnCrashCallbackDelegate onCrashCallback,
+            OnDealFailedCallbackDelegate onDealFailedCallback,
+            OnDealSucceedCallbackDelegate onDealSucceedCallback, OnStateChangedCallbackDelegate onStateChangedCallback, OnNodeChangedCallbackDelegate onNodeChangedCallback,
+            OnTrafficUpdatedCallbackDelegate onTrafficUpdatedCallback, OnSDKCallbackDelegate onSDKCallback)
         {
-            onAsyncCallbackDelegate = onAsyncCallbackDelegate1;
-            onCrashCallbackDelegate = onCrashCallbackDelegate1;
-            onDealFailedCallbackDelegate = onDealFailedCallbackDelegate1;
-            onDealSucceedCallbackDelegate = onDealSucceedCallbackDelegate1;
-            onStateChangedCallbackDelegate = onStateChangedCallbackDelegate1;
-            onNodeChangedCallbackDelegate = onNodeChangedCallbackDelegate1;
-            onTrafficUpdatedCallbackDelegate = onTrafficUpdatedCallbackDelegate1;
-            onSDKCallbackDelegate = onSDKCallbackDelegate1;
+            onAsyncCallbackDelegate = onAsyncCallback;
+            onCrashCallbackDelegate = onCrashCallback;
+            onDealFailedCallbackDelegate = onDealFailedCallback;
+            onDealSucceedCallbackDelegate = onDealSucceedCallback;
+            onStateChangedCallbackDelegate = onStateChangedCallback;
+            onNodeChangedCallbackDelegate = onNodeChangedCallback;
+            onTrafficUpdatedCallbackDelegate = onTrafficUpdatedCallback;
+            onSDKCallbackDelegate = onSDKCallback;
             // Pointers are taken from the static wrappers, not from the caller's delegates, so
             // they stay valid after this method returns.
-            IntPtr ptr1 = Marshal.GetFunctionPointerForDelegate(onDLLAsyncCallbackDelegate);
-            IntPtr ptr2 = Marshal.GetFunctionPointerForDelegate(onDLLCrashCallbackDelegate);
-            IntPtr ptr3 = Marshal.GetFunctionPointerForDelegate(onDLLDealFailedCallbackDelegate);
-            IntPtr ptr4 = Marshal.GetFunctionPointerForDelegate(onDLLDealSucceedCallbackDelegate);
-            IntPtr ptr5 = Marshal.GetFunctionPointerForDelegate(onDLLStateChangedCallbackDelegate);
-            IntPtr ptr6 = Marshal.GetFunctionPointerForDelegate(onDLLNodeChangedCallbackDelegate);
-            IntPtr ptr7 = Marshal.GetFunctionPointerForDelegate(onDLLTrafficUpdatedCallbackDelegate);
-            IntPtr ptr8 = Marshal.GetFunctionPointerForDelegate(onDLLSDKCallbackDelegate);
-            return WinDLL_LibInit(CSharpStringToGoString(param_env), ptr1, ptr2, ptr3, ptr4, ptr5, ptr6, ptr7, ptr8);
+            IntPtr asyncCallbackPtr = Marshal.GetFunctionPointerForDelegate(onDLLAsyncCallbackDelegate);
+            IntPtr crashCallbackPtr = Marshal.GetFunctionPointerForDelegate(onDLLCrashCallbackDelegate);
+            IntPtr onDealFailedPtr = Marshal.GetFunctionPointerForDelegate(onDLLDealFailedCallbackDelegate);
+            IntPtr onDealSucceedPtr = Marshal.GetFunctionPointerForDelegate(onDLLDealSucceedCallbackDelegate);
+            IntPtr onStateChangedPtr = Marshal.GetFunctionPointerForDelegate(onDLLStateChangedCallbackDelegate);
+            IntPtr onNodeChangedPtr = Marshal.GetFunctionPointerForDelegate(onDLLNodeChangedCallbackDelegate);
+            IntPtr onTrafficUpdatedPtr = Marshal.GetFunctionPointerForDelegate(onDLLTrafficUpdatedCallbackDelegate);
+            IntPtr onSDKCallbackPtr = Marshal.GetFunctionPointerForDelegate(onDLLSDKCallbackDelegate);
+            return WinDLL_LibInit(CSharpStringToGoString(param_env), asyncCallbackPtr, crashCallbackPtr, onDealFailedPtr, onDealSucceedPtr, onStateChangedPtr, onNodeChangedPtr, onTrafficUpdatedPtr, onSDKCallbackPtr);
         }
 
         [DllImport("libwin.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl)]
