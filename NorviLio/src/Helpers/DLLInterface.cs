@@ -686,10 +686,10 @@ namespace NorviLio.Helpers
         public IntPtr ptr;
         public int len;
 
-        public GoString(IntPtr n1, int n2)
+        public GoString(IntPtr ptr, int len)
         {
-            ptr = n1;
-            len = n2;
+            this.ptr = ptr;
+            this.len = len;
         }
     }
 }
