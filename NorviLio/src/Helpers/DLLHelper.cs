@@ -446,11 +446,11 @@ namespace NorviLio.Helpers
         /// <summary>
         /// 以错误号触发VPN处理失败回调
         /// </summary>
-        public static void DealFailedCallback(int extend_CSharp)
+        public static void DealFailedCallback(int errno)
         {
             // Wraps a bare errno in the JSON shape the failure callback expects, and runs the
             // callback on a worker task.
-            OnDealFailedeExtend onDealFailedeExtend = new OnDealFailedeExtend { Errno = extend_CSharp };
+            OnDealFailedeExtend onDealFailedeExtend = new OnDealFailedeExtend { Errno = errno };
             string extendJson = JsonUtils.ToJSON(onDealFailedeExtend);
             _ = Task.Run(() =>
             {
