@@ -371,7 +371,7 @@ namespace NorviLio.Helpers
                 OnStateChangedCallback,
                 OnNodeChangedCallback,
                 OnTrafficUpdatedCallback,
-                OnSDKCallbackDelegate
+                OnSDKCallback
             );
             App.TraceAppInitSpeed("after  DLLInterface.WinDLL_LibInit", trace_time);
             if (libInitresult != 0)
@@ -947,14 +947,14 @@ namespace NorviLio.Helpers
             // re-entrant on the same thread.
             lock (connectionLimitLocker)
             {
-                OnSDKCallbackDelegate("connlimit", "tcp");
+                OnSDKCallback("connlimit", "tcp");
             }
         }
 
         /// <summary>
         /// Lock and handle sdk customized callback event.
         /// </summary>
-        public static readonly DLLInterface.OnSDKCallbackDelegate OnSDKCallbackDelegate =
+        public static readonly DLLInterface.OnSDKCallbackDelegate OnSDKCallback =
             (classify, info) =>
             {
                 LogHelper.WriteLog(LogLevel.DEBUG,
