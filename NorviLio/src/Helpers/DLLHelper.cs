@@ -311,12 +311,12 @@ namespace NorviLio.Helpers
                 ((JObject)jObject["client"]).Remove("disable_ipv6");
             }
 
-            string _init_config = jObject.ToString();
-            LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LowlevelInit init_config = " + _init_config);
+            string loggedInitConfig = jObject.ToString();
+            LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LowlevelInit init_config = " + loggedInitConfig);
             int lowlevelInitResult;
             var trace_time = DateTime.Now;
             App.TraceAppInitSpeed("before  DLLInterface.LowlevelInit");
-            // The library receives init_config, not _init_config. The copy with "disable_ipv6"
+            // The library receives init_config, not loggedInitConfig. The copy with "disable_ipv6"
             // removed is only used for the log line above.
             lowlevelInitResult = DLLInterface.LowlevelInit(init_config);
             App.TraceAppInitSpeed("after  DLLInterface.LowlevelInit", trace_time);
@@ -354,12 +354,12 @@ namespace NorviLio.Helpers
                 ((JObject)jObject["client"]).Remove("disable_ipv6");
             }
 
-            string _init_config = jObject.ToString();
-            LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LibInit init_config = " + _init_config);
+            string loggedInitConfig = jObject.ToString();
+            LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LibInit init_config = " + loggedInitConfig);
             int libInitresult = -1;
             var trace_time = DateTime.Now;
             App.TraceAppInitSpeed("before  DLLInterface.WinDLL_LibInit");
-            // The library receives init_config, not _init_config. The stripped copy is only
+            // The library receives init_config, not loggedInitConfig. The stripped copy is only
             // logged. These static delegate fields are the callbacks passed to the library, and
             // they stay referenced for the life of the process.
             libInitresult = DLLInterface.LibInit(
