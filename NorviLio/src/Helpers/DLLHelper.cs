@@ -313,12 +313,11 @@ namespace NorviLio.Helpers
 
             string loggedInitConfig = jObject.ToString();
             LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LowlevelInit init_config = " + loggedInitConfig);
-            int lowlevelInitResult;
             var trace_time = DateTime.Now;
             App.TraceAppInitSpeed("before  DLLInterface.LowlevelInit");
             // The library receives init_config, not loggedInitConfig. The copy with "disable_ipv6"
             // removed is only used for the log line above.
-            lowlevelInitResult = DLLInterface.LowlevelInit(init_config);
+            int lowlevelInitResult = DLLInterface.LowlevelInit(init_config);
             App.TraceAppInitSpeed("after  DLLInterface.LowlevelInit", trace_time);
             if (lowlevelInitResult != 0)
             {
@@ -356,13 +355,12 @@ namespace NorviLio.Helpers
 
             string loggedInitConfig = jObject.ToString();
             LogHelper.WriteLog(LogLevel.INFO, "DLLInterface.WinDLL_LibInit init_config = " + loggedInitConfig);
-            int libInitresult = -1;
             var trace_time = DateTime.Now;
             App.TraceAppInitSpeed("before  DLLInterface.WinDLL_LibInit");
             // The library receives init_config, not loggedInitConfig. The stripped copy is only
             // logged. These static delegate fields are the callbacks passed to the library, and
             // they stay referenced for the life of the process.
-            libInitresult = DLLInterface.LibInit(
+            int libInitresult = DLLInterface.LibInit(
                 init_config,
                 OnAsyncCallback,
                 OnCrashCallback,
@@ -408,10 +406,9 @@ namespace NorviLio.Helpers
                 )
             );
 
-            int warmAPIresult;
             var trace_time = DateTime.Now;
             App.TraceAppInitSpeed("before DLLInterface.WinDLL_WarmAPI");
-            warmAPIresult = DLLInterface.WarmAPI(config);
+            int warmAPIresult = DLLInterface.WarmAPI(config);
             App.TraceAppInitSpeed("after DLLInterface.WinDLL_WarmAPI", trace_time);
             // WarmAPI treats a return of 1 as success. LowlevelInit, LibInit, OpenVPN and
             // UpdateConfig treat 0 as success, so this check cannot be copied between them.
@@ -505,11 +502,9 @@ namespace NorviLio.Helpers
                 // that follows does not start another attempt.
                 ReconnectOnDisconnected = false;
 
-            OnDealFailedeExtend onDealFailedeExtend;
-
             // The errno stored below is read from this JSON. If the extend string is not valid
             // JSON, or parses to null, the handler stops here with no dialog shown.
-            onDealFailedeExtend = JsonUtils.FromJSON<OnDealFailedeExtend>(extend_CSharp);
+            OnDealFailedeExtend onDealFailedeExtend = JsonUtils.FromJSON<OnDealFailedeExtend>(extend_CSharp);
 
             LastVPNConnectErrorNumber = onDealFailedeExtend.Errno;
 

@@ -35,12 +35,10 @@ namespace NorviLio.Helpers
             string message = null;
             try
             {
-                Tuple<bool, DLLHelper.ErrorInfoObject> resultInit = null;
-
                 DateTime startTime = DateTime.Now;
 
                 App.TraceAppInitSpeed("before  DLLHelper.SDKInit");
-                resultInit = DLLHelper.SDKInit();
+                Tuple<bool, DLLHelper.ErrorInfoObject> resultInit = DLLHelper.SDKInit();
                 App.TraceAppInitSpeed("after  DLLHelper.SDKInit", startTime);
                 if (!resultInit.Item1)
                 {
