@@ -147,11 +147,9 @@ namespace NorviLio.Helpers
         /// </summary>
         public bool UpdateNodeList()
         {
-            bool isSuccess = true;
-
             MainViewModel.Instance.NodeList = KeepNodeList(MainViewModel.Instance.APIHelperService, AppEnvHelper.GetAppEnv().BuiltinNodes);
 
-            return isSuccess;
+            return true;
         }
 
         /// <summary>
