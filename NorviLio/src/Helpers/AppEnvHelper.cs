@@ -114,7 +114,7 @@ namespace NorviLio.Helpers
                             byte[] aesKey = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                             // The "data" value must be Base64 text; a bad value or wrong key
                             // throws and lands in the catch below.
-                            AppEnvCache = JsonConvert.DeserializeObject<AppEnv>(decryptAppData(data.ToString(), aesKey));
+                            AppEnvCache = JsonConvert.DeserializeObject<AppEnv>(decryptAppData(data, aesKey));
                         }
                         else
                         {
@@ -147,7 +147,7 @@ namespace NorviLio.Helpers
                         {
                             // The ERROR argument is passed to the parser alongside the raw text,
                             // while a missing key gives DEBUG instead.
-                            AppEnvCache.Log4NetLoggerLevel = LogLevelExtensions.ParsefromServerData(Utils.LogLevel.ERROR, log4NetLoggerLevel.ToString());
+                            AppEnvCache.Log4NetLoggerLevel = LogLevelExtensions.ParsefromServerData(Utils.LogLevel.ERROR, log4NetLoggerLevel);
                         }
                         else
                         {
@@ -157,7 +157,7 @@ namespace NorviLio.Helpers
                         var logNetLoggerFilter = envSection["LOG_4_NET_LOGGER_FILTER"];
                         if (logNetLoggerFilter != null)
                         {
-                            AppEnvCache.Log4NetLoggerFilter = logNetLoggerFilter.ToString();
+                            AppEnvCache.Log4NetLoggerFilter = logNetLoggerFilter;
                         }
                         else
                         {
