@@ -217,11 +217,11 @@ namespace NorviLio.Helpers
                 errorMsg = DLLInterface.APIResult_GetErrorMsg(refnum),
                 headers = JsonUtils.FromJSON<Headers>(DLLInterface.APIResult_GetAllHeaders(refnum)),
             };
-            string text = DLLInterface.APIResult_GetBody(refnum);
+            string responseBody = DLLInterface.APIResult_GetBody(refnum);
             DLLInterface.APIResult_Destroy(refnum);
-            response.data = JsonUtils.FromJSON<T>(text);
+            response.data = JsonUtils.FromJSON<T>(responseBody);
             response.ApiAgentError = ToApiAgentError(response.code, response.data);
-            LogHelper.WriteLog(LogLevel.DEBUG, LogApiAgentService.agentResponse(func, response.ApiAgentError.ToString(), text, $"{response.error} {response.errorMsg}", response.code.ToString()));
+            LogHelper.WriteLog(LogLevel.DEBUG, LogApiAgentService.agentResponse(func, response.ApiAgentError.ToString(), responseBody, $"{response.error} {response.errorMsg}", response.code.ToString()));
 
             foreach (Dialog dialog in new[] { response.data?.Data?.dialog, (response.data as Body_of_device_API)?.DialogData })
             {
