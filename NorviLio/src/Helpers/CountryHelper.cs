@@ -85,11 +85,11 @@ namespace NorviLio.Helpers
         {
             List<ContinentData> continentDatas = new List<ContinentData>();
             HashSet<string> countryCodeHashSet = new HashSet<string>(countryCodeList);
-            foreach (var continentDictionaryItem in ContinentDictionary.Keys)
+            foreach (var continentType in ContinentDictionary.Keys)
             {
                 List<CountryNode> countryNodes = new List<CountryNode>();
                 List<string> countryCodes;
-                if (ContinentDictionary.TryGetValue(continentDictionaryItem, out countryCodes) && countryCodes != null)
+                if (ContinentDictionary.TryGetValue(continentType, out countryCodes) && countryCodes != null)
                 {
                     foreach (string cCode in countryCodes)
                     {
@@ -102,7 +102,7 @@ namespace NorviLio.Helpers
 
                 if (countryNodes.Count > 0)
                 {
-                    continentDatas.Add(new ContinentData(continentDictionaryItem, countryNodes));
+                    continentDatas.Add(new ContinentData(continentType, countryNodes));
                 }
             }
 
