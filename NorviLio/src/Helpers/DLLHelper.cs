@@ -192,9 +192,7 @@ namespace NorviLio.Helpers
             // reset the switch if same country when vpn connected flag
             switchConnectedContryIfSameWithLoacal = false;
 
-            string startVPNTypeStr = startVPNType.ToDescriptionString();
-            string beginStr = LogAppService.onStartVpn(startVPNTypeStr);
-            LogHelper.WriteLog(LogLevel.INFO, beginStr);
+            LogHelper.WriteLog(LogLevel.INFO, LogAppService.onStartVpn(startVPNType.ToDescriptionString()));
 
             bool isAuto = vpnConnectConfig.RoutingType == RoutingTypes.Auto;
             string openVPNParam = JsonHelper.MakeOpenVPNParam(node, isAuto);
@@ -259,9 +257,7 @@ namespace NorviLio.Helpers
                 DLLCacheData.Instance.IsVPNConnected = false;
                 MainViewModel.Instance.SaveCacheData();
             }
-            string closeVPNType = type.ToDescriptionString();
-            var beginStr = LogAppService.onStopVpn(closeVPNType);
-            LogHelper.WriteLog(LogLevel.INFO, beginStr);
+            LogHelper.WriteLog(LogLevel.INFO, LogAppService.onStopVpn(type.ToDescriptionString()));
 
             DLLInterface.CloseVPN();
         }
@@ -277,9 +273,7 @@ namespace NorviLio.Helpers
                 DLLCacheData.Instance.IsVPNConnected = false;
                 MainViewModel.Instance.SaveCacheData();
             }
-            string closeVPNType = type.ToDescriptionString();
-            var beginStr = LogAppService.onStopVpn(closeVPNType);
-            LogHelper.WriteLog(LogLevel.INFO, beginStr);
+            LogHelper.WriteLog(LogLevel.INFO, LogAppService.onStopVpn(type.ToDescriptionString()));
 
             DLLInterface.CloseVPNSync();
         }
