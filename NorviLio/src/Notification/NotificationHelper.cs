@@ -44,10 +44,10 @@ namespace NorviLio.Notification
         {
             try
             {
-                string str = Utils.SystemEnvHelper.GetOperatingSystemVersion();
-                if (str.IndexOf(".") >= 0)
+                string osVersion = Utils.SystemEnvHelper.GetOperatingSystemVersion();
+                if (osVersion.IndexOf(".") >= 0)
                 {
-                    if (int.Parse(str.Substring(0, str.IndexOf("."))) >= 10)
+                    if (int.Parse(osVersion.Substring(0, osVersion.IndexOf("."))) >= 10)
                     {
                         ShowNotificationForWin10(notificationData);
                     }
@@ -79,13 +79,13 @@ namespace NorviLio.Notification
         public static void ShowNotificationForWin10(NotificationData notificationData)
         {
             string notificationImage = "file:///" + Environment.CurrentDirectory.Replace("\\", "/") + "/View/Assets/notification_icon.png";
-            XmlDocument template2 = null;
+            XmlDocument template = null;
             if (!string.IsNullOrEmpty(notificationData.alert) && string.IsNullOrEmpty(notificationData.content))
             {
-                template2 = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText04);
-                var stringElements = template2.GetElementsByTagName("text");
-                var imageElements = template2.GetElementsByTagName("image");
-                stringElements[0].AppendChild(template2.CreateTextNode(notificationData.alert));
+                template = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText04);
+                var stringElements = template.GetElementsByTagName("text");
+                var imageElements = template.GetElementsByTagName("image");
+                stringElements[0].AppendChild(template.CreateTextNode(notificationData.alert));
                
                 if (notificationData.extras.ContainsKey("image_url"))
                 {
@@ -97,11 +97,11 @@ namespace NorviLio.Notification
 
             } else if (!string.IsNullOrEmpty(notificationData.alert) && !string.IsNullOrEmpty(notificationData.content))
             {
-                template2 = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText02);
-                var stringElements = template2.GetElementsByTagName("text");
-                var imageElements = template2.GetElementsByTagName("image");
-                stringElements[0].AppendChild(template2.CreateTextNode(notificationData.alert));
-                stringElements[1].AppendChild(template2.CreateTextNode(notificationData.content));
+                template = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText02);
+                var stringElements = template.GetElementsByTagName("text");
+                var imageElements = template.GetElementsByTagName("image");
+                stringElements[0].AppendChild(template.CreateTextNode(notificationData.alert));
+                stringElements[1].AppendChild(template.CreateTextNode(notificationData.content));
 
                 if (notificationData.extras.ContainsKey("image_url"))
                 {
@@ -113,9 +113,9 @@ namespace NorviLio.Notification
                 }
             }
 
-            if (template2 != null)
+            if (template != null)
             {
-                var toast = new ToastNotification(template2);
+                var toast = new ToastNotification(template);
 
                 toast.ExpirationTime = DateTimeOffset.UtcNow.AddDays(1);
                 
