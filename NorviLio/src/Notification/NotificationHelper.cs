@@ -121,8 +121,7 @@ namespace NorviLio.Notification
                 
                 toast.Failed += delegate (ToastNotification o, ToastFailedEventArgs args)
                 {
-                    var errorCode = args.ErrorCode;
-                    LogHelper.WriteLog(LogLevel.ERROR, "NotificationHelper toast failed", errorCode);
+                    LogHelper.WriteLog(LogLevel.ERROR, "NotificationHelper toast failed", args.ErrorCode);
                 };
                 toast.Activated += delegate (ToastNotification sender, object args)
                 {
