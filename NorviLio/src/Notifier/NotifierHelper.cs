@@ -14,7 +14,7 @@ namespace NorviLio.Notifier
         const int minInterval = 400;
         const int maxCachedMsgCount = 1000;
         private static Queue<string> msgQueue = new Queue<string>();
-        private static HashSet<string> hs = new HashSet<string>();
+        private static HashSet<string> queuedMessageSet = new HashSet<string>();
         private static ToastNotifications.Notifier _notifier;
         /// <summary>
         /// Each access makes a new notifier and disposes the one before it, which shows at most one
@@ -114,7 +114,7 @@ namespace NorviLio.Notifier
                         System.Threading.Thread.Sleep(minInterval);
                         lock (locker)
                         {
-                            hs.Remove(msg);
+                            queuedMessageSet.Remove(msg);
                         }
                     }
                 }
