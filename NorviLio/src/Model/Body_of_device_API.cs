@@ -82,7 +82,7 @@ namespace NorviLio.Model
             letsAccount.Previous_level = this.Previous_level;
             letsAccount.Purchased = this.Purchased;
             // Domain comes from the nested Data object and becomes null when Data is absent.
-            letsAccount.Domain = this.Data?.Domain; ;
+            letsAccount.Domain = this.Data?.Domain;
             letsAccount.Log_level = this.Log_level;
             letsAccount.Auto_log = this.Auto_log;
             letsAccount.Check_apps = this.Check_apps;
