@@ -30,13 +30,13 @@ namespace NorviLio.View.Pages
         {
             InitializeComponent();
 
-            InitWindowAsync();
+            InitWindow();
             // Cleared each time a main window is built, so the value does not carry over to this
             // window.
             VersionUpgradeViewModel.Instance.RecommendedUpgradeCacheVersion = null;
         }
 
-        private void InitWindowAsync()
+        private void InitWindow()
         {
             mainViewModel = MainViewModel.Instance;
             DataContext = mainViewModel;
@@ -135,11 +135,11 @@ namespace NorviLio.View.Pages
             MainViewModel.Instance.TracePageEvent(MainViewModel.Instance.MainWindowTabSelectedIndex);
             mainViewModel.MainWindowEverLoaded = true;
 
-            string tmp;
+            string message;
             // Notices queued while no main window was loaded are shown now, one after another.
-            while (mainViewModel.NotifierHelperMsg.TryDequeue(out tmp))
+            while (mainViewModel.NotifierHelperMsg.TryDequeue(out message))
             {
-                NotifierHelper.ShowInformation(tmp, 3, "");
+                NotifierHelper.ShowInformation(message, 3, "");
             }
         }
 
@@ -176,16 +176,16 @@ namespace NorviLio.View.Pages
                 try
                 {
                     String iconPathName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Image/icon.ico");
-                    ToastContentBuilder _tcb = new ToastContentBuilder();
-                    _tcb.AddText(Properties.Resources.BACKGROUND_WORKING_TITLE)
+                    ToastContentBuilder toastBuilder = new ToastContentBuilder();
+                    toastBuilder.AddText(Properties.Resources.BACKGROUND_WORKING_TITLE)
                         .SetToastDuration(ToastDuration.Short)
                         .AddText(Properties.Resources.BACKGROUND_WORKING_CONTENT)
                         .AddAppLogoOverride(new Uri("file:///" + iconPathName))
                         .Show();
                 }
-                catch (Exception _ex)
+                catch (Exception ex)
                 {
-                    LogHelper.WriteLog(LogLevel.WARN, string.Format("ToastContentBuilder Exception:{0}", _ex));
+                    LogHelper.WriteLog(LogLevel.WARN, string.Format("ToastContentBuilder Exception:{0}", ex));
                 }
                 mainViewModel.IsShownBackgroundNotify = true;
             }
@@ -231,20 +231,20 @@ namespace NorviLio.View.Pages
         {
             if (windowState == WindowState.Normal) //窗口大小的改变
             {
-                var tmpWidth = base.Left;
-                if (!double.IsNaN(tmpWidth))
+                var left = base.Left;
+                if (!double.IsNaN(left))
                 {
-                    base.Left = tmpWidth + this.ActualWidth - 358 * SizeConversionRate;
+                    base.Left = left + this.ActualWidth - 358 * SizeConversionRate;
                 }
                 this.Height = 608 * SizeConversionRate;
                 this.Width = 358 * SizeConversionRate;
             }
             else if (windowState == WindowState.Maximized)
             {
-                var tmpWidth = base.Left;
-                if (!double.IsNaN(tmpWidth))
+                var left = base.Left;
+                if (!double.IsNaN(left))
                 {
-                    base.Left = tmpWidth - (808 * SizeConversionRate - this.ActualWidth);
+                    base.Left = left - (808 * SizeConversionRate - this.ActualWidth);
                 }
                 this.Height = 608 * SizeConversionRate;
                 this.Width = 808 * SizeConversionRate;
@@ -274,16 +274,16 @@ namespace NorviLio.View.Pages
         private void ButtonCopyGid_Click(object sender, RoutedEventArgs e) //這個函數來複制GID
         {
             // The text to copy comes from the button's Tag. Non-string tags are ignored.
-            Button _b = sender as Button;
-            if (_b != null && _b.Tag != null)
+            Button button = sender as Button;
+            if (button != null && button.Tag != null)
             {
-                string _copyText = _b.Tag as string;
-                if (_copyText != null)
+                string copyText = button.Tag as string;
+                if (copyText != null)
                 {
                     try
                     {
                         // The clipboard can be held by another process, and then this call throws.
-                        Clipboard.SetDataObject(_copyText);
+                        Clipboard.SetDataObject(copyText);
                         NotifierHelper.ShowInformation(Properties.Resources.KEY_ID_COPY_SUCCESS, 3, "success-user-copy");
                     }
                     catch (Exception ex)
