@@ -1,6 +1,7 @@
 using NorviLio.Helpers;
 using NorviLio.Model;
 using NorviLio.Properties;
+using NorviLio.View.Converters;
 using NorviLio.View.MessageBox;
 using NorviLio.ViewModel;
 using NorviLio.ViewModel.MessageBox;
@@ -182,7 +183,7 @@ namespace NorviLio.Service
                                     ShowAppToastCore(appToast);
                                 }
                             }
-                            else if (MainViewModel.Instance.MainWindowTabSelectedIndex == 2 && MainViewModel.Instance.MainWindowEverLoaded && ApiDialogMainShowQueue.Count > 0)
+                            else if (MainViewModel.Instance.MainWindowTabSelectedIndex == (int)SideMenuConverter.SideMenuButtonType.Main && MainViewModel.Instance.MainWindowEverLoaded && ApiDialogMainShowQueue.Count > 0)
                             {//显示API下发的需要需要在前台显示的弹框
                                 if (!IsShowApiDialog)
                                 {//进入back to foreground弹框后，会有计时2s重新获取API的情况，这种情况下，IsShowApiDialog为true，Dialog不能显示
@@ -403,7 +404,7 @@ namespace NorviLio.Service
 
             // A mainshow dialog waits in the main-show queue when tab 2 is not selected or when
             // isLandingPage is true; the loop shows it only after tab 2 is selected.
-            if (dialog.mainshow && (MainViewModel.Instance.MainWindowTabSelectedIndex != 2 || isLandingPage))
+            if (dialog.mainshow && (MainViewModel.Instance.MainWindowTabSelectedIndex != (int)SideMenuConverter.SideMenuButtonType.Main || isLandingPage))
             {
                 ApiDialogMainShowQueue.Enqueue(dialog);
                 CheckNeedShowDialog();

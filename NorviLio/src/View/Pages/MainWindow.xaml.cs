@@ -15,6 +15,7 @@ using Utils;
 using Newtonsoft.Json.Linq;
 using NorviLio.Enums;
 using NorviLio.Service;
+using NorviLio.View.Converters;
 using static NorviLio.ViewModel.MainViewModel;
 using System.Windows.Controls;
 
@@ -219,7 +220,7 @@ namespace NorviLio.View.Pages
         private void UrgencyMessageDetail_Click(object sender, RoutedEventArgs e)
         {
             mainViewModel.StateToRecover = WindowState.Maximized;
-            mainViewModel.MainWindowTabSelectedIndex = 6;
+            mainViewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Message;
         }
 
         /// <summary>
