@@ -165,8 +165,7 @@ namespace NorviLio.Service
                                     // true across the blocking ShowAppDialog call, so that wake-up
                                     // finds IsShowAppDialog true and shows nothing else.
                                     IsShowAppDialog = true;
-                                    var result  = ShowAppDialog(appDialogInfo);
-                                    appDialogInfo.Result = result;
+                                    appDialogInfo.Result = ShowAppDialog(appDialogInfo);
                                     IsShowAppDialog = false;
                                     // DoneCallback runs after the flag is cleared and Result is
                                     // set, so a waiting caller reads a final result. The callback
@@ -852,7 +851,7 @@ namespace NorviLio.Service
         {
             // Unlike the other display methods, this one does not check Application.Current for
             // null.
-            var result = Application.Current.Dispatcher.Invoke(() =>
+            return Application.Current.Dispatcher.Invoke(() =>
             {
                 var msgBox = new VersionUpgradeMessageBox(appDialogInfo.Title, appDialogInfo.Message, appDialogInfo.UpgradeUrl,
                     appDialogInfo.LeftButton, appDialogInfo.RightButton, appDialogInfo.IsForceUpgrade);
@@ -868,8 +867,6 @@ namespace NorviLio.Service
                 }
                 return msgBox.DialogResult ?? false;
             });
-
-            return result;
         }
     }
 }
