@@ -31,13 +31,12 @@ namespace NorviLio.View.MessageBox
         {
             // A null Application.Current makes the whole result null, the same as closing the
             // window without a choice.
-            bool? rel = await Task.Run(() => Application.Current?.Dispatcher.Invoke(() =>
+            return await Task.Run(() => Application.Current?.Dispatcher.Invoke(() =>
             {
                 DNSSettingMessageBox messageBox = new DNSSettingMessageBox();
                 messageBox.ShowDialog();
                 return messageBox.DialogResult;
             }));
-            return rel;
         }
 
         private void DNSSettingMessageBox_Loaded(object sender, RoutedEventArgs e)

@@ -34,7 +34,7 @@ namespace NorviLio.View.MessageBox
         {
             // Task.Run moves the wait off the caller's thread, and Dispatcher.Invoke creates and
             // shows the window on the UI thread; without a running Application the result is null.
-            bool? rel = await Task.Run(() => Application.Current?.Dispatcher.Invoke(() =>
+            return await Task.Run(() => Application.Current?.Dispatcher.Invoke(() =>
             {
                 InviteShareMessageBox messageBox = new InviteShareMessageBox(inviteShareInfo);
                 messageBox.ShowDialog();
@@ -42,7 +42,6 @@ namespace NorviLio.View.MessageBox
                 // callers must handle three outcomes.
                 return messageBox.DialogResult;
             }));
-            return rel;
         }
 
         /// <summary>
