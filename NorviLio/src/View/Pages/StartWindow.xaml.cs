@@ -104,21 +104,21 @@ namespace NorviLio.View.Pages
             }
 
             // The main window is shown before this one closes.
-            MainWindow _win = new MainWindow();
-            _win.Show();
+            MainWindow mainWindow = new MainWindow();
+            mainWindow.Show();
             GA4Service.TraceScreenEvent("main");
             Close();
         }
 
         private void ButtonCopyGid_Click(object sender, RoutedEventArgs e)//這個函數來複制GID
         {
-            System.Windows.Controls.Button _b = sender as System.Windows.Controls.Button;
-            if (_b != null && _b.Tag != null)
+            System.Windows.Controls.Button button = sender as System.Windows.Controls.Button;
+            if (button != null && button.Tag != null)
             {
-                string _copyText = _b.Tag as string;
-                if (_copyText != null)
+                string copyText = button.Tag as string;
+                if (copyText != null)
                 {
-                    Clipboard.SetDataObject(_copyText);
+                    Clipboard.SetDataObject(copyText);
                     Notifier.NotifierHelper.ShowInformation(Properties.Resources.KEY_ID_COPY_SUCCESS, 3, "");
                 }
             }
