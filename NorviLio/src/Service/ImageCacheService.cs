@@ -74,9 +74,9 @@ namespace NorviLio.Service
                         var eTag = response.Headers.ETag?.Tag;
 
                         // base on STK-20, we will always download image even the Expired has time need to add non-necessary libray only for reading http header
-                        var log1 = $@"[DownloadImage Response Success] url:{url}, status:{response.StatusCode}, eTag:{eTag}, MaxAge:{response.Headers.CacheControl?.MaxAge}";
-                        MainViewModel.Instance.APIHelperService.writeWinLog(log1);
-                        LogHelper.WriteLog(LogLevel.INFO, log1);
+                        var successLog = $@"[DownloadImage Response Success] url:{url}, status:{response.StatusCode}, eTag:{eTag}, MaxAge:{response.Headers.CacheControl?.MaxAge}";
+                        MainViewModel.Instance.APIHelperService.writeWinLog(successLog);
+                        LogHelper.WriteLog(LogLevel.INFO, successLog);
                         // Save image to cache
                         using (var stream = await response.Content.ReadAsStreamAsync())
                         {
@@ -97,19 +97,19 @@ namespace NorviLio.Service
                     }
                     
                     var maxAge = response.Headers.CacheControl?.MaxAge;
-                    var log2 = $@"[DownloadImage Response Fail] url:{url}, status:{(int)response.StatusCode}, maxAge:{maxAge}";
-                    MainViewModel.Instance.APIHelperService.writeWinLog(log2);
-                    LogHelper.WriteLog(LogLevel.INFO, log2);
+                    var failLog = $@"[DownloadImage Response Fail] url:{url}, status:{(int)response.StatusCode}, maxAge:{maxAge}";
+                    MainViewModel.Instance.APIHelperService.writeWinLog(failLog);
+                    LogHelper.WriteLog(LogLevel.INFO, failLog);
                     if (response.StatusCode == System.Net.HttpStatusCode.NotModified)  // 304
                     {
-                        var caches = await GetImageCache(langFileName);
+                        var cachedImage = await GetImageCache(langFileName);
                         if (maxAge != null)
                         {
                             // update the expired
-                            caches.Expired = DateTime.Now + maxAge;
-                            await LetsDatabase.Database.UpdateImageCacheAsync(caches);
+                            cachedImage.Expired = DateTime.Now + maxAge;
+                            await LetsDatabase.Database.UpdateImageCacheAsync(cachedImage);
                         }
-                        return caches;
+                        return cachedImage;
                     }
                     return null;
                 }
