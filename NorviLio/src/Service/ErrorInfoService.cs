@@ -21,9 +21,7 @@ namespace NorviLio.Service
 
             if (errorInfoObject.IsNeedRebotApp || errorInfoObject.IsNeedRebootOS || errorInfoObject.IsNeedContactCustomer)
             {
-                string appDialogName = string.Empty;
-
-                appDialogName = "app-connection-unknown";
+                string appDialogName = "app-connection-unknown";
                 if (errorInfoObject.IsNeedRebotApp)
                 {
                     Task.Run(async () =>
