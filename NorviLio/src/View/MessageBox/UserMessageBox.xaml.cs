@@ -112,7 +112,7 @@ namespace NorviLio.View.MessageBox
             }
             else
             {
-                Button1.Text =button1;
+                Button1Text.Text =button1;
             }
 
             if (string.IsNullOrEmpty(button2))
@@ -121,7 +121,7 @@ namespace NorviLio.View.MessageBox
             }
             else
             {
-                Button2.Text =button2;
+                Button2Text.Text =button2;
             }
 
             this.doNotShowCheckBoxCheckedAction = checkedAction;
