@@ -373,7 +373,7 @@ namespace NorviLio.ViewModel
         {
             // The timestamp is taken before the request. It therefore marks when the refresh was
             // attempted, whether or not it succeeds.
-            RefershUserInfoDataTimestamp = (long)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
+            RefershUserInfoDataTimestamp = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
             APIResponse<Body_of_user_API> response = await APIHelperService.GetRequesOfGetAccountInfo();
             if (response.data != null)
             {
@@ -864,7 +864,7 @@ namespace NorviLio.ViewModel
                 IsShowUpdateInviteShareInfoLoading = true;
             }
 
-            RefershInviteeInfoDataTimestamp = (long)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
+            RefershInviteeInfoDataTimestamp = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
             APIResponse<Body_of_invite_API> response = await APIHelperService.GetRequesOfInviterInfo(SystemEnvHelper.GetOSRegion());
             if (isShowMainLoading)
             {
@@ -1087,7 +1087,7 @@ namespace NorviLio.ViewModel
             APIResponse<Body_of_message_API> response;
             try
             {
-                RefershBroadcastInfoDataTimestamp = (long)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
+                RefershBroadcastInfoDataTimestamp = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
                 response = await APIHelperService.GetRequesGetBrodcastInfo(silentFlag);
             }
             catch (Exception ex)
