@@ -166,7 +166,7 @@ namespace NorviLio.ViewModel
 
                 // The flag is cleared only after the user dismisses the dialog, so the next
                 // account change can show it again.
-                MainWindowTabSelectedIndex = 2;
+                MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Main;
                 mIsShowChangedErrorDialog = false;
             }
         }
