@@ -398,21 +398,21 @@ namespace NorviLio.ViewModel
             }
         }
 
-        private readonly SemaphoreSlim gendDeviceAttributeSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim sendDeviceAttributeSemaphore = new SemaphoreSlim(1, 1);
 
         public async Task SendDeviceAttribute()
         {
             // Serializes uploads so that concurrent callers cannot send the same campaign
             // attributes twice.
-            await gendDeviceAttributeSemaphore.WaitAsync();
+            await sendDeviceAttributeSemaphore.WaitAsync();
             try
             {
                 // Uploads only when not yet marked sent and there is content. After success the
                 // content is cleared and Status.Self is set, so later calls do nothing.
                 if (!DLLCacheData.Instance.CampaignAttributeData.Status.Self && !string.IsNullOrEmpty(DLLCacheData.Instance.CampaignAttributeData.Content.Self))
                 {
-                    APIResponse<Body_of_device_API> response2 = await APIHelperService.SendDeviceAttributeCommand(DLLCacheData.Instance.CampaignAttributeData);
-                    if (response2.data != null && response2.data.IsSuccess())
+                    APIResponse<Body_of_device_API> response = await APIHelperService.SendDeviceAttributeCommand(DLLCacheData.Instance.CampaignAttributeData);
+                    if (response.data != null && response.data.IsSuccess())
                     {
                         DLLCacheData.Instance.CampaignAttributeData.Content.TimeStamp = string.Empty;
                         DLLCacheData.Instance.CampaignAttributeData.Content.Self = string.Empty;
@@ -434,7 +434,7 @@ namespace NorviLio.ViewModel
             }
             finally
             {
-                gendDeviceAttributeSemaphore.Release();
+                sendDeviceAttributeSemaphore.Release();
             }
         }
 
