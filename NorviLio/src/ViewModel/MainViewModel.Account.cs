@@ -46,7 +46,7 @@ namespace NorviLio.ViewModel
                     // a retry starts from a fresh state rather than a half-finished request.
                     DLLInterface.APIAgentResetData(apiException.ApiClassify);
                     // 网络错误
-                    bool _apiRetry = await DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo()
+                    bool isRetry = await DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo()
                     {
                         Title = Resources.KEY_APP_NETWORK_ERROR_TIP,
                         Message = Resources.KEY_APP_NETWORK_ERROR_MSG,
@@ -58,8 +58,8 @@ namespace NorviLio.ViewModel
                     });
                     // The caller reads IsRetryAPI after this await to decide whether to repeat the
                     // request. The left button ("try again") yields true.
-                    apiException.IsRetryAPI = _apiRetry;
-                    if (_apiRetry)
+                    apiException.IsRetryAPI = isRetry;
+                    if (isRetry)
                     {
                         // 点击重试
                         DialogDisplayService.ClearAppDialogGroupNameList();
@@ -89,13 +89,13 @@ namespace NorviLio.ViewModel
                     break;
                 case ApiAgentError.Upgrade:
                     // 强制更新
-                    APIUpgradeError _Data = apiException.ErrorData as APIUpgradeError;
+                    APIUpgradeError upgradeError = apiException.ErrorData as APIUpgradeError;
                     AppDialogInfo dialogInfo = new AppDialogInfo
                     {
                         Title = Resources.KEY_TIPS,
-                        Message = _Data.Desc,
-                        UpgradeUrl = _Data.Url,
-                        LeftButton = _Data.Button,
+                        Message = upgradeError.Desc,
+                        UpgradeUrl = upgradeError.Url,
+                        LeftButton = upgradeError.Button,
                         RightButton = Resources.KEY_COMMON_CANCEL,
                         IsForceUpgrade = true,
                         AppDialogType = AppDialogType.VersionUpgrade,
