@@ -992,7 +992,6 @@ namespace NorviLio.ViewModel
                         {
                             // 找到一个有效的任务，执行它
                             _currentTask = RunOperation(nextItem.Value.type, nextItem.Value.operation, nextItem.Value.tcs);
-                            _ = _currentTask;
                             break;
                         }
                         _pendingQueue.Dequeue();

@@ -2315,8 +2315,7 @@ namespace NorviLio.ViewModel
                 {
                     // Tests one character at a time against the CJK Unified Ideographs range
                     // U+4E00–U+9FBB. It stops at the first match.
-                    bool result = Regex.IsMatch(slogonStr[i].ToString(), @"[\u4e00-\u9fbb]+");
-                    if (result)
+                    if (Regex.IsMatch(slogonStr[i].ToString(), @"[\u4e00-\u9fbb]+"))
                     {
                         isContainCNStr = true;
                         break;
