@@ -744,7 +744,6 @@ namespace NorviLio.ViewModel
 
         #endregion
 
-        // dialogs: toast and image-dialog members
         #region dialogs: toast and image-dialog members
         private readonly List<ToastMessageDetail> _toastMessages = new List<ToastMessageDetail>();
         private string _imageDialogUrl = string.Empty;

@@ -1264,7 +1264,7 @@ namespace NorviLio.ViewModel
         #region timmer
         private System.Timers.Timer timer;
         /// <summary>
-        /// The unit is not stated here. The value is the interval for the timer field.
+        /// Seconds between the timer's log lines (StartTimeTick).
         /// </summary>
         private long timerInterval = 3;
         private int timerCounter = 0;
