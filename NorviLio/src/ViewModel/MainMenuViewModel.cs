@@ -6,6 +6,7 @@ using NorviLio.Notifier;
 using NorviLio.Properties;
 using NorviLio.Service;
 using NorviLio.View.Controls;
+using NorviLio.View.Converters;
 using NorviLio.View.MessageBox;
 using PelvaNia.GA4Analytics;
 using System;
@@ -233,32 +234,32 @@ namespace NorviLio.ViewModel
                 // fixed tab index: 0, 3, 4, 5, 6 or 7. These indices must follow the tab order of
                 // the main window.
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 0;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Account;
             }
             else if (title == Resources.KEY_NETWORK_SETTING)
             {
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 3;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.NetworkSetting;
             }
             else if (title == Resources.KEY_RECOMMENDED_REWARD)
             {
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 4;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Referral;
             }
             else if (title == Resources.KEY_MEMBERSHIP_FOR_FREE)
             {
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 5;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.FreeTrial;
             }
             else if (title == Resources.KEY_MESSAGE_CENTER)
             {
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 6;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Message;
             }
             else if (title == Resources.KEY_SOFTWARE_SETTING)
             {
                 viewModel.StateToRecover = WindowState.Maximized;
-                viewModel.MainWindowTabSelectedIndex = 7;
+                viewModel.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Settings;
             }
             else if (title == Resources.KEY_ONLINE_SERVICE)
             {
