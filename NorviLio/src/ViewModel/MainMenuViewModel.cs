@@ -380,9 +380,8 @@ namespace NorviLio.ViewModel
                     {
                         lock (testLogLocker)
                         {
-                            var tLogLevel = LogLevel.INFO;
                             var index = testLogCount++;
-                            LogHelper.WriteLog(tLogLevel, index.ToString());
+                            LogHelper.WriteLog(LogLevel.INFO, index.ToString());
                         }
                     }
                 });
