@@ -544,8 +544,7 @@ namespace NorviLio.ViewModel
                         UpdateInfo updateInfo = null;
                         try
                         {
-                            UpdateInfo info = await updateManager.CheckForUpdate(intention: UpdaterIntention.Update);
-                            updateInfo = info;
+                            updateInfo = await updateManager.CheckForUpdate(intention: UpdaterIntention.Update);
                         }
                         catch (Exception ex)
                         {
@@ -678,8 +677,7 @@ namespace NorviLio.ViewModel
                         UpdateInfo updateInfo = null;
                         try
                         {
-                            UpdateInfo info = await updateManager.CheckForUpdate(intention: UpdaterIntention.Update);
-                            updateInfo = info;
+                            updateInfo = await updateManager.CheckForUpdate(intention: UpdaterIntention.Update);
                         }
                         catch (Exception ex)
                         {
@@ -940,8 +938,7 @@ namespace NorviLio.ViewModel
                     {
                         LogHelper.WriteLog(LogLevel.ERROR, "Connected to update server, checking update information");
 
-                        var info = await updateInfoTask;
-                        updateInfo = info;
+                        updateInfo = await updateInfoTask;
 
                         if (updateInfoTask.IsFaulted)
                         {
