@@ -39,8 +39,8 @@ namespace NorviLio.ViewModel
                     if (_isWin7OrLower == null)
                     {
                         Version winVersion = new Version(SystemEnvHelper.GetOperatingSystemVersion());
-                        Version win7Version = new Version("6.2");
-                        _isWin7OrLower = (winVersion < win7Version);
+                        Version win8Version = new Version("6.2");
+                        _isWin7OrLower = (winVersion < win8Version);
                     }
                 }
                 catch (Exception e)
