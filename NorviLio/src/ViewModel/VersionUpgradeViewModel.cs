@@ -1233,13 +1233,13 @@ namespace NorviLio.ViewModel
 
         public static string GetLocalAppDataDirectory(string assemblyLocation = null)
         {
-            var appDir = Assembly.GetEntryAssembly();
-            if (assemblyLocation == null && appDir == null)
+            var entryAssembly = Assembly.GetEntryAssembly();
+            if (assemblyLocation == null && entryAssembly == null)
             {
                 return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             }
 
-            assemblyLocation = assemblyLocation ?? appDir.Location;
+            assemblyLocation = assemblyLocation ?? entryAssembly.Location;
 
             // Are we update.exe?
             if (Path.GetFileName(assemblyLocation).Equals("update.exe", StringComparison.OrdinalIgnoreCase))
