@@ -37,7 +37,7 @@ namespace NorviLio.ViewModel
         /// The receiver value is ignored; an unknown, null or empty text falls back to
         /// RoutingTypes.Auto, and the first match in declaration order wins.
         /// </summary>
-        public static RoutingTypes FromDescriptionString(this RoutingTypes a, string routingTypeStr)
+        public static RoutingTypes FromDescriptionString(this RoutingTypes routingType, string routingTypeStr)
         {
             foreach (RoutingTypes type in Enum.GetValues(typeof(RoutingTypes)))
             {
