@@ -200,10 +200,10 @@ public abstract class UserInfoViewModel : ObservableObject
         set
         {
             // The placeholder must always be readable, so hiding is ignored while it is shown.
-            bool flag = value || _password == defaultPassword;
-            if (flag != _isDisplayPassword)
+            bool display = value || _password == defaultPassword;
+            if (display != _isDisplayPassword)
             {
-                SetProperty(ref _isDisplayPassword, flag, "IsDisplayPassword");
+                SetProperty(ref _isDisplayPassword, display, "IsDisplayPassword");
                 // Hiding lets the subclass sync its child control, which shows the text masked.
                 if (!_isDisplayPassword)
                 {
@@ -374,8 +374,7 @@ public abstract class UserInfoViewModel : ObservableObject
         {
             UsernameTextBrush = System.Windows.Media.Brushes.Gray;
         }
-        string uriString = "../Images/accountIcon_blue.png";
-        UsernameImage = new BitmapImage(new Uri(uriString, UriKind.Relative));
+        UsernameImage = new BitmapImage(new Uri("../Images/accountIcon_blue.png", UriKind.Relative));
     }
 
     /// <summary>
@@ -398,8 +397,7 @@ public abstract class UserInfoViewModel : ObservableObject
 
     public void ResetUsernameImage()
     {
-        string uriString = "../Images/accountIcon.png";
-        UsernameImage = new BitmapImage(new Uri(uriString, UriKind.Relative));
+        UsernameImage = new BitmapImage(new Uri("../Images/accountIcon.png", UriKind.Relative));
     }
 
     /// <summary>
@@ -415,8 +413,7 @@ public abstract class UserInfoViewModel : ObservableObject
         {
             PasswordTextBrush = System.Windows.Media.Brushes.Gray;
         }
-        string uriString = "../Images/passwordIcon_blue.png";
-        PasswordImage = new BitmapImage(new Uri(uriString, UriKind.Relative));
+        PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon_blue.png", UriKind.Relative));
     }
 
     /// <summary>
@@ -439,8 +436,7 @@ public abstract class UserInfoViewModel : ObservableObject
 
     public void ResetPasswordImage()
     {
-        string uriString = "../Images/passwordIcon.png";
-        PasswordImage = new BitmapImage(new Uri(uriString, UriKind.Relative));
+        PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon.png", UriKind.Relative));
     }
 
     /// <summary>
