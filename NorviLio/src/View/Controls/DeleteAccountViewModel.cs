@@ -116,10 +116,10 @@ namespace NorviLio.View.Controls
             {
                 // The placeholder forces the plain-text display on. Only a switch to hidden sends
                 // this instance, so the view copies the text into the PasswordBox.
-                var temp = value || _password == this.defaultPassword;
-                if (temp != _isDisplayPassword)
+                var display = value || _password == this.defaultPassword;
+                if (display != _isDisplayPassword)
                 {
-                    SetProperty(ref _isDisplayPassword, temp);
+                    SetProperty(ref _isDisplayPassword, display);
                     if (_isDisplayPassword == false)
                     {
                         WeakReferenceMessenger.Default.Send(this);
@@ -214,8 +214,7 @@ namespace NorviLio.View.Controls
             {
                 PasswordTextBrush = (SolidColorBrush)new BrushConverter().ConvertFromString("#d0d0d0");
             }
-            string uri = $"../Images/passwordIcon_blue.png";
-            PasswordImage = new BitmapImage(new Uri(uri, UriKind.Relative));
+            PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon_blue.png", UriKind.Relative));
 
 
         }
@@ -238,16 +237,14 @@ namespace NorviLio.View.Controls
             IsShowPasswordError = false;
 
 
-            string uri = $"../Images/passwordIcon.png";
-            PasswordImage = new BitmapImage(new Uri(uri, UriKind.Relative));
+            PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon.png", UriKind.Relative));
         }
 
         private bool JudgeInput(string input)
         {
             // Accepts 6 to 20 ASCII letters or digits. For example, 5 or 21 characters fail, and
             // so does any symbol or non-ASCII letter.
-            Regex regex = new Regex("^[A-Za-z0-9]{6,20}$");
-            return regex.IsMatch(input);
+            return new Regex("^[A-Za-z0-9]{6,20}$").IsMatch(input);
         }
 
         /// <summary>
