@@ -151,7 +151,7 @@ namespace NorviLio.View.Controls
         /// <summary>
         /// Focusing the plain-text box always shows the hint in the valid colour.
         /// </summary>
-        private void RegistPasswordTextBox_OnGotFocus(object sender, RoutedEventArgs e)
+        private void PasswordTextBox_OnGotFocus(object sender, RoutedEventArgs e)
         {
             viewModel.IsShowPasswordError = true;
             viewModel.UpdatePasswordValid(true);
