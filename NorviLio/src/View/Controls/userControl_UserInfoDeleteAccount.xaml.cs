@@ -171,8 +171,8 @@ namespace NorviLio.View.Controls
             // This always acts on PasswordTextBox, whichever box raised the event.
             if (IsPasswordDefault())
             {
-                (PasswordTextBox).CaretIndex = 0;
-                (PasswordTextBox).Select(0, 0);
+                PasswordTextBox.CaretIndex = 0;
+                PasswordTextBox.Select(0, 0);
             }
         }
 
@@ -180,8 +180,8 @@ namespace NorviLio.View.Controls
         {
             if (IsPasswordDefault())
             {
-                (PasswordTextBox).CaretIndex = 0;
-                (PasswordTextBox).Select(0, 0);
+                PasswordTextBox.CaretIndex = 0;
+                PasswordTextBox.Select(0, 0);
             }
         }
 
@@ -255,13 +255,13 @@ namespace NorviLio.View.Controls
         {
             // Only the first 20 characters reach the view model; the box text itself is not
             // rewritten here.
-            var account = ((TextBox)sender).Text;
-            if (account.Length > 20)
+            var password = ((TextBox)sender).Text;
+            if (password.Length > 20)
             {
-                account = account.Substring(0, 20);
+                password = password.Substring(0, 20);
             }
-            viewModel.Password = account;
-            if (account.Length == 20)
+            viewModel.Password = password;
+            if (password.Length == 20)
             {
                 SetTextBoxToEnd(sender as TextBox);
             }
@@ -295,8 +295,7 @@ namespace NorviLio.View.Controls
 
             // This sets the blue icon, so the grey icon must be assigned after it.
             MainViewModel.Instance.DeleteAccountViewModel.UpdatePasswordValid(false);
-            string uri = "../Images/passwordIcon.png";
-            MainViewModel.Instance.DeleteAccountViewModel.PasswordImage = new BitmapImage(new Uri(uri, UriKind.Relative));
+            MainViewModel.Instance.DeleteAccountViewModel.PasswordImage = new BitmapImage(new Uri("../Images/passwordIcon.png", UriKind.Relative));
         }
     }
 }
