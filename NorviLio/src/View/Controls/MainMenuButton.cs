@@ -46,8 +46,8 @@ namespace NorviLio.View.Controls
         {
             try
             {
-                MainMenuButton dpObj2;
-                if (dpObj is MainMenuButton) dpObj2 = dpObj as MainMenuButton;
+                MainMenuButton menuButton;
+                if (dpObj is MainMenuButton) menuButton = dpObj as MainMenuButton;
                 else
                 {
                     return;
@@ -58,42 +58,42 @@ namespace NorviLio.View.Controls
                 };
                 // A new empty menu is attached before the null check, so setting the collection to
                 // null leaves the button with an empty menu.
-                dpObj2.ContextMenu = contextMenu;
-                ObservableCollection<IMenuItem> observableCollection = (ObservableCollection<IMenuItem>)dpObj.GetValue(MainMenuButton.MenuItemsProperty);
-                if (observableCollection == null) return;
-                foreach (IMenuItem current in observableCollection)
+                menuButton.ContextMenu = contextMenu;
+                ObservableCollection<IMenuItem> menuItems = (ObservableCollection<IMenuItem>)dpObj.GetValue(MainMenuButton.MenuItemsProperty);
+                if (menuItems == null) return;
+                foreach (IMenuItem entry in menuItems)
                 {
                     MenuItem menuItem = new MenuItem
                     {
-                        Header = current.Caption,
-                        Icon = current.IconText,
-                        IsEnabled = current.IsEnable,
-                        Visibility = current.IsVisible ? Visibility.Visible : Visibility.Collapsed,
-                        Tag = current,
+                        Header = entry.Caption,
+                        Icon = entry.IconText,
+                        IsEnabled = entry.IsEnable,
+                        Visibility = entry.IsVisible ? Visibility.Visible : Visibility.Collapsed,
+                        Tag = entry,
                         Style = System.Windows.Application.Current?.FindResource("LetsMenuItem") as Style,
                     };
                     // The handler reads the entry back from Tag, so each MenuItem calls its own
                     // IMenuItem.
-                    menuItem.Click += delegate (object obj, RoutedEventArgs arg)
+                    menuItem.Click += delegate (object sender, RoutedEventArgs args)
                     {
-                        (((obj as MenuItem).Tag) as IMenuItem).ExcuteItem(obj);
+                        (((sender as MenuItem).Tag) as IMenuItem).ExcuteItem(sender);
                     };
                     // A separator goes before an entry that begins a group, never after it.
-                    if (current.IsBeginGroup)
+                    if (entry.IsBeginGroup)
                     {
-                        dpObj2.ContextMenu.Items.Add(new Separator());
+                        menuButton.ContextMenu.Items.Add(new Separator());
                     }
-                    dpObj2.ContextMenu.Items.Add(menuItem);
+                    menuButton.ContextMenu.Items.Add(menuItem);
                 }
                 // Opens the menu directly below the button instead of at the mouse pointer.
-                dpObj2.ContextMenu.PlacementTarget = dpObj2;
-                dpObj2.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                menuButton.ContextMenu.PlacementTarget = menuButton;
+                menuButton.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
                 // Any failure while building the menu is logged and swallowed, leaving whatever
                 // menu was built so far.
-                LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException("MenuItemsChanged error"), e2);
+                LogHelper.WriteLog(LogLevel.ERROR, LogAppService.serviceException("MenuItemsChanged error"), ex);
             }
         }
 
