@@ -36,7 +36,7 @@ namespace NorviLio.View.Controls
         private static void IsShowAnimationPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             // Any value other than true, including an unset value, pauses the animation.
-            if (e.NewValue is bool isNotifyAnimation && isNotifyAnimation)
+            if (e.NewValue is bool isShowAnimation && isShowAnimation)
             {
                 var mainButton = sender as MainButton;
                 mainButton.storyboard.Resume(mainButton);
