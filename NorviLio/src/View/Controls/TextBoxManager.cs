@@ -81,7 +81,7 @@ namespace NorviLio.View.Controls
 
         private static void OnEmptyValidationVisibilityChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var n = (Visibility)e.NewValue;
+            var visibility = (Visibility)e.NewValue;
         }
     }
 }
