@@ -112,7 +112,7 @@ namespace NorviLio
         /// <summary>
         /// 检测进入主窗口之前可能的导致使用失败的关键信息
         /// </summary>
-        public static List<AppEnvCheckResult> CheckEnvForEnterMainWindowsAsync()
+        public static List<AppEnvCheckResult> CheckEnvForEnterMainWindows()
         {
             // All six checks always run, in this order, and each appends at most one entry except
             // that the Killer check dedupes its two sources. None of these consult NeedToCheckNow
@@ -128,10 +128,9 @@ namespace NorviLio
         }
 
         /// <summary>
-        /// Despite the Async suffix this runs synchronously. Only the first missing DLL is named in
-        /// the message even when several are missing.
+        /// Only the first missing DLL is named in the message even when several are missing.
         /// </summary>
-        public static AppEnvCheckResult CheckEnvForInitAppAsync()
+        public static AppEnvCheckResult CheckEnvForInitApp()
         {
             AppEnvCheckResult result = new AppEnvCheckResult(true);
 

@@ -2153,7 +2153,7 @@ namespace NorviLio.ViewModel
         /// </summary>
         public static async Task ExecAppInitSDKLowLevel()
         {
-            AppEnvCheckResult appEnvCheckResult = AppEnvCheck.CheckEnvForInitAppAsync();
+            AppEnvCheckResult appEnvCheckResult = AppEnvCheck.CheckEnvForInitApp();
             if (!appEnvCheckResult.IsSuccess)
             {
                 bool isRestart = await Instance.DialogDisplayService.EnqueueAppDialogAndWaitResult(new AppDialogInfo
@@ -2190,7 +2190,7 @@ namespace NorviLio.ViewModel
         {
             List<AppEnvCheckResult> appEnvCheckResults = await Task.Run(() =>
             {
-                List<AppEnvCheckResult> results = AppEnvCheck.CheckEnvForEnterMainWindowsAsync()
+                List<AppEnvCheckResult> results = AppEnvCheck.CheckEnvForEnterMainWindows()
                     .Where(result => AppEnvCheck.IsDebug || AppEnvCheck.NeedToCheckNow(result.RegisterKey)).ToList();
                 results.Add(AppEnvCheck.CheckExpressServiceRun());
                 results.Add(AppEnvCheck.CheckWlanAutoConfigServiceRunning());
