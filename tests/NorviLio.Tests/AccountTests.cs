@@ -14,7 +14,7 @@ using Xunit;
 namespace NorviLio.Tests
 {
     /// <summary>
-    /// The account jobs of MainViewModel.2.cs, step by step as they run there (MainViewModel itself needs
+    /// The account jobs of MainViewModel.Account.cs, step by step as they run there (MainViewModel itself needs
     /// WPF): each call through APIHelper to the libwin stand-in, whose replies are set here, down to the
     /// account and cache it leaves.
     /// </summary>
