@@ -116,7 +116,7 @@ namespace NorviLio.View.Controls
                     if (isSuccess)
                     {
                         //登出自己的GID，切换到未认证界面
-                        context.MainWindowTabSelectedIndex = 0;
+                        context.MainWindowTabSelectedIndex = (int)SideMenuConverter.SideMenuButtonType.Account;
                         context.CurrentUserInfoShowType = MainViewModel.UserInfoShowType.AuthGuide;
                     }
                 }
